@@ -535,7 +535,7 @@ internal partial class Module1
 		if (h == null)
 		{
 			// With no window, ein still runs, with a zero frame pointer.
-			return ein(0, msg, false);
+			return ein(null, msg, false);
 		}
 		CmxuExplorerFrame.PretranslateMsgInfo* i;
 		CWnd* l;

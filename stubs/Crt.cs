@@ -1,0 +1,65 @@
+// Stand-in for the C runtime: the heap, memmove, the locale's lead bytes and exit functions.
+using System;
+using System.Runtime.InteropServices;
+
+internal unsafe partial class Module1
+{
+    /// <summary>
+    /// Unmanaged memory, zeroed.
+    /// </summary>
+    internal static unsafe void* @new(uint size)
+    {
+        byte* memory = (byte*)Marshal.AllocHGlobal((int)Math.Max(size, 1u));
+        for (uint index = 0u; index < size; index++)
+        {
+            memory[index] = 0;
+        }
+        return memory;
+    }
+
+    internal static unsafe void delete(void* memory)
+    {
+        if (memory != null)
+        {
+            Marshal.FreeHGlobal((IntPtr)memory);
+        }
+    }
+
+    internal static unsafe void delete(int memory)
+    {
+        delete((void*)memory);
+    }
+
+    /// <summary>
+    /// Placement delete: the storage belongs to the caller, so nothing is freed.
+    /// </summary>
+    internal static unsafe void delete(void* memory, void* place)
+    {
+    }
+
+    internal static unsafe void* memmove(void* destination, void* source, uint count)
+    {
+        Buffer.MemoryCopy(source, destination, count, count);
+        return destination;
+    }
+
+    internal static unsafe void* memmove(int destination, void* source, uint count)
+    {
+        return memmove((void*)destination, source, count);
+    }
+
+    /// <summary>
+    /// The C locale has no lead bytes.
+    /// </summary>
+    internal static int isleadbyte(int c)
+    {
+        return 0;
+    }
+
+    internal static unsafe int _atexit_m(delegate*<void> function)
+    {
+        IntPtr pointer = (IntPtr)function;
+        AppDomain.CurrentDomain.ProcessExit += (sender, args) => ((delegate*<void>)pointer)();
+        return 0;
+    }
+}

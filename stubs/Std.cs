@@ -1,0 +1,346 @@
+// Stand-in for the C++ standard library (MSVC, 32-bit layouts) and msclr: the containers the
+// module reads by offset, and the members of them that it calls.
+using System;
+using System.Runtime.InteropServices;
+
+namespace std
+{
+    /// <summary>
+    /// wstring: the characters inline at 0 while the capacity at +20 is below 8, else a pointer to
+    /// them at 0; the size at +16.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, Size = 28)]
+    internal struct at { }
+
+    [StructLayout(LayoutKind.Sequential, Size = 1)]
+    internal struct _Container_base0 { }
+
+    // Vectors: first at +0, last at +4, end of storage at +8.
+    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct po { }
+    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct si { }
+    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct sj { }
+    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct sk { }
+
+    // Deques: map at +0, map size at +8, front offset at +12, count at +16; their iterators.
+    [StructLayout(LayoutKind.Sequential, Size = 20)] internal struct pz { }
+    [StructLayout(LayoutKind.Sequential, Size = 20)] internal struct sq { }
+    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct qf { }
+    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct tm { }
+
+    // Trees and maps: the head sentinel at +4, the size at +8.
+    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct pr { }
+    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct pt { }
+    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct pw { }
+    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct se { }
+    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct sf { }
+    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct sg { }
+    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct sm { }
+    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct so { }
+    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct sr { }
+    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct su { }
+    [StructLayout(LayoutKind.Sequential, Size = 12)] internal struct td { }
+
+    // Tree nodes: left +0, parent +4, right +8, the value from +12, then the color and nil bytes.
+    internal struct qj { [StructLayout(LayoutKind.Sequential, Size = 26)] internal struct _Node { } }
+    internal struct qn { [StructLayout(LayoutKind.Sequential, Size = 74)] internal struct _Node { } }
+    internal struct qq { [StructLayout(LayoutKind.Sequential, Size = 70)] internal struct _Node { } }
+    internal struct qt { [StructLayout(LayoutKind.Sequential, Size = 16)] internal struct _Node { } }
+    internal struct tp { [StructLayout(LayoutKind.Sequential, Size = 66)] internal struct _Node { } }
+    internal struct ts { [StructLayout(LayoutKind.Sequential, Size = 42)] internal struct _Node { } }
+    internal struct tx { [StructLayout(LayoutKind.Sequential, Size = 26)] internal struct _Node { } }
+
+    // Tree values: a window key at 0 and its info at +4.
+    [StructLayout(LayoutKind.Sequential, Size = 60)] internal struct qb { }
+    [StructLayout(LayoutKind.Sequential, Size = 56)] internal struct qc { }
+    [StructLayout(LayoutKind.Sequential, Size = 60)] internal struct qg { }
+
+    // Iterators: the node pointer at 0.
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct ph { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct pi { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct pu { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct px { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct qx { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct qy { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct rm { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct rp { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct te { }
+
+    // Node holders (the node at +4), a buffer holder, comparers and allocators.
+    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct qk { }
+    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct qo { }
+    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct qr { }
+    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct tq { }
+    [StructLayout(LayoutKind.Sequential, Size = 8)] internal struct tt { }
+    [StructLayout(LayoutKind.Sequential, Size = 4)] internal struct qs { }
+    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct pj { }
+    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct qd { }
+    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct qe { }
+    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct ql { }
+    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct qm { }
+    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct qp { }
+    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct qu { }
+    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct qz { }
+    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct ra { }
+    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct tl { }
+    [StructLayout(LayoutKind.Sequential, Size = 1)] internal struct tu { }
+}
+
+namespace msclr.delegate_map.@internal
+{
+    /// <summary>
+    /// The delegate map: the GC handle of its proxy at +4.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, Size = 8)]
+    internal struct gu { }
+}
+
+/// <summary>
+/// msclr's gcroot and auto_gcroot: a GC handle at 0.
+/// </summary>
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct sn { }
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct ha { }
+
+internal unsafe partial class Module1
+{
+    internal const uint npos = uint.MaxValue;
+
+    internal static unsafe char* StringChars(std.at* text)
+    {
+        return *(uint*)((byte*)text + 20) >= 8u ? *(char**)text : (char*)text;
+    }
+
+    /// <summary>
+    /// Assigns count characters of right from off (fewer where right ends first). Safe when right
+    /// is this string.
+    /// </summary>
+    internal static unsafe std.at* cdl(std.at* d, std.at* right, uint off, uint count)
+    {
+        uint size = *(uint*)((byte*)right + 16);
+        if (off > size)
+        {
+            throw new ArgumentOutOfRangeException(nameof(off));
+        }
+        string text = new string(StringChars(right), (int)off, (int)Math.Min(count, size - off));
+        uint capacity = *(uint*)((byte*)d + 20);
+        if (capacity < (uint)text.Length)
+        {
+            if (capacity >= 8u)
+            {
+                delete(*(void**)d);
+            }
+            if (text.Length < 8)
+            {
+                capacity = 7u;
+            }
+            else
+            {
+                capacity = (uint)text.Length;
+                *(char**)d = (char*)@new((capacity + 1u) * 2u);
+            }
+            *(uint*)((byte*)d + 20) = capacity;
+        }
+        char* chars = StringChars(d);
+        for (int index = 0; index < text.Length; index++)
+        {
+            chars[index] = text[index];
+        }
+        chars[text.Length] = '\0';
+        *(int*)((byte*)d + 16) = text.Length;
+        return d;
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool cpq(std.at* left, std.at* right)
+    {
+        uint size = *(uint*)((byte*)right + 16);
+        return cnr(left, 0u, *(uint*)((byte*)left + 16), StringChars(right), size) == 0;
+    }
+
+    /// <summary>
+    /// Compares count0 characters from off with count characters at ptr: 0 when equal, negative
+    /// when this string sorts first.
+    /// </summary>
+    internal static unsafe int cnr(std.at* d, uint off, uint count0, char* ptr, uint count)
+    {
+        uint size = *(uint*)((byte*)d + 16);
+        uint length = Math.Min(count0, size - off);
+        char* chars = StringChars(d) + off;
+        for (uint index = 0u; index < length && index < count; index++)
+        {
+            if (chars[index] != ptr[index])
+            {
+                return chars[index] < ptr[index] ? -1 : 1;
+            }
+        }
+        return length.CompareTo(count);
+    }
+
+    /// <summary>
+    /// The first position at or after off where the count characters at ptr stand, or npos.
+    /// </summary>
+    internal static unsafe uint dbu(std.at* d, char* ptr, uint off, uint count)
+    {
+        uint size = *(uint*)((byte*)d + 16);
+        char* chars = StringChars(d);
+        for (uint position = off; position <= size && count <= size - position; position++)
+        {
+            uint matched = 0u;
+            while (matched < count && chars[position + matched] == ptr[matched])
+            {
+                matched++;
+            }
+            if (matched == count)
+            {
+                return position;
+            }
+        }
+        return npos;
+    }
+
+    /// <summary>
+    /// Makes room for count more 4-byte elements, moving the elements to a larger buffer.
+    /// </summary>
+    internal static unsafe void GrowVector(void* vector, uint count)
+    {
+        byte* first = *(byte**)vector;
+        uint size = (uint)(*(byte**)((byte*)vector + 4) - first) / 4u;
+        uint capacity = (uint)(*(byte**)((byte*)vector + 8) - first) / 4u;
+        if (capacity - size < count)
+        {
+            uint newCapacity = Math.Max(size + count, capacity + capacity / 2u);
+            byte* buffer = (byte*)@new(newCapacity * 4u);
+            memmove(buffer, first, size * 4u);
+            if (first != null)
+            {
+                delete(first);
+            }
+            *(byte**)vector = buffer;
+            *(byte**)((byte*)vector + 4) = buffer + size * 4u;
+            *(byte**)((byte*)vector + 8) = buffer + newCapacity * 4u;
+        }
+    }
+
+    internal static unsafe void dvq(std.po* d, uint count)
+    {
+        GrowVector(d, count);
+    }
+
+    internal static unsafe void elx(std.si* d, uint count)
+    {
+        GrowVector(d, count);
+    }
+
+    internal static unsafe void elv(std.si* d)
+    {
+        *(int*)((byte*)d + 4) = *(int*)d;
+    }
+
+    internal static unsafe HWND__** etv(int first, HWND__** last, int destination)
+    {
+        uint byteCount = (uint)((byte*)last - (byte*)first);
+        return (HWND__**)((byte*)memmove(destination, (void*)first, byteCount) + byteCount);
+    }
+
+    [return: MarshalAs(UnmanagedType.U1)]
+    internal static unsafe bool elw(std.si* d, uint count)
+    {
+        if (count == 0u)
+        {
+            return false;
+        }
+        byte* buffer = (byte*)@new(count * 4u);
+        *(byte**)d = buffer;
+        *(byte**)((byte*)d + 4) = buffer;
+        *(byte**)((byte*)d + 8) = buffer + count * 4u;
+        return true;
+    }
+
+    internal static unsafe int etw(std.si* d, int first, int last, int destination)
+    {
+        return (int)etv(first, (HWND__**)last, destination);
+    }
+
+    internal static unsafe void fau(std._Container_base0* d)
+    {
+    }
+
+    internal static unsafe void dxz(std.qx* d)
+    {
+        *(int*)d = 0;
+    }
+
+    internal static unsafe void dyb(std.qy* d)
+    {
+        *(int*)d = 0;
+    }
+
+    internal static unsafe void dzh(std.qx* d)
+    {
+        *(int*)d = 0;
+    }
+
+    internal static unsafe void dzi(std.qy* d)
+    {
+        *(int*)d = 0;
+    }
+
+    internal static unsafe std.qc* dzt(std.qc* d, std.qc* right)
+    {
+        memmove(d, right, 56u);
+        return d;
+    }
+
+    internal static unsafe std.qg* fjf(std.qg* d, HWND__** key, CmxuNotifyTarget.NotifySelectedInfo* info)
+    {
+        *(HWND__**)d = *key;
+        memmove((byte*)d + 4, info, 56u);
+        return d;
+    }
+
+    /// <summary>
+    /// Frees every node below the head's root (nil byte at +41), then the head.
+    /// </summary>
+    internal static unsafe void elf(std.so* d)
+    {
+        EraseNodes(*emf(d), 41);
+        delete(*(void**)((byte*)d + 4));
+    }
+
+    internal static unsafe void EraseNodes(void* node, int nilOffset)
+    {
+        while (*((byte*)node + nilOffset) == 0)
+        {
+            EraseNodes(*(void**)((byte*)node + 8), nilOffset);
+            void* left = *(void**)node;
+            delete(node);
+            node = left;
+        }
+    }
+
+    internal static unsafe void ell(std.sr* d)
+    {
+        emx(d, *emy(d));
+        delete(*(void**)((byte*)d + 4));
+    }
+
+    internal static unsafe void elm(std.su* d)
+    {
+        delete(*(void**)((byte*)d + 4));
+    }
+
+    internal static unsafe void ekb(std.sk* d)
+    {
+        ekz((std.si*)d);
+    }
+
+    /// <summary>
+    /// Constructs a delegate map: an empty GC handle at +4 that eky fills with the proxy.
+    /// </summary>
+    internal static unsafe void ConstructDelegateMap(msclr.delegate_map.@internal.gu* map)
+    {
+        *(int*)((byte*)map + 4) = (int)GCHandle.ToIntPtr(GCHandle.Alloc(null));
+    }
+}
