@@ -5,6 +5,11 @@ using System.Runtime.InteropServices;
 internal unsafe partial class Module1
 {
     /// <summary>
+    /// The heap's count of blocks allocated and not yet freed.
+    /// </summary>
+    internal static int liveBlocks;
+
+    /// <summary>
     /// Unmanaged memory, zeroed.
     /// </summary>
     internal static unsafe void* @new(uint size)
@@ -14,6 +19,7 @@ internal unsafe partial class Module1
         {
             memory[index] = 0;
         }
+        System.Threading.Interlocked.Increment(ref liveBlocks);
         return memory;
     }
 
@@ -22,6 +28,7 @@ internal unsafe partial class Module1
         if (memory != null)
         {
             Marshal.FreeHGlobal((IntPtr)memory);
+            System.Threading.Interlocked.Decrement(ref liveBlocks);
         }
     }
 
