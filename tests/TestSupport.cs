@@ -1,7 +1,3 @@
-using Xunit;
-
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 /// <summary>
 /// Test input in the module's own layouts: zeroed blocks, and wstrings made from and read back
 /// as managed strings.
