@@ -46,7 +46,15 @@ internal unsafe partial class Module1
 
     internal static unsafe void* memmove(void* destination, void* source, uint count)
     {
-        Buffer.MemoryCopy(source, destination, count, count);
+        // Byte by byte, backwards when the target lies above: Mono's Buffer.MemoryCopy is not
+        // safe for overlapping ranges.
+        byte* to = (byte*)destination;
+        byte* from = (byte*)source;
+        for (uint index = 0u; index < count; index++)
+        {
+            uint at = to > from ? count - 1u - index : index;
+            to[at] = from[at];
+        }
         return destination;
     }
 
