@@ -1,12 +1,11 @@
 using Xunit;
-using M = Module1;
 using N = CmxuNotifyTarget;
 
 public unsafe class ContainerTests
 {
     delegate void F(void* a, void* b);
     delegate void* C(byte* a);
-    static byte* B(int n) => (byte*)M.@new((uint)n);
+    static byte* B(int n) => (byte*)Module1.@new((uint)n);
     static int I(void* p, int o) => *(int*)((byte*)p + o);
     static int[] Is(void* p, int n)
     {
@@ -15,7 +14,7 @@ public unsafe class ContainerTests
         return a;
     }
     static int[] Vec(void* v) => Is(*(int**)v, (I(v, 4) - I(v, 0)) / 4);
-    static int[] Tidy(void* v) => new[] { M.liveBlocks, I(v, 0), I(v, 4), I(v, 8) };
+    static int[] Tidy(void* v) => new[] { Module1.liveBlocks, I(v, 0), I(v, 4), I(v, 8) };
     static std.si* Si(int cap, params int[] xs)
     {
         int* v = (int*)B(12), f = (int*)B(cap * 4);
@@ -56,9 +55,9 @@ public unsafe class ContainerTests
     }
     static int Freed(void* t, F f, void* r = null)
     {
-        int n = M.liveBlocks;
+        int n = Module1.liveBlocks;
         f(t, r);
-        return n - M.liveBlocks;
+        return n - Module1.liveBlocks;
     }
     static void Frees(int size, int nil, F erase, bool vec = false)
     {
@@ -75,13 +74,13 @@ public unsafe class ContainerTests
     [Fact]
     public void ClonesEqualSources()
     {
-        Same(68, p => M.CloneNotifyDelayedSelectedDispatch((N.NotifyDelayedSelectedDispatch*)p));
-        Same(76, p => M.CloneNotifyUpdateUIDispatch((N.NotifyUpdateUIDispatch*)p));
-        Same(84, p => M.CloneNotifyUpdateItemViewsDispatch((N.NotifyUpdateItemViewsDispatch*)p));
+        Same(68, p => Module1.CloneNotifyDelayedSelectedDispatch((N.NotifyDelayedSelectedDispatch*)p));
+        Same(76, p => Module1.CloneNotifyUpdateUIDispatch((N.NotifyUpdateUIDispatch*)p));
+        Same(84, p => Module1.CloneNotifyUpdateItemViewsDispatch((N.NotifyUpdateItemViewsDispatch*)p));
         foreach (var s in new[] { "short", "eight ch" })
         {
-            Same(104, p => M.CloneNotifySetActiveHelpDispatch((N.NotifySetActiveHelpDispatch*)p), 72, s);
-            Same(124, p => M.CloneNotifySetActiveViewHelpDispatch((N.NotifySetActiveViewHelpDispatch*)p), 92, s);
+            Same(104, p => Module1.CloneNotifySetActiveHelpDispatch((N.NotifySetActiveHelpDispatch*)p), 72, s);
+            Same(124, p => Module1.CloneNotifySetActiveViewHelpDispatch((N.NotifySetActiveViewHelpDispatch*)p), 92, s);
         }
     }
 
@@ -89,22 +88,22 @@ public unsafe class ContainerTests
     public void DispatchVector()
     {
         var v = (std.po*)B(12);
-        for (int x = 11; x < 40; x += 11) M.PushBackDispatch(v, (N.BaseDispatch**)&x);
+        for (int x = 11; x < 40; x += 11) Module1.PushBackDispatch(v, (N.BaseDispatch**)&x);
         var f = *(N.BaseDispatch***)v;
-        M.PushBackDispatch(v, f);
+        Module1.PushBackDispatch(v, f);
         Assert.Equal(new[] { 11, 22, 33, 11 }, Vec(v));
         f = *(N.BaseDispatch***)v;
-        Assert.True(f + 4 == M.CopyDispatches(v, f, f + 3, f + 1));
+        Assert.True(f + 4 == Module1.CopyDispatches(v, f, f + 3, f + 1));
         Assert.Equal(new[] { 11, 11, 22, 33 }, Vec(v));
-        int n = M.liveBlocks;
-        M.TidyDispatchVector(v); M.TidyDispatchVector(v);
+        int n = Module1.liveBlocks;
+        Module1.TidyDispatchVector(v); Module1.TidyDispatchVector(v);
         Assert.Equal(new[] { n - 1, 0, 0, 0 }, Tidy(v));
     }
 
     [Fact]
     public void DequePopFront()
     {
-        foreach (var pop in new F[] { (d, _) => M.PopFront((std.pz*)d), (d, _) => M.elk((std.sq*)d) })
+        foreach (var pop in new F[] { (d, _) => Module1.PopFront((std.pz*)d), (d, _) => Module1.elk((std.sq*)d) })
         {
             int* q = stackalloc[] { 0, 0, 2, 6, 3 };
             pop(q, null); Assert.Equal(new[] { 7, 2 }, Is(q + 3, 2));
@@ -117,30 +116,30 @@ public unsafe class ContainerTests
     [Fact]
     public void TreesFreeEveryNode()
     {
-        Frees(74, 73, (t, r) => M.EraseSubtree((std.pt*)t, (std.qn._Node*)r));
-        Frees(70, 69, (t, r) => M.EraseSubtree((std.pw*)t, (std.qq._Node*)r));
-        Frees(26, 25, (t, r) => M.EraseSubtree((std.pr*)t, (std.qj._Node*)r));
-        Frees(66, 65, (t, r) => M.elz((std.sm*)t, (std.tp._Node*)r));
-        Frees(26, 25, (t, r) => M.emx((std.sr*)t, (std.tx._Node*)r), true);
+        Frees(74, 73, (t, r) => Module1.EraseSubtree((std.pt*)t, (std.qn._Node*)r));
+        Frees(70, 69, (t, r) => Module1.EraseSubtree((std.pw*)t, (std.qq._Node*)r));
+        Frees(26, 25, (t, r) => Module1.EraseSubtree((std.pr*)t, (std.qj._Node*)r));
+        Frees(66, 65, (t, r) => Module1.elz((std.sm*)t, (std.tp._Node*)r));
+        Frees(26, 25, (t, r) => Module1.emx((std.sr*)t, (std.tx._Node*)r), true);
         var e = B(12); var h = B(26); h[25] = 1; *(byte**)(h + 4) = h; *(byte**)(e + 4) = h;
-        Assert.Equal(new[] { 5, 9, 1 }, new[] { Freed(Tree(42, 41), (t, _) => M.eet((std.se*)t)),
-            Freed(Tree(26, 25, true), (t, _) => M.eeu((std.sf*)t)), Freed(e, (t, _) => M.eev((std.sg*)t)) });
+        Assert.Equal(new[] { 5, 9, 1 }, new[] { Freed(Tree(42, 41), (t, _) => Module1.eet((std.se*)t)),
+            Freed(Tree(26, 25, true), (t, _) => Module1.eeu((std.sf*)t)), Freed(e, (t, _) => Module1.eev((std.sg*)t)) });
     }
 
     [Fact]
     public void WindowValues()
     {
         var s = Pat(60); var c = B(60);
-        M.ConstructValue(null, (std.qb*)c, (std.qb*)s); M.ConstructValue(null, null, (std.qb*)s);
+        Module1.ConstructValue(null, (std.qb*)c, (std.qb*)s); Module1.ConstructValue(null, null, (std.qb*)s);
         Assert.Equal(Is(s, 15), Is(c, 15));
-        c = B(56); M.ConstructValue(null, (std.qc*)c, (std.qc*)s);
+        c = B(56); Module1.ConstructValue(null, (std.qc*)c, (std.qc*)s);
         Assert.Equal(Is(s, 14), Is(c, 14));
-        Cleans(60, (v, _) => M.DestroyValue(null, (std.qb*)v)); Cleans(60, (v, _) => M.DestroyEntry((std.qb*)v));
-        Cleans(56, (v, _) => M.DestroyValue(null, (std.qc*)v)); Cleans(56, (v, _) => M.DestroyEntry((std.qc*)v));
-        bool L(int x, int y) => M.LessWindow(null, (HWND__**)&x, (HWND__**)&y);
-        bool E(int x, int y) => M.IteratorsEqual((std.ph*)&x, (std.ph*)&y);
-        bool Ei(int x, int y) => M.IteratorsEqual((std.pi*)&x, (std.pi*)&y);
-        bool Ne(int x, int y) => M.els((std.rp*)&x, (std.rp*)&y);
+        Cleans(60, (v, _) => Module1.DestroyValue(null, (std.qb*)v)); Cleans(60, (v, _) => Module1.DestroyEntry((std.qb*)v));
+        Cleans(56, (v, _) => Module1.DestroyValue(null, (std.qc*)v)); Cleans(56, (v, _) => Module1.DestroyEntry((std.qc*)v));
+        bool L(int x, int y) => Module1.LessWindow(null, (HWND__**)&x, (HWND__**)&y);
+        bool E(int x, int y) => Module1.IteratorsEqual((std.ph*)&x, (std.ph*)&y);
+        bool Ei(int x, int y) => Module1.IteratorsEqual((std.pi*)&x, (std.pi*)&y);
+        bool Ne(int x, int y) => Module1.els((std.rp*)&x, (std.rp*)&y);
         Assert.True(L(1, -9) && !L(-9, 1) && !L(1, 1) && E(1, 1) && !E(1, 2) && Ei(1, 1) && !Ei(1, 2) && !Ne(1, 1) && Ne(1, 2));
     }
 
@@ -148,16 +147,16 @@ public unsafe class ContainerTests
     public void WindowList()
     {
         var d = Si(4, 1, 2, 3); int f = I(d, 0);
-        M.ela(d, Si(2, 7, 8)); Assert.Equal(new[] { 7, 8 }, Vec(d));
-        M.ela(d, Si(3, 4, 5, 6)); Assert.Equal(new[] { 4, 5, 6 }, Vec(d));
-        M.ela(d, (std.si*)B(12)); Assert.Empty(Vec(d));
-        Assert.True(M.ela(d, d) == d && f == I(d, 0) && I(d, 8) == f + 16);
-        var r = Si(5, 1, 2, 3, 4, 5); int n = M.liveBlocks; M.ela(d, r); Assert.Equal(new[] { 1, 2, 3, 4, 5 }, Vec(d));
-        Assert.True(n == M.liveBlocks && I(d, 8) == I(d, 0) + 20);
-        d = Si(2, 1, 2); M.eld(d, (HWND__**)I(d, 0));
-        int x = 9; M.eld(d, (HWND__**)&x);
+        Module1.ela(d, Si(2, 7, 8)); Assert.Equal(new[] { 7, 8 }, Vec(d));
+        Module1.ela(d, Si(3, 4, 5, 6)); Assert.Equal(new[] { 4, 5, 6 }, Vec(d));
+        Module1.ela(d, (std.si*)B(12)); Assert.Empty(Vec(d));
+        Assert.True(Module1.ela(d, d) == d && f == I(d, 0) && I(d, 8) == f + 16);
+        var r = Si(5, 1, 2, 3, 4, 5); int n = Module1.liveBlocks; Module1.ela(d, r); Assert.Equal(new[] { 1, 2, 3, 4, 5 }, Vec(d));
+        Assert.True(n == Module1.liveBlocks && I(d, 8) == I(d, 0) + 20);
+        d = Si(2, 1, 2); Module1.eld(d, (HWND__**)I(d, 0));
+        int x = 9; Module1.eld(d, (HWND__**)&x);
         Assert.Equal(new[] { 1, 2, 1, 9 }, Vec(d));
-        n = M.liveBlocks; M.eka((std.sj*)d); M.ekz(d);
+        n = Module1.liveBlocks; Module1.eka((std.sj*)d); Module1.ekz(d);
         Assert.Equal(new[] { n - 1, 0, 0, 0 }, Tidy(d));
     }
 }
