@@ -114,10 +114,8 @@ internal unsafe partial class Module1
     /// </summary>
     internal static CWnd* fav(HWND__* hwnd)
     {
-        lock (windows)
-        {
-            return windows.TryGetValue((int)hwnd, out Window window) ? window.Object : null;
-        }
+        Window window = WindowOf((int)hwnd);
+        return window == null ? null : window.Object;
     }
 
     /// <summary>
@@ -134,12 +132,10 @@ internal unsafe partial class Module1
     internal static HWND__* ffy(CWnd* window)
     {
         HWND__* hwnd = *(HWND__**)((byte*)window + 32);
-        lock (windows)
+        Window entry = WindowOf((int)hwnd);
+        if (entry != null)
         {
-            if (windows.TryGetValue((int)hwnd, out Window entry))
-            {
-                entry.Object = null;
-            }
+            entry.Object = null;
         }
         *(HWND__**)((byte*)window + 32) = null;
         return hwnd;
@@ -150,14 +146,12 @@ internal unsafe partial class Module1
     /// </summary>
     internal static int fdh(CWnd* window, HWND__* hwnd)
     {
-        lock (windows)
+        Window entry = WindowOf((int)hwnd);
+        if (entry == null)
         {
-            if (!windows.TryGetValue((int)hwnd, out Window entry))
-            {
-                return 0;
-            }
-            entry.Object = window;
+            return 0;
         }
+        entry.Object = window;
         *(HWND__**)((byte*)window + 32) = hwnd;
         return 1;
     }
@@ -167,14 +161,12 @@ internal unsafe partial class Module1
     /// </summary>
     internal static int fgd(CWnd* window)
     {
-        lock (windows)
+        Window entry = WindowOf(*(int*)((byte*)window + 32));
+        if (entry == null)
         {
-            if (!windows.TryGetValue(*(int*)((byte*)window + 32), out Window entry))
-            {
-                return 0;
-            }
-            entry.Invalidated = false;
+            return 0;
         }
+        entry.Invalidated = false;
         return 1;
     }
 }
