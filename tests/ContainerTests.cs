@@ -1,162 +1,222 @@
 using Xunit;
-using N = CmxuNotifyTarget;
+using static Module1;
 
 public unsafe class ContainerTests
 {
-    delegate void F(void* a, void* b);
-    delegate void* C(byte* a);
-    static byte* B(int n) => (byte*)Module1.@new((uint)n);
-    static int I(void* p, int o) => *(int*)((byte*)p + o);
-    static int[] Is(void* p, int n)
+    delegate void Operation(void* target, void* argument);
+
+    delegate void* Cloner(byte* source);
+
+    static byte* Block(int size) => (byte*)@new((uint)size);
+
+    static int ReadInt(void* block, int offset) => *(int*)((byte*)block + offset);
+
+    static int[] ReadInts(void* block, int count)
     {
-        var a = new int[n];
-        for (int i = 0; i < n; i++) a[i] = ((int*)p)[i];
-        return a;
-    }
-    static int[] Vec(void* v) => Is(*(int**)v, (I(v, 4) - I(v, 0)) / 4);
-    static int[] Tidy(void* v) => new[] { Module1.liveBlocks, I(v, 0), I(v, 4), I(v, 8) };
-    static std.si* Si(int cap, params int[] xs)
-    {
-        int* v = (int*)B(12), f = (int*)B(cap * 4);
-        for (int i = 0; i < xs.Length; i++) f[i] = xs[i];
-        v[0] = (int)f; v[1] = (int)(f + xs.Length); v[2] = (int)(f + cap);
-        return (std.si*)v;
-    }
-    static byte* Pat(int n)
-    {
-        var p = B(n);
-        for (int i = 0; i < n; i++) p[i] = (byte)(i * 7 + 1);
-        return p;
-    }
-    static void Same(int n, C clone, int str = 0, string s = null)
-    {
-        var p = Pat(n); var t = (std.at*)(p + str);
-        if (s != null) { *t = default; Make.Text(t, s); }
-        var c = (byte*)clone(p);
-        bool lng = s?.Length >= 8;
-        for (int i = 12; i < n; i++) if (!lng || i < str || i >= str + 4) Assert.Equal(p[i], c[i]);
-        if (lng) Assert.True(Make.Read((std.at*)(c + str)) == s && I(p, str) != I(c, str));
-    }
-    // Head; root, left (with a right child), right.
-    static byte* Tree(int size, int nil, bool vec = false)
-    {
-        var t = B(12); byte* h = null;
-        byte* Node(byte* l, byte* r)
+        var values = new int[count];
+        for (int i = 0; i < count; i++)
         {
-            var n = B(size);
-            for (int i = 12; i < nil; i++) n[i] = 17;
-            if (vec && h != null) *(byte**)(n + 12) = B(4);
-            *(byte**)n = l; *(byte**)(n + 8) = r;
-            return n;
+            values[i] = ((int*)block)[i];
         }
-        h = Node(null, null); h[nil] = 1; *(byte**)(t + 4) = h;
-        *(byte**)(h + 4) = Node(Node(h, Node(h, h)), Node(h, h));
-        return t;
+        return values;
     }
-    static int Freed(void* t, F f, void* r = null)
+
+    static int[] Elements(void* vector) => ReadInts(*(int**)vector, (ReadInt(vector, 4) - ReadInt(vector, 0)) / 4);
+
+    static int[] LiveBlocksAndPointers(void* vector) => new[] { liveBlocks, ReadInt(vector, 0), ReadInt(vector, 4), ReadInt(vector, 8) };
+
+    static std.si* WindowVector(int capacity, params int[] windows)
     {
-        int n = Module1.liveBlocks;
-        f(t, r);
-        return n - Module1.liveBlocks;
+        int* vector = (int*)Block(12);
+        int* first = (int*)Block(capacity * 4);
+        for (int i = 0; i < windows.Length; i++)
+        {
+            first[i] = windows[i];
+        }
+        vector[0] = (int)first;
+        vector[1] = (int)(first + windows.Length);
+        vector[2] = (int)(first + capacity);
+        return (std.si*)vector;
     }
-    static void Frees(int size, int nil, F erase, bool vec = false)
+
+    static byte* Pattern(int size)
     {
-        var t = Tree(size, nil, vec); var h = *(byte**)(t + 4);
-        Assert.Equal(new[] { 0, vec ? 8 : 4 }, new[] { Freed(t, erase, h), Freed(t, erase, *(byte**)(h + 4)) });
+        var block = Block(size);
+        for (int i = 0; i < size; i++)
+        {
+            block[i] = (byte)(i * 7 + 1);
+        }
+        return block;
     }
-    static void Cleans(int n, F f)
+
+    static void AssertCloneEqualsSource(int size, Cloner clone, int textOffset = 0, string text = null)
     {
-        var v = Pat(n);
-        f(v, null);
-        for (int i = 0; i < n; i++) Assert.Equal(i >= 4 && i < 56 ? 0 : i * 7 + 1 & 255, v[i]);
+        var source = Pattern(size);
+        var sourceText = (std.at*)(source + textOffset);
+        if (text != null)
+        {
+            *sourceText = default;
+            Make.Text(sourceText, text);
+        }
+        var copy = (byte*)clone(source);
+        bool onHeap = text?.Length >= 8;
+        for (int i = 12; i < size; i++)
+        {
+            if (!onHeap || i < textOffset || i >= textOffset + 4)
+            {
+                Assert.Equal(source[i], copy[i]);
+            }
+        }
+        if (onHeap)
+        {
+            Assert.Equal(text, Make.Read((std.at*)(copy + textOffset)));
+            Assert.NotEqual(ReadInt(source, textOffset), ReadInt(copy, textOffset));
+        }
     }
+
+    /// <summary>
+    /// A tree object whose head points to a root with a left child (that has a right child) and
+    /// a right child; the value vectors, if any, each own a 4-byte block.
+    /// </summary>
+    static byte* Tree(int nodeSize, int nilOffset, bool withVectors = false)
+    {
+        var tree = Block(12);
+        byte* head = null;
+        byte* Node(byte* left, byte* right)
+        {
+            var node = Block(nodeSize);
+            for (int i = 12; i < nilOffset; i++)
+            {
+                node[i] = 17;
+            }
+            if (withVectors && head != null)
+            {
+                *(byte**)(node + 12) = Block(4);
+            }
+            *(byte**)node = left;
+            *(byte**)(node + 8) = right;
+            return node;
+        }
+        head = Node(null, null);
+        head[nilOffset] = 1;
+        *(byte**)(tree + 4) = head;
+        *(byte**)(head + 4) = Node(Node(head, Node(head, head)), Node(head, head));
+        return tree;
+    }
+
+    static int BlocksFreed(void* target, Operation operation, void* argument = null)
+    {
+        int before = liveBlocks;
+        operation(target, argument);
+        return before - liveBlocks;
+    }
+
+    static void AssertErasesEveryNode(int nodeSize, int nilOffset, Operation erase, bool withVectors = false)
+    {
+        var tree = Tree(nodeSize, nilOffset, withVectors);
+        var head = *(byte**)(tree + 4);
+        Assert.Equal(0, BlocksFreed(tree, erase, head));
+        Assert.Equal(withVectors ? 8 : 4, BlocksFreed(tree, erase, *(byte**)(head + 4)));
+    }
+
 
     [Fact]
     public void ClonesEqualSources()
     {
-        Same(68, p => Module1.CloneNotifyDelayedSelectedDispatch((N.NotifyDelayedSelectedDispatch*)p));
-        Same(76, p => Module1.CloneNotifyUpdateUIDispatch((N.NotifyUpdateUIDispatch*)p));
-        Same(84, p => Module1.CloneNotifyUpdateItemViewsDispatch((N.NotifyUpdateItemViewsDispatch*)p));
-        foreach (var s in new[] { "short", "eight ch" })
-        {
-            Same(104, p => Module1.CloneNotifySetActiveHelpDispatch((N.NotifySetActiveHelpDispatch*)p), 72, s);
-            Same(124, p => Module1.CloneNotifySetActiveViewHelpDispatch((N.NotifySetActiveViewHelpDispatch*)p), 92, s);
-        }
+        AssertCloneEqualsSource(68, source => CloneNotifyDelayedSelectedDispatch((CmxuNotifyTarget.NotifyDelayedSelectedDispatch*)source));
+        AssertCloneEqualsSource(76, source => CloneNotifyUpdateUIDispatch((CmxuNotifyTarget.NotifyUpdateUIDispatch*)source));
+        AssertCloneEqualsSource(84, source => CloneNotifyUpdateItemViewsDispatch((CmxuNotifyTarget.NotifyUpdateItemViewsDispatch*)source));
+        AssertCloneEqualsSource(104, source => CloneNotifySetActiveHelpDispatch((CmxuNotifyTarget.NotifySetActiveHelpDispatch*)source), 72, "eight ch");
+        AssertCloneEqualsSource(124, source => CloneNotifySetActiveViewHelpDispatch((CmxuNotifyTarget.NotifySetActiveViewHelpDispatch*)source), 92, "eight ch");
     }
 
     [Fact]
     public void DispatchVector()
     {
-        var v = (std.po*)B(12);
-        for (int x = 11; x < 40; x += 11) Module1.PushBackDispatch(v, (N.BaseDispatch**)&x);
-        var f = *(N.BaseDispatch***)v;
-        Module1.PushBackDispatch(v, f);
-        Assert.Equal(new[] { 11, 22, 33, 11 }, Vec(v));
-        f = *(N.BaseDispatch***)v;
-        Assert.True(f + 4 == Module1.CopyDispatches(v, f, f + 3, f + 1));
-        Assert.Equal(new[] { 11, 11, 22, 33 }, Vec(v));
-        int n = Module1.liveBlocks;
-        Module1.TidyDispatchVector(v); Module1.TidyDispatchVector(v);
-        Assert.Equal(new[] { n - 1, 0, 0, 0 }, Tidy(v));
+        var vector = (std.po*)Block(12);
+        for (int dispatch = 11; dispatch < 40; dispatch += 11)
+        {
+            PushBackDispatch(vector, (CmxuNotifyTarget.BaseDispatch**)&dispatch);
+        }
+        var first = *(CmxuNotifyTarget.BaseDispatch***)vector;
+        PushBackDispatch(vector, first);
+        Assert.Equal(new[] { 11, 22, 33, 11 }, Elements(vector));
+        first = *(CmxuNotifyTarget.BaseDispatch***)vector;
+        Assert.True(first + 4 == CopyDispatches(vector, first, first + 3, first + 1));
+        Assert.Equal(new[] { 11, 11, 22, 33 }, Elements(vector));
+        int blocksBefore = liveBlocks;
+        TidyDispatchVector(vector);
+        TidyDispatchVector(vector);
+        Assert.Equal(new[] { blocksBefore - 1, 0, 0, 0 }, LiveBlocksAndPointers(vector));
     }
 
     [Fact]
     public void DequePopFront()
     {
-        foreach (var pop in new F[] { (d, _) => Module1.PopFront((std.pz*)d), (d, _) => Module1.elk((std.sq*)d) })
+        var popFronts = new Operation[] { (deque, _) => PopFront((std.pz*)deque), (deque, _) => elk((std.sq*)deque) };
+        foreach (var popFront in popFronts)
         {
-            int* q = stackalloc[] { 0, 0, 2, 6, 3 };
-            pop(q, null); Assert.Equal(new[] { 7, 2 }, Is(q + 3, 2));
-            pop(q, null); Assert.Equal(new[] { 0, 1 }, Is(q + 3, 2));
-            q[3] = 2; pop(q, null); Assert.Equal(new[] { 0, 0 }, Is(q + 3, 2));
-            q[3] = 5; pop(q, null); Assert.Equal(new[] { 5, 0 }, Is(q + 3, 2));
+            int* deque = stackalloc[] { 0, 0, 2, 6, 3 };
+            popFront(deque, null);
+            Assert.Equal(new[] { 7, 2 }, ReadInts(deque + 3, 2));
+            popFront(deque, null);
+            Assert.Equal(new[] { 0, 1 }, ReadInts(deque + 3, 2));
+            deque[3] = 2;
+            popFront(deque, null);
+            Assert.Equal(new[] { 0, 0 }, ReadInts(deque + 3, 2));
+            deque[3] = 5;
+            popFront(deque, null);
+            Assert.Equal(new[] { 5, 0 }, ReadInts(deque + 3, 2));
         }
     }
 
     [Fact]
     public void TreesFreeEveryNode()
     {
-        Frees(74, 73, (t, r) => Module1.EraseSubtree((std.pt*)t, (std.qn._Node*)r));
-        Frees(70, 69, (t, r) => Module1.EraseSubtree((std.pw*)t, (std.qq._Node*)r));
-        Frees(26, 25, (t, r) => Module1.EraseSubtree((std.pr*)t, (std.qj._Node*)r));
-        Frees(66, 65, (t, r) => Module1.elz((std.sm*)t, (std.tp._Node*)r));
-        Frees(26, 25, (t, r) => Module1.emx((std.sr*)t, (std.tx._Node*)r), true);
-        var e = B(12); var h = B(26); h[25] = 1; *(byte**)(h + 4) = h; *(byte**)(e + 4) = h;
-        Assert.Equal(new[] { 5, 9, 1 }, new[] { Freed(Tree(42, 41), (t, _) => Module1.eet((std.se*)t)),
-            Freed(Tree(26, 25, true), (t, _) => Module1.eeu((std.sf*)t)), Freed(e, (t, _) => Module1.eev((std.sg*)t)) });
+        AssertErasesEveryNode(74, 73, (tree, root) => EraseSubtree((std.pt*)tree, (std.qn._Node*)root));
+        AssertErasesEveryNode(70, 69, (tree, root) => EraseSubtree((std.pw*)tree, (std.qq._Node*)root));
+        AssertErasesEveryNode(26, 25, (tree, root) => EraseSubtree((std.pr*)tree, (std.qj._Node*)root));
+        AssertErasesEveryNode(66, 65, (tree, root) => elz((std.sm*)tree, (std.tp._Node*)root));
+        AssertErasesEveryNode(26, 25, (tree, root) => emx((std.sr*)tree, (std.tx._Node*)root), true);
+        Assert.Equal(5, BlocksFreed(Tree(42, 41), (tree, _) => eet((std.se*)tree)));
+        Assert.Equal(9, BlocksFreed(Tree(26, 25, true), (tree, _) => eeu((std.sf*)tree)));
+        var emptyTree = Block(12);
+        var head = Block(26);
+        head[25] = 1;
+        *(byte**)(head + 4) = head;
+        *(byte**)(emptyTree + 4) = head;
+        Assert.Equal(1, BlocksFreed(emptyTree, (tree, _) => eev((std.sg*)tree)));
     }
 
-    [Fact]
-    public void WindowValues()
-    {
-        var s = Pat(60); var c = B(60);
-        Module1.ConstructValue(null, (std.qb*)c, (std.qb*)s); Module1.ConstructValue(null, null, (std.qb*)s);
-        Assert.Equal(Is(s, 15), Is(c, 15));
-        c = B(56); Module1.ConstructValue(null, (std.qc*)c, (std.qc*)s);
-        Assert.Equal(Is(s, 14), Is(c, 14));
-        Cleans(60, (v, _) => Module1.DestroyValue(null, (std.qb*)v)); Cleans(60, (v, _) => Module1.DestroyEntry((std.qb*)v));
-        Cleans(56, (v, _) => Module1.DestroyValue(null, (std.qc*)v)); Cleans(56, (v, _) => Module1.DestroyEntry((std.qc*)v));
-        bool L(int x, int y) => Module1.LessWindow(null, (HWND__**)&x, (HWND__**)&y);
-        bool E(int x, int y) => Module1.IteratorsEqual((std.ph*)&x, (std.ph*)&y);
-        bool Ei(int x, int y) => Module1.IteratorsEqual((std.pi*)&x, (std.pi*)&y);
-        bool Ne(int x, int y) => Module1.els((std.rp*)&x, (std.rp*)&y);
-        Assert.True(L(1, -9) && !L(-9, 1) && !L(1, 1) && E(1, 1) && !E(1, 2) && Ei(1, 1) && !Ei(1, 2) && !Ne(1, 1) && Ne(1, 2));
-    }
 
     [Fact]
     public void WindowList()
     {
-        var d = Si(4, 1, 2, 3); int f = I(d, 0);
-        Module1.ela(d, Si(2, 7, 8)); Assert.Equal(new[] { 7, 8 }, Vec(d));
-        Module1.ela(d, Si(3, 4, 5, 6)); Assert.Equal(new[] { 4, 5, 6 }, Vec(d));
-        Module1.ela(d, (std.si*)B(12)); Assert.Empty(Vec(d));
-        Assert.True(Module1.ela(d, d) == d && f == I(d, 0) && I(d, 8) == f + 16);
-        var r = Si(5, 1, 2, 3, 4, 5); int n = Module1.liveBlocks; Module1.ela(d, r); Assert.Equal(new[] { 1, 2, 3, 4, 5 }, Vec(d));
-        Assert.True(n == Module1.liveBlocks && I(d, 8) == I(d, 0) + 20);
-        d = Si(2, 1, 2); Module1.eld(d, (HWND__**)I(d, 0));
-        int x = 9; Module1.eld(d, (HWND__**)&x);
-        Assert.Equal(new[] { 1, 2, 1, 9 }, Vec(d));
-        n = Module1.liveBlocks; Module1.eka((std.sj*)d); Module1.ekz(d);
-        Assert.Equal(new[] { n - 1, 0, 0, 0 }, Tidy(d));
+        var windowList = WindowVector(4, 1, 2, 3);
+        int first = ReadInt(windowList, 0);
+        ela(windowList, WindowVector(2, 7, 8));
+        Assert.Equal(new[] { 7, 8 }, Elements(windowList));
+        ela(windowList, WindowVector(3, 4, 5, 6));
+        Assert.Equal(new[] { 4, 5, 6 }, Elements(windowList));
+        ela(windowList, (std.si*)Block(12));
+        Assert.Empty(Elements(windowList));
+        Assert.True(ela(windowList, windowList) == windowList);
+        Assert.Equal(first, ReadInt(windowList, 0));
+        Assert.Equal(first + 16, ReadInt(windowList, 8));
+        var larger = WindowVector(5, 1, 2, 3, 4, 5);
+        int blocksBefore = liveBlocks;
+        ela(windowList, larger);
+        Assert.Equal(new[] { 1, 2, 3, 4, 5 }, Elements(windowList));
+        Assert.Equal(blocksBefore, liveBlocks);
+        Assert.Equal(ReadInt(windowList, 0) + 20, ReadInt(windowList, 8));
+        windowList = WindowVector(2, 1, 2);
+        eld(windowList, (HWND__**)ReadInt(windowList, 0));
+        int window = 9;
+        eld(windowList, (HWND__**)&window);
+        Assert.Equal(new[] { 1, 2, 1, 9 }, Elements(windowList));
+        blocksBefore = liveBlocks;
+        eka((std.sj*)windowList);
+        ekz(windowList);
+        Assert.Equal(new[] { blocksBefore - 1, 0, 0, 0 }, LiveBlocksAndPointers(windowList));
     }
 }

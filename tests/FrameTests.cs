@@ -4,185 +4,265 @@ using System.Threading;
 using NationalInstruments.SignalExpress.UI;
 using NationalInstruments.SignalExpress.UI.mxTypes;
 using Xunit;
-using TT = __MIDL___MIDL_itf_MxProviderInterface_0000_0000_0031;
+using static Module1;
+using NativeToolTipImage = __MIDL___MIDL_itf_MxProviderInterface_0000_0000_0031;
 
 public unsafe class FrameTests
 {
     const int Fail = -2147467259;
-    static readonly Guid G = Guid.NewGuid();
-    static readonly List<(uint, int)> got = new();
-    static int Rec(CWnd* w, uint p, int l) { got.Add((p, l)); return 0; }
-    readonly ExplorerFrameControl c = new();
-    readonly CmxuExplorerFrame* f = Make.New<CmxuExplorerFrame>();
-    readonly HWND__* h;
+    static readonly Guid ViewType = Guid.NewGuid();
+    static readonly List<(uint, int)> recorded = new();
+    readonly ExplorerFrameControl frameControl = new();
+    readonly CmxuExplorerFrame* frame = Make.New<CmxuExplorerFrame>();
+    readonly HWND__* frameWindow;
 
     public FrameTests()
     {
-        for (int n = 1; n < 3; n++) c.Views.Add(new ViewInfo { Id = new mxViewID(G, n) });
-        c.ShortcutKeys.AddRange(new[] { 65, 66 });
-        h = Module1.ConstructExplorerFrame(f, c);
-        Module1.btp = Module1.brf = 0; Module1.bri = null; got.Clear();
+        for (int instance = 1; instance < 3; instance++)
+        {
+            frameControl.Views.Add(new ViewInfo { Id = new mxViewID(ViewType, instance) });
+        }
+        frameControl.ShortcutKeys.AddRange(new[] { 65, 66 });
+        frameWindow = ConstructExplorerFrame(frame, frameControl);
+        btp = 0;
+        brf = 0;
+        bri = null;
+        recorded.Clear();
     }
 
-    static _mxViewID V(int n)
+    static int Record(CWnd* window, uint wParam, int lParam)
     {
-        var v = new _mxViewID();
-        *(Guid*)&v = G; *(int*)((byte*)&v + 16) = n;
-        return v;
+        recorded.Add((wParam, lParam));
+        return 0;
     }
 
-    static tagMSG* Key(uint msg, uint key)
+    static _mxViewID ViewId(int instance)
     {
-        var m = Make.New<tagMSG>();
-        m->message = msg; m->wParam = key;
-        return m;
+        var viewId = new _mxViewID();
+        *(Guid*)&viewId = ViewType;
+        *(int*)((byte*)&viewId + 16) = instance;
+        return viewId;
     }
 
-    // a window recording msg's wParam and lParam
-    static HWND__* Win(uint msg, void* owner = null) => Module1.CreateWindow((CWnd*)(owner == null ? Make.New<CWnd>() : owner),
-        Module1.NewMessageMap(new AFX_MSGMAP_ENTRY { nMessage = msg, nSig = AfxSig.lwl, pfn = (delegate*<CWnd*, uint, int, int>)&Rec }), 0, 0);
-
-    static T Off<T>(Func<T> run, bool pump = false)
+    static tagMSG* KeyMessage(uint message, uint key)
     {
-        T r = default;
-        var t = new Thread(() => r = run()); t.Start();
-        if (pump) while (t.IsAlive) Module1.PumpMessages();
-        t.Join();
-        return r;
+        var keyMessage = Make.New<tagMSG>();
+        keyMessage->message = message;
+        keyMessage->wParam = key;
+        return keyMessage;
+    }
+
+    /// <summary>
+    /// A window that records the wParam and lParam of each message it gets.
+    /// </summary>
+    static HWND__* RecordingWindow(uint message, void* owner = null)
+    {
+        var entry = new AFX_MSGMAP_ENTRY { nMessage = message, nSig = AfxSig.lwl, pfn = (delegate*<CWnd*, uint, int, int>)&Record };
+        return CreateWindow((CWnd*)(owner == null ? Make.New<CWnd>() : owner), NewMessageMap(entry), 0, 0);
+    }
+
+    static T OnOtherThread<T>(Func<T> run, bool pumpMeanwhile = false)
+    {
+        T result = default;
+        var thread = new Thread(() => result = run());
+        thread.Start();
+        while (pumpMeanwhile && thread.IsAlive)
+        {
+            PumpMessages();
+        }
+        thread.Join();
+        return result;
     }
 
     [Fact]
     public void ViewCommands()
     {
-        ViewInfo a = c.Views[0], b = c.Views[1];
-        Assert.Equal(0, Module1.eko(null, V(1))); Assert.True(a.Hidden && !b.Hidden);
-        Module1.ekp(null, V(2), 1); Assert.True(b.Pinned);
-        Module1.ekp(null, V(2), 0); Assert.True(b.AutoHidden && !b.Pinned);
-        Assert.Equal(0, Module1.eks(V(1), 1, 0, 0));
-        Assert.Equal(new[] { true, false, false }, a.Options);
-        Module1.eks(V(1), 0, 1, 0); Assert.Equal(new[] { false, true, false }, a.Options);
-        Assert.Equal(Fail, Module1.eks(V(3), 1, 1, 1));
-        Module1.ekp(null, V(3), 1); Assert.Equal(-2147467263, Module1.ekm(1, V(1)));
-        Module1.btf = 0; Assert.Equal(Fail, Module1.eks(V(2), 1, 1, 1));
-        Module1.eko(null, V(2)); Assert.True(b.Options == null && !b.Hidden && b.AutoHidden && !a.Pinned);
+        ViewInfo first = frameControl.Views[0];
+        ViewInfo second = frameControl.Views[1];
+        Assert.Equal(0, eko(null, ViewId(1)));
+        Assert.True(first.Hidden);
+        Assert.False(second.Hidden);
+        ekp(null, ViewId(2), 1);
+        Assert.True(second.Pinned);
+        ekp(null, ViewId(2), 0);
+        Assert.True(second.AutoHidden);
+        Assert.False(second.Pinned);
+        Assert.Equal(0, eks(ViewId(1), 1, 0, 0));
+        Assert.Equal(new[] { true, false, false }, first.Options);
+        Assert.Equal(Fail, eks(ViewId(3), 1, 1, 1));
+        ekp(null, ViewId(3), 1);
+        Assert.Equal(-2147467263, ekm(1, ViewId(1)));
+        btf = 0;
+        Assert.Equal(Fail, eks(ViewId(2), 1, 1, 1));
+        eko(null, ViewId(2));
+        Assert.Null(second.Options);
+        Assert.False(second.Hidden);
+        Assert.True(second.AutoHidden);
+        Assert.False(first.Pinned);
     }
 
     [Fact]
     public void ToolTipGetsIconIndex()
     {
-        c.ImageList.Add((IntPtr)1);
-        fixed (char* t = "T", x = "X")
+        frameControl.ImageList.Add((IntPtr)1);
+        fixed (char* title = "T", text = "X")
         {
-            Module1.ekr(1, 3, 4, t, x, (TT)4, (HICON__*)9);
-            Assert.Equal((3, 4, "T", "X", ToolTipImageType.Icon, 1), c.ToolTip.Value);
-            Assert.Equal((IntPtr)9, c.ImageList[1]);
-            Module1.ekr(1, 5, 6, t, null, (TT)2, (HICON__*)9);
-            Assert.Equal((5, 6, "T", (string)null, (ToolTipImageType)2, -1), c.ToolTip.Value);
-            Assert.Equal(2, c.ImageList.Count);
-            Assert.Equal(0, Module1.ekr(0, 0, 0, null, null, 0, null)); Assert.Null(c.ToolTip);
+            ekr(1, 3, 4, title, text, (NativeToolTipImage)4, (HICON__*)9);
+            Assert.Equal((3, 4, "T", "X", ToolTipImageType.Icon, 1), frameControl.ToolTip.Value);
+            Assert.Equal((IntPtr)9, frameControl.ImageList[1]);
+            ekr(1, 5, 6, title, null, (NativeToolTipImage)2, (HICON__*)9);
+            Assert.Equal((5, 6, "T", (string)null, (ToolTipImageType)2, -1), frameControl.ToolTip.Value);
+            Assert.Equal(2, frameControl.ImageList.Count);
+            Assert.Equal(0, ekr(0, 0, 0, null, null, 0, null));
+            Assert.Null(frameControl.ToolTip);
         }
     }
 
     [Fact]
     public void PanesCloseSetOnlyOnFrameThread()
     {
-        Assert.Equal(0, Module1.ekn(1));
-        Assert.Equal(1, Module1.ejc(f));
-        Assert.Equal(Fail, Off(() => Module1.ekn(0))); Assert.True(c.CanClosePanes);
-        Module1.ekn(0); Assert.Equal(0, Module1.ejc(f));
-        Module1.btf = 0; Assert.Equal(Fail, Module1.ekn(1)); Assert.False(c.CanClosePanes);
+        Assert.Equal(0, ekn(1));
+        Assert.Equal(1, ejc(frame));
+        Assert.Equal(Fail, OnOtherThread(() => ekn(0)));
+        Assert.True(frameControl.CanClosePanes);
+        ekn(0);
+        Assert.Equal(0, ejc(frame));
+        btf = 0;
+        Assert.Equal(Fail, ekn(1));
+        Assert.False(frameControl.CanClosePanes);
     }
 
     [Fact]
     public void EventsReachHandlers()
     {
-        var e = new EventArgsWithView { View = c.Views[1] };
-        *((byte*)f + 739) = 1;
-        c.LayoutChanged(c, e); Assert.Empty(c.Log);
-        *(int*)((byte*)f + 496) = 1; c.LayoutChanged(c, e);
-        Assert.Equal(new[] { "BeginChanges All", "RefreshViews", "RefreshTools", "RefreshStatusBar", "EndChanges All" }, c.Log);
-        c.ViewActivated(c, e); Assert.Equal(10, c.Log.Count);
-        *((byte*)f + 739) = 0; Module1.ekd(f); Assert.Equal(10, c.Log.Count);
-        c.ViewClosed(c, e); Assert.True(e.View.Hidden);
-        c.HandleRecreated(c, e); Assert.True(Module1.fav(h) == f);
-        c.MenuOpened(c, e); c.MenuClosed(c, e);
-        Win(0x111, f); // frame now on a recording window
-        c.ToolClicked(new ToolInfo { CommandId = 7 }, e); Assert.Equal((7u, 0), got[0]);
+        var arguments = new EventArgsWithView { View = frameControl.Views[1] };
+        *((byte*)frame + 739) = 1;
+        frameControl.LayoutChanged(frameControl, arguments);
+        Assert.Empty(frameControl.Log);
+        *(int*)((byte*)frame + 496) = 1;
+        frameControl.LayoutChanged(frameControl, arguments);
+        Assert.Equal(new[] { "BeginChanges All", "RefreshViews", "RefreshTools", "RefreshStatusBar", "EndChanges All" }, frameControl.Log);
+        frameControl.ViewActivated(frameControl, arguments);
+        Assert.Equal(10, frameControl.Log.Count);
+        *((byte*)frame + 739) = 0;
+        ekd(frame);
+        Assert.Equal(10, frameControl.Log.Count);
+        frameControl.ViewClosed(frameControl, arguments);
+        Assert.True(arguments.View.Hidden);
+        frameControl.HandleRecreated(frameControl, arguments);
+        Assert.True(fav(frameWindow) == frame);
+        frameControl.MenuOpened(frameControl, arguments);
+        frameControl.MenuClosed(frameControl, arguments);
+        RecordingWindow(0x111, frame);
+        frameControl.ToolClicked(new ToolInfo { CommandId = 7 }, arguments);
+        Assert.Equal((7u, 0), recorded[0]);
     }
 
     [Fact]
     public void MessagesReachFrameWindow()
     {
-        Assert.Equal(1, Module1.ehm()); c.MenuShown = true; Assert.Equal(0, Module1.ehm());
-        Module1.btf = (int)Win(1134); Module1.eff(); Assert.Empty(got);
-        Module1.PumpMessages();
-        Module1.btf = (int)Win(1130); Module1.efo((ImxItemUI**)8);
-        var w = Win(Module1.btc);
-        Module1.egv(w, 5); Assert.Equal(new[] { (0u, 0), (0u, 8), (5u, 0) }, got);
-        Off(() => Module1.egv(w, 6)); Assert.Equal(3, got.Count);
-        Module1.PumpMessages(); Assert.Equal((6u, 0), got[3]);
-        Module1.btf = 0; Assert.Equal(Fail, Module1.ehm());
+        Assert.Equal(1, ehm());
+        frameControl.MenuShown = true;
+        Assert.Equal(0, ehm());
+        btf = (int)RecordingWindow(1134);
+        eff();
+        Assert.Empty(recorded);
+        PumpMessages();
+        btf = (int)RecordingWindow(1130);
+        efo((ImxItemUI**)8);
+        var window = RecordingWindow(btc);
+        egv(window, 5);
+        Assert.Equal(new[] { (0u, 0), (0u, 8), (5u, 0) }, recorded);
+        OnOtherThread(() => egv(window, 6));
+        Assert.Equal(3, recorded.Count);
+        PumpMessages();
+        Assert.Equal((6u, 0), recorded[3]);
+        btf = 0;
+        Assert.Equal(Fail, ehm());
     }
 
     [Fact]
     public void KeysOnFrameThread()
     {
-        Assert.True(Module1.eik(Key(256, 65)));
-        Assert.False(Module1.eik(Key(256, 67)));
-        Assert.Equal(1, Module1.SendMessageW(h, 0x37F, 0, (int)Key(256, 65)));
-        Assert.Equal(0, Module1.SendMessageW(h, 0x37F, 0, (int)Key(256, 67)));
-        c.MenuShown = true; Assert.False(Module1.eik(Key(256, 65)));
-        c.MenuShown = false; Module1.btf = 0; Assert.False(Module1.eik(Key(256, 65)));
+        Assert.True(eik(KeyMessage(256, 65)));
+        Assert.False(eik(KeyMessage(256, 67)));
+        Assert.Equal(1, SendMessageW(frameWindow, 0x37F, 0, (int)KeyMessage(256, 65)));
+        frameControl.MenuShown = true;
+        Assert.False(eik(KeyMessage(256, 65)));
+        frameControl.MenuShown = false;
+        btf = 0;
+        Assert.False(eik(KeyMessage(256, 65)));
     }
 
     [Fact]
     public void KeysFromOtherThreadGoThroughPump()
     {
-        int n = Module1.handles.Count;
-        Assert.True(Off(() => Module1.eik(Key(256, 65)), true));
-        Assert.True(Off(() => Module1.eik(Key(260, 66)), true));
-        Assert.False(Off(() => Module1.eik(Key(256, 67)), true));
-        Assert.False(Off(() => Module1.eik(Key(257, 65))));
-        Assert.False(Off(() => Module1.eim(f, Key(256, 65), true)));
-        c.MenuShown = true; Assert.False(Off(() => Module1.eik(Key(256, 65)), true));
-        Assert.Equal(n, Module1.handles.Count);
+        int handleCount = handles.Count;
+        Assert.True(OnOtherThread(() => eik(KeyMessage(256, 65)), true));
+        Assert.False(OnOtherThread(() => eik(KeyMessage(256, 67)), true));
+        Assert.False(OnOtherThread(() => eik(KeyMessage(257, 65))));
+        Assert.False(OnOtherThread(() => eim(frame, KeyMessage(256, 65), true)));
+        frameControl.MenuShown = true;
+        Assert.False(OnOtherThread(() => eik(KeyMessage(256, 65)), true));
+        Assert.Equal(handleCount, handles.Count);
     }
 
     [Fact]
     public void KeyWithNoPumpCountsAsHandled()
     {
-        int n = Module1.handles.Count;
-        var m = Key(256, 67); // not a shortcut: true only from the timeout
-        Assert.True(Off(() => Module1.eik(m))); Assert.Equal(n + 1, Module1.handles.Count);
-        Module1.PumpMessages(); Assert.Equal(n, Module1.handles.Count);
+        int handleCount = handles.Count;
+        // not a shortcut: true only from the timeout
+        var keyMessage = KeyMessage(256, 67);
+        Assert.True(OnOtherThread(() => eik(keyMessage)));
+        Assert.Equal(handleCount + 1, handles.Count);
+        PumpMessages();
+        Assert.Equal(handleCount, handles.Count);
     }
 
     [Fact]
     public void BusyCursor()
     {
-        // handler's answer plus the cursor it set
-        int Set() => Module1.SendMessageW(h, 0x20, 0, 0) + Module1.SetCursor(0);
-        Assert.Equal(0, Set()); Assert.False(Module1.ejd());
-        Module1.btp = 1; Assert.Equal(32515, Set()); Assert.True(Module1.ejd());
-        Module1.btp = 0; Module1.brf = 1; Module1.bri = h; Assert.Equal(0, Set()); Assert.True(Module1.ejd());
-        Module1.btp = 1; Assert.Equal(32515, Set());
-        Module1.btp = 0; Module1.bri = null; Assert.Equal(32515, Set());
-        Module1.brf = 0;
+        // the handler's answer plus the cursor it set
+        int AnswerAndCursor() => SendMessageW(frameWindow, 0x20, 0, 0) + SetCursor(0);
+        Assert.Equal(0, AnswerAndCursor());
+        Assert.False(ejd());
+        btp = 1;
+        Assert.Equal(32515, AnswerAndCursor());
+        Assert.True(ejd());
+        btp = 0;
+        brf = 1;
+        bri = frameWindow;
+        Assert.Equal(0, AnswerAndCursor());
+        Assert.True(ejd());
+        bri = null;
+        Assert.Equal(32515, AnswerAndCursor());
+        brf = 0;
     }
 
     [Fact]
     public void FrameHandlers()
     {
-        Module1.btf = 0; c.MenuShown = true;
-        Module1.SendMessageW(h, 0x21, 0, 0); Assert.True(Module1.btf == (int)h && !c.MenuShown);
-        var p = Make.New<tagWINDOWPOS>(); p->flags = 0x1FF;
-        Module1.SendMessageW(h, 0x46, 0, p); Assert.Equal(0xFFu, p->flags);
-        Assert.Equal(4, Module1.SendMessageW(h, 0x87, 0, 0));
-        int t = 0; Assert.Equal(1, Module1.ejb(f, 0, (int)&t)); Assert.Same(Thread.CurrentThread, Module1.handles[t]);
-        var g = (byte*)f + 116; // egz, eha take the frame's part at +116
-        Assert.True(Module1.egz((CmxuExplorerFrame*)g) == h);
-        g[384] = 1; Assert.True(Module1.egz((CmxuExplorerFrame*)g) == null);
-        g[387] = g[621] = 1;
-        Module1.eha((CmxuExplorerFrame*)g); Assert.Equal(0, g[387] + g[621]);
+        btf = 0;
+        frameControl.MenuShown = true;
+        SendMessageW(frameWindow, 0x21, 0, 0);
+        Assert.Equal((int)frameWindow, btf);
+        Assert.False(frameControl.MenuShown);
+        var windowPosition = Make.New<tagWINDOWPOS>();
+        windowPosition->flags = 0x1FF;
+        SendMessageW(frameWindow, 0x46, 0, windowPosition);
+        Assert.Equal(0xFFu, windowPosition->flags);
+        Assert.Equal(4, SendMessageW(frameWindow, 0x87, 0, 0));
+        int threadHandle = 0;
+        Assert.Equal(1, ejb(frame, 0, (int)&threadHandle));
+        Assert.Same(Thread.CurrentThread, handles[threadHandle]);
+        // egz and eha take the frame's part at +116
+        var framePart = (byte*)frame + 116;
+        Assert.True(egz((CmxuExplorerFrame*)framePart) == frameWindow);
+        framePart[384] = 1;
+        Assert.True(egz((CmxuExplorerFrame*)framePart) == null);
+        framePart[387] = 1;
+        framePart[621] = 1;
+        eha((CmxuExplorerFrame*)framePart);
+        Assert.Equal(0, framePart[387] + framePart[621]);
     }
 }

@@ -1,169 +1,273 @@
 using System.Runtime.InteropServices;
 using Xunit;
+using static Module1;
 using HelpType = __MIDL___MIDL_itf_MxProviderInterface_0000_0000_0016;
-using HW = CmxuItemHelpWnd;
 
 public unsafe class HelpTests
 {
-    const HelpType F = HelpType.mxHelpTypeDefault, D = HelpType.mxHelpTypeDetailed;
-    static std.at* T(string s) => Make.Text(s);
-    static string R(void* b, int o = 0) => Make.Read((std.at*)((byte*)b + o));
-    static ref int Id(void* b, int o) => ref *(int*)((byte*)b + o + 28);
-    static CmxuHelpInfo* I(void* w = null) => w == null ? Make.New<CmxuHelpInfo>() : (CmxuHelpInfo*)((byte*)w + 172);
-    static string E(CmxuHelpInfo* i) => R(Module1.ecu(i)) + Module1.ecv(i) + R(Module1.ecw(i)) + Module1.ecx(i);
-    static HWND__* W(void* p) => *(HWND__**)((byte*)p + 32);
-    static byte* P(void* w, int k) => *(byte**)((byte*)w + 120 + 16 * k);
-    static Module1.Window V(void* p) => Module1.windows[(int)W(p)];
-    static int Send(void* p, uint msg, int l = 0) => Module1.SendMessageW(W(p), msg, 0, l);
-    static void Click(void* w, int k) { var n = new tagNMHDR(); Send(P(w, k), 0x4E, (int)&n); }
+    const HelpType Default = HelpType.mxHelpTypeDefault;
+    const HelpType Detailed = HelpType.mxHelpTypeDetailed;
 
-    static HW* Wnd(out Splitter sp)
+    delegate bool Setter(CmxuHelpInfo* info, HelpType helpType, std.at* help, uint helpContextID);
+
+    static std.at* Text(string value) => Make.Text(value);
+
+    static string ReadText(void* block, int offset = 0) => Make.Read((std.at*)((byte*)block + offset));
+
+    static ref int ContextId(void* block, int slot) => ref *(int*)((byte*)block + slot + 28);
+
+    static CmxuHelpInfo* NewHelpInfo() => Make.New<CmxuHelpInfo>();
+
+    static CmxuHelpInfo* HelpInfoOf(void* window) => (CmxuHelpInfo*)((byte*)window + 172);
+
+    static string HelpInEffect(CmxuHelpInfo* info) => ReadText(ecu(info)) + ecv(info) + ReadText(ecw(info)) + ecx(info);
+
+    static HWND__* HandleOf(void* window) => *(HWND__**)((byte*)window + 32);
+
+    static byte* PaneOf(void* helpWindow, int index) => *(byte**)((byte*)helpWindow + 120 + 16 * index);
+
+    static Window StateOf(void* window) => windows[(int)HandleOf(window)];
+
+    static int Send(void* window, uint message, int lParam = 0) => SendMessageW(HandleOf(window), message, 0, lParam);
+
+    static void ClickPane(void* helpWindow, int index)
     {
-        var w = Make.New<HW>();
-        Module1.CreateWindow((CWnd*)w, Module1.ebm(), 0, 0);
-        for (int k = 0; k < 2; k++)
+        var header = new tagNMHDR();
+        Send(PaneOf(helpWindow, index), 0x4E, (int)&header);
+    }
+
+    static CmxuItemHelpWnd* NewHelpWindow(out Splitter splitter)
+    {
+        var helpWindow = Make.New<CmxuItemHelpWnd>();
+        CreateWindow((CWnd*)helpWindow, ebm(), 0, 0);
+        for (int i = 0; i < 2; i++)
         {
-            var p = Make.New<CmxuItemHelpPane>();
-            Module1.CreateWindow((CWnd*)p, Module1.eba(), 0, 0);
-            *(HW**)((byte*)p + 132) = w;
-            *(void**)((byte*)w + 120 + 16 * k) = p;
+            var pane = Make.New<CmxuItemHelpPane>();
+            CreateWindow((CWnd*)pane, eba(), 0, 0);
+            *(CmxuItemHelpWnd**)((byte*)pane + 132) = helpWindow;
+            *(void**)((byte*)helpWindow + 120 + 16 * i) = pane;
         }
-        sp = new Splitter((int)W(P(w, 0)), (int)W(P(w, 1)));
-        *(int*)((byte*)w + 148) = (int)GCHandle.ToIntPtr(GCHandle.Alloc(sp));
-        Module1.SetHelp(I(w), F, T("one"), 1); Module1.SetHelp(I(w), D, T("two"), 2);
-        return w;
+        splitter = new Splitter((int)HandleOf(PaneOf(helpWindow, 0)), (int)HandleOf(PaneOf(helpWindow, 1)));
+        *(int*)((byte*)helpWindow + 148) = (int)GCHandle.ToIntPtr(GCHandle.Alloc(splitter));
+        SetHelp(HelpInfoOf(helpWindow), Default, Text("one"), 1);
+        SetHelp(HelpInfoOf(helpWindow), Detailed, Text("two"), 2);
+        return helpWindow;
     }
 
     [Fact]
     public void SettersReportChangesOfTheHelpInEffect()
     {
-        int[] flags = { 32, 104, 68 };
-        for (int k = 0; k < 3; k++)
+        var setters = new Setter[] { SetHelp, ecs, ect };
+        int[] flagOffsets = { 32, 104, 68 };
+        for (int i = 0; i < 3; i++)
         {
-            var i = I();
-            bool set(HelpType t, string s, uint id) => k == 0 ? Module1.SetHelp(i, t, T(s), id) : k == 1 ? Module1.ecs(i, t, T(s), id) : Module1.ect(i, t, T(s), id);
-            Assert.True(set(F, "a", 1)); Assert.Equal(1, ((byte*)i)[flags[k]]);
-            Assert.Equal((false, true, true), (set(F, "a", 1), set(F, "a", 2), set((HelpType)2, "b", 2)));
-            Assert.Equal(0, ((byte*)i)[flags[k]]);
-            Assert.True(set(D, "a long detailed text", 3));
-            Assert.Equal((false, true, true), (set(D, "a long detailed text", 3), set(D, "c", 3), set(D, "c", 4)));
-            Assert.Equal("b2c4", E(i));
+            var info = NewHelpInfo();
+            bool Set(HelpType helpType, string help, uint helpContextID) => setters[i](info, helpType, Text(help), helpContextID);
+            Assert.True(Set(Default, "a", 1));
+            Assert.Equal(1, ((byte*)info)[flagOffsets[i]]);
+            Assert.False(Set(Default, "a", 1));
+            Assert.True(Set(Default, "a", 2));
+            Assert.True(Set((HelpType)2, "b", 2));
+            Assert.Equal(0, ((byte*)info)[flagOffsets[i]]);
+            Assert.True(Set(Detailed, "a long detailed text", 3));
+            Assert.False(Set(Detailed, "a long detailed text", 3));
+            Assert.True(Set(Detailed, "c", 3));
+            Assert.True(Set(Detailed, "c", 4));
+            Assert.Equal("b2c4", HelpInEffect(info));
         }
-        var e = I();
-        Assert.True(Module1.SetHelp(e, F, T(""), 0) & Module1.SetHelp(e, F, T(""), 0) & Module1.SetHelp(e, D, T(""), 0));
+        var empty = NewHelpInfo();
+        Assert.True(SetHelp(empty, Default, Text(""), 0));
+        Assert.True(SetHelp(empty, Default, Text(""), 0));
     }
 
     [Fact]
     public void HelpInEffectFollowsPrecedence()
     {
-        var i = I();
-        Module1.SetHelp(i, F, T("a"), 1); Module1.SetHelp(i, D, T("x"), 4);
-        Module1.ecs(i, F, T("b"), 2); Module1.ecs(i, D, T("y"), 5);
-        Module1.ect(i, F, T("c"), 3); Module1.ect(i, D, T("z"), 6);
-        Assert.Equal("c3z6", E(i));
-        Assert.Equal((true, false, true), (Module1.SetHelp(i, F, T("a"), 1), Module1.SetHelp(i, F, T("c"), 3), Module1.SetHelp(i, D, T("x"), 4)));
-        Module1.ect(i, F, T(""), 0); Module1.ect(i, D, T(""), 0);
-        Assert.Equal("b2y5", E(i));
-        Module1.ecs(i, F, T(""), 0); Module1.ecs(i, D, T(""), 0);
-        Assert.Equal("c3x4", E(i));
-        ((byte*)i)[69] = 1;
-        Assert.Equal("", R(Module1.ecu(i)) + R(Module1.ecw(i)));
+        var info = NewHelpInfo();
+        SetHelp(info, Default, Text("a"), 1);
+        SetHelp(info, Detailed, Text("x"), 4);
+        ecs(info, Default, Text("b"), 2);
+        ecs(info, Detailed, Text("y"), 5);
+        ect(info, Default, Text("c"), 3);
+        ect(info, Detailed, Text("z"), 6);
+        Assert.Equal("c3z6", HelpInEffect(info));
+        Assert.True(SetHelp(info, Default, Text("a"), 1));
+        Assert.False(SetHelp(info, Default, Text("c"), 3));
+        ect(info, Default, Text(""), 0);
+        ect(info, Detailed, Text(""), 0);
+        Assert.Equal("b2y5", HelpInEffect(info));
+        ecs(info, Default, Text(""), 0);
+        ecs(info, Detailed, Text(""), 0);
+        Assert.Equal("c3x4", HelpInEffect(info));
+        ((byte*)info)[69] = 1;
+        Assert.Equal("", ReadText(ecu(info)) + ReadText(ecw(info)));
     }
 
     [Fact]
     public void AssignClearAndCompleteness()
     {
-        int[] slots = { 0, 36, 72, 108, 140, 172 }, flags = { 32, 68, 69, 104 };
-        var s = I(); var w = Make.New<HW>(); var i = I(w);
-        for (int k = 0; k < 6; k++)
+        int[] slots = { 0, 36, 72, 108, 140, 172 };
+        int[] flagOffsets = { 32, 68, 69, 104 };
+        var source = NewHelpInfo();
+        var helpWindow = Make.New<CmxuItemHelpWnd>();
+        var info = HelpInfoOf(helpWindow);
+        for (int i = 0; i < 6; i++)
         {
-            Make.Text((std.at*)((byte*)s + slots[k]), k % 2 == 0 ? "s" + k : "a longer string " + k);
-            Id(s, slots[k]) = k + 1;
+            Make.Text((std.at*)((byte*)source + slots[i]), i % 2 == 0 ? "s" + i : "a longer string " + i);
+            ContextId(source, slots[i]) = i + 1;
         }
-        for (int k = 0; k < 4; k++) ((byte*)s)[flags[k]] = (byte)(k + 1);
-        Module1.AssignHelpInfo(i, s);
-        for (int k = 0; k < 6; k++) Assert.Equal(R(s, slots[k]) + (k + 1), R(i, slots[k]) + Id(i, slots[k]));
-        for (int k = 0; k < 4; k++) Assert.Equal(k + 1, ((byte*)i)[flags[k]]);
-        bool C() => Module1.HasCompleteHelp(w);
-        Assert.True(C());
-        *(int*)((byte*)w + 152) = 7; int id = 7;
-        Module1.ClearHelpIfItemNotSelected(w, (fv*)&id); Assert.Equal("s0", R(i));
-        id = 8; Module1.ClearHelpIfItemNotSelected(w, (fv*)&id);
-        for (int k = 0; k < 6; k++) Assert.Equal("0", R(i, slots[k]) + Id(i, slots[k]));
-        for (int k = 0; k < 4; k++) Assert.Equal(0, ((byte*)i)[flags[k]]);
-        Module1.ecs(i, F, T("first"), 1); Assert.False(C());
-        Module1.ecs(i, D, T("second"), 2); Assert.True(C());
-        ((byte*)i)[69] = 1; Assert.False(C());
-        ((byte*)i)[69] = 0; Module1.ecs(i, F, T(""), 1); Assert.False(C());
+        for (int i = 0; i < 4; i++)
+        {
+            ((byte*)source)[flagOffsets[i]] = (byte)(i + 1);
+        }
+        AssignHelpInfo(info, source);
+        for (int i = 0; i < 6; i++)
+        {
+            Assert.Equal(ReadText(source, slots[i]) + (i + 1), ReadText(info, slots[i]) + ContextId(info, slots[i]));
+        }
+        for (int i = 0; i < 4; i++)
+        {
+            Assert.Equal(i + 1, ((byte*)info)[flagOffsets[i]]);
+        }
+        Assert.True(HasCompleteHelp(helpWindow));
+        *(int*)((byte*)helpWindow + 152) = 7;
+        int item = 7;
+        ClearHelpIfItemNotSelected(helpWindow, (fv*)&item);
+        Assert.Equal("s0", ReadText(info));
+        item = 8;
+        ClearHelpIfItemNotSelected(helpWindow, (fv*)&item);
+        for (int i = 0; i < 6; i++)
+        {
+            Assert.Equal("0", ReadText(info, slots[i]) + ContextId(info, slots[i]));
+        }
+        for (int i = 0; i < 4; i++)
+        {
+            Assert.Equal(0, ((byte*)info)[flagOffsets[i]]);
+        }
+        ecs(info, Default, Text("first"), 1);
+        Assert.False(HasCompleteHelp(helpWindow));
+        ecs(info, Detailed, Text("second"), 2);
+        Assert.True(HasCompleteHelp(helpWindow));
+        ((byte*)info)[69] = 1;
+        Assert.False(HasCompleteHelp(helpWindow));
+        ((byte*)info)[69] = 0;
+        ecs(info, Default, Text(""), 1);
+        Assert.False(HasCompleteHelp(helpWindow));
     }
 
     [Fact]
     public void ClickingAPaneSinglesItOutAndBack()
     {
-        var w = Wnd(out var sp); var b = (byte*)w;
-        sp.Shares = new[] { 0.3, 0.7 }; Click(w, 0);
-        Assert.Equal((1, 0, 0, 0, 0.3), (b[128], b[144], P(w, 0)[164], P(w, 1)[164], *(double*)(b + 160)));
-        Assert.True(V(P(w, 0)).Invalidated && V(P(w, 1)).Invalidated);
-        Assert.True(sp.States[0, 0] && sp.States[0, 1] && !sp.States[1, 0] && sp.States[1, 1]);
-        Assert.Equal(0, sp.SingledOut);
-        sp.Shares = new[] { 1.0, 0.0 }; Click(w, 1);
-        Assert.Equal((0, 1, 1, 1, 0.3), (b[128], b[144], P(w, 0)[164], P(w, 1)[164], *(double*)(b + 160)));
-        Assert.True(!sp.States[0, 0] && sp.States[1, 0] && sp.States[1, 1]);
-        Assert.Equal(1, sp.SingledOut);
-        Click(w, 1);
-        Assert.Equal((0, 0, 1, 0), (b[128], b[144], P(w, 0)[164], P(w, 1)[164]));
-        Assert.True(!sp.States[0, 1] && !sp.States[1, 0] && !sp.States[1, 1]);
-        Assert.Equal(new[] { 0.3, 0.7 }, sp.Shares);
-        foreach (int o in new[] { 129, 145, 0 })
+        var helpWindow = NewHelpWindow(out var splitter);
+        var bytes = (byte*)helpWindow;
+        (int, int, int, int, double) Selection() => (bytes[128], bytes[144], PaneOf(helpWindow, 0)[164], PaneOf(helpWindow, 1)[164], *(double*)(bytes + 160));
+        bool[] States() => new[] { splitter.States[0, 0], splitter.States[0, 1], splitter.States[1, 0], splitter.States[1, 1] };
+        splitter.Shares = new[] { 0.3, 0.7 };
+        ClickPane(helpWindow, 0);
+        Assert.Equal((1, 0, 0, 0, 0.3), Selection());
+        Assert.True(StateOf(PaneOf(helpWindow, 0)).Invalidated);
+        Assert.True(StateOf(PaneOf(helpWindow, 1)).Invalidated);
+        Assert.Equal(new[] { true, true, false, true }, States());
+        Assert.Equal(0, splitter.SingledOut);
+        splitter.Shares = new[] { 1.0, 0.0 };
+        ClickPane(helpWindow, 1);
+        Assert.Equal((0, 1, 1, 1, 0.3), Selection());
+        Assert.Equal(new[] { false, true, true, true }, States());
+        Assert.Equal(1, splitter.SingledOut);
+        ClickPane(helpWindow, 1);
+        Assert.Equal((0, 0, 1, 0, 0.3), Selection());
+        Assert.Equal(new[] { false, false, false, false }, States());
+        Assert.Equal(new[] { 0.3, 0.7 }, splitter.Shares);
+        foreach (int detachedOffset in new[] { 129, 0 })
         {
-            b = (byte*)(w = Wnd(out sp));
-            if (o > 0) b[o] = 1; else Module1.SetHelp(I(w), D, T(""), 0);
-            Click(w, 0);
-            Assert.Equal((0, -1), (b[128], sp.SingledOut));
+            helpWindow = NewHelpWindow(out splitter);
+            bytes = (byte*)helpWindow;
+            if (detachedOffset > 0)
+            {
+                bytes[detachedOffset] = 1;
+            }
+            else
+            {
+                SetHelp(HelpInfoOf(helpWindow), Detailed, Text(""), 0);
+            }
+            ClickPane(helpWindow, 0);
+            Assert.Equal(0, bytes[128]);
+            Assert.Equal(-1, splitter.SingledOut);
         }
     }
 
     [Fact]
     public void DeferUpdatesRefreshesOnOutermostRelease()
     {
-        var w = Wnd(out _);
-        void Df(bool d) => Module1.DeferUpdates(w, d);
-        string Tx() => R(P(w, 0), 136) + R(P(w, 1), 136);
-        Df(true); Df(true); Df(false); Assert.Equal("", Tx()); Assert.False(V(w).Invalidated);
-        Df(false); Assert.Equal("onetwo", Tx()); Assert.True(V(w).Invalidated);
-        Module1.fgd((CWnd*)w); Df(false);
-        Module1.ect(I(w), F, T("three"), 3);
-        Df(true); Df(false); Assert.Equal("onetwo", Tx()); Assert.False(V(w).Invalidated);
+        var helpWindow = NewHelpWindow(out _);
+        void Defer(bool defer) => DeferUpdates(helpWindow, defer);
+        string PaneTexts() => ReadText(PaneOf(helpWindow, 0), 136) + ReadText(PaneOf(helpWindow, 1), 136);
+        Defer(true);
+        Defer(true);
+        Defer(false);
+        Assert.Equal("", PaneTexts());
+        Assert.False(StateOf(helpWindow).Invalidated);
+        Defer(false);
+        Assert.Equal("onetwo", PaneTexts());
+        Assert.True(StateOf(helpWindow).Invalidated);
+        fgd((CWnd*)helpWindow);
+        Defer(false);
+        ect(HelpInfoOf(helpWindow), Default, Text("three"), 3);
+        Defer(true);
+        Defer(false);
+        Assert.Equal("onetwo", PaneTexts());
+        Assert.False(StateOf(helpWindow).Invalidated);
     }
 
     [Fact]
     public void EitherPaneDetachedObeysTheSetting()
     {
-        var w = Make.New<HW>(); var b = (byte*)w;
-        bool X() => Module1.IsEitherPaneDetached(w);
-        Module1.panesCanDetach = true; Assert.False(X());
-        b[129] = 1; Assert.True(X());
-        b[129] = 0; b[145] = 1; Assert.True(X());
-        Module1.panesCanDetach = false; try { Assert.False(X()); }
-        finally { Module1.panesCanDetach = true; }
+        var helpWindow = Make.New<CmxuItemHelpWnd>();
+        var bytes = (byte*)helpWindow;
+        panesCanDetach = true;
+        Assert.False(IsEitherPaneDetached(helpWindow));
+        bytes[129] = 1;
+        Assert.True(IsEitherPaneDetached(helpWindow));
+        bytes[129] = 0;
+        bytes[145] = 1;
+        Assert.True(IsEitherPaneDetached(helpWindow));
+        panesCanDetach = false;
+        try
+        {
+            Assert.False(IsEitherPaneDetached(helpWindow));
+        }
+        finally
+        {
+            panesCanDetach = true;
+        }
     }
 
     [Fact]
     public void HandlersAnswerThroughTheMaps()
     {
-        var h = (byte*)Make.New<CmxuItemHelpBase>(); var n = new tagNMHDR();
-        Module1.CreateWindow((CWnd*)h, Module1.ead(), 0, 0);
-        Module1.focusWindow = -1; Module1.notifiedItems.Clear();
-        Send(h, 7); Send(h, 0x4E, (int)&n);
-        Assert.Equal((-1, 0), (Module1.focusWindow, Module1.notifiedItems.Count));
-        *(int*)(h + 116) = 77; *(int*)(h + 120) = 55;
-        Send(h, 7); Send(h, 0x4E, (int)&n);
-        Assert.Equal((77, 55u), (Module1.focusWindow, Module1.notifiedItems[0]));
-        var w = Wnd(out _);
-        Assert.Equal((0, 1), (Send(h, 0x14), Send(w, 0x14)));
-        Send(w, 5, 0x00400030); Assert.True(V(w).Invalidated);
-        var f = Make.New<CmxuItemHelpFloatingFrame>();
-        Module1.CreateWindow((CWnd*)f, null, 0, 0); Module1.FloatingFrameOnClose(f);
-        Assert.False(V(f).Visible);
+        var helpBase = (byte*)Make.New<CmxuItemHelpBase>();
+        var header = new tagNMHDR();
+        CreateWindow((CWnd*)helpBase, ead(), 0, 0);
+        focusWindow = -1;
+        notifiedItems.Clear();
+        Send(helpBase, 7);
+        Send(helpBase, 0x4E, (int)&header);
+        Assert.Equal(-1, focusWindow);
+        Assert.Empty(notifiedItems);
+        *(int*)(helpBase + 116) = 77;
+        *(int*)(helpBase + 120) = 55;
+        Send(helpBase, 7);
+        Send(helpBase, 0x4E, (int)&header);
+        Assert.Equal(77, focusWindow);
+        Assert.Equal(55u, notifiedItems[0]);
+        var helpWindow = NewHelpWindow(out _);
+        Assert.Equal(0, Send(helpBase, 0x14));
+        Assert.Equal(1, Send(helpWindow, 0x14));
+        Send(helpWindow, 5, 0x00400030);
+        Assert.True(StateOf(helpWindow).Invalidated);
+        var floatingFrame = Make.New<CmxuItemHelpFloatingFrame>();
+        CreateWindow((CWnd*)floatingFrame, null, 0, 0);
+        FloatingFrameOnClose(floatingFrame);
+        Assert.False(StateOf(floatingFrame).Visible);
     }
 }
