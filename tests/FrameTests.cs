@@ -22,7 +22,7 @@ public unsafe class FrameTests
         {
             frameControl.Views.Add(new ViewInfo { Id = new mxViewID(ViewType, instance) });
         }
-        frameControl.ShortcutKeys.AddRange(new[] { 65, 66 });
+        frameControl.ShortcutKeys.Add(65);
         frameWindow = ConstructExplorerFrame(frame, frameControl);
         btp = 0;
         brf = 0;
