@@ -933,9 +933,7 @@ internal unsafe partial class Module1
                 }
             }
             ebj(secondPane, *(self + 144) != 0, true);
-            // The first pane receives true when its flag at +128 is clear, the opposite sense from
-            // the second pane's call above.
-            ebj(*(CmxuItemHelpPane**)(self + 120), *(self + 128) == 0, true);
+            ebj(*(CmxuItemHelpPane**)(self + 120), *(self + 128) != 0, true);
             byte firstVisible = *(self + 128);
             bool anyShown = firstVisible != 0 || *(self + 144) != 0;
             ffn(*(int*)(self + 148), 0, firstVisible != 0, anyShown, false);

@@ -164,18 +164,18 @@ public unsafe class HelpTests
         bool[] States() => new[] { splitter.States[0, 0], splitter.States[0, 1], splitter.States[1, 0], splitter.States[1, 1] };
         splitter.Shares = new[] { 0.3, 0.7 };
         ClickPane(helpWindow, 0);
-        Assert.Equal((1, 0, 0, 0, 0.3), Selection());
+        Assert.Equal((1, 0, 1, 0, 0.3), Selection());
         Assert.True(StateOf(PaneOf(helpWindow, 0)).Invalidated);
         Assert.True(StateOf(PaneOf(helpWindow, 1)).Invalidated);
         Assert.Equal(new[] { true, true, false, true }, States());
         Assert.Equal(0, splitter.SingledOut);
         splitter.Shares = new[] { 1.0, 0.0 };
         ClickPane(helpWindow, 1);
-        Assert.Equal((0, 1, 1, 1, 0.3), Selection());
+        Assert.Equal((0, 1, 0, 1, 0.3), Selection());
         Assert.Equal(new[] { false, true, true, true }, States());
         Assert.Equal(1, splitter.SingledOut);
         ClickPane(helpWindow, 1);
-        Assert.Equal((0, 0, 1, 0, 0.3), Selection());
+        Assert.Equal((0, 0, 0, 0, 0.3), Selection());
         Assert.Equal(new[] { false, false, false, false }, States());
         Assert.Equal(new[] { 0.3, 0.7 }, splitter.Shares);
         foreach (int detachedOffset in new[] { 129, 0 })
