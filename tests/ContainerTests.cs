@@ -119,7 +119,6 @@ public unsafe class ContainerTests
         Assert.Equal(withVectors ? 8 : 4, BlocksFreed(tree, erase, *(byte**)(head + 4)));
     }
 
-
     [Fact]
     public void ClonesEqualSources()
     {
@@ -180,14 +179,8 @@ public unsafe class ContainerTests
         AssertErasesEveryNode(26, 25, (tree, root) => emx((std.sr*)tree, (std.tx._Node*)root), true);
         Assert.Equal(5, BlocksFreed(Tree(42, 41), (tree, _) => eet((std.se*)tree)));
         Assert.Equal(9, BlocksFreed(Tree(26, 25, true), (tree, _) => eeu((std.sf*)tree)));
-        var emptyTree = Block(12);
-        var head = Block(26);
-        head[25] = 1;
-        *(byte**)(head + 4) = head;
-        *(byte**)(emptyTree + 4) = head;
-        Assert.Equal(1, BlocksFreed(emptyTree, (tree, _) => eev((std.sg*)tree)));
+        Assert.Equal(1, BlocksFreed(Tree(26, 25), (tree, _) => eev((std.sg*)tree)));
     }
-
 
     [Fact]
     public void WindowList()

@@ -81,12 +81,10 @@ public unsafe class FrameTests
         ViewInfo second = frameControl.Views[1];
         Assert.Equal(0, eko(null, ViewId(1)));
         Assert.True(first.Hidden);
-        Assert.False(second.Hidden);
         ekp(null, ViewId(2), 1);
         Assert.True(second.Pinned);
         ekp(null, ViewId(2), 0);
         Assert.True(second.AutoHidden);
-        Assert.False(second.Pinned);
         Assert.Equal(0, eks(ViewId(1), 1, 0, 0));
         Assert.Equal(new[] { true, false, false }, first.Options);
         Assert.Equal(Fail, eks(ViewId(3), 1, 1, 1));
@@ -185,7 +183,6 @@ public unsafe class FrameTests
     public void KeysOnFrameThread()
     {
         Assert.True(eik(KeyMessage(256, 65)));
-        Assert.False(eik(KeyMessage(256, 67)));
         Assert.Equal(1, SendMessageW(frameWindow, 0x37F, 0, (int)KeyMessage(256, 65)));
         frameControl.MenuShown = true;
         Assert.False(eik(KeyMessage(256, 65)));

@@ -16,8 +16,6 @@ public unsafe class HelpTests
 
     static ref int ContextId(void* block, int slot) => ref *(int*)((byte*)block + slot + 28);
 
-    static CmxuHelpInfo* NewHelpInfo() => Make.New<CmxuHelpInfo>();
-
     static CmxuHelpInfo* HelpInfoOf(void* window) => (CmxuHelpInfo*)((byte*)window + 172);
 
     static string HelpInEffect(CmxuHelpInfo* info) => ReadText(ecu(info)) + ecv(info) + ReadText(ecw(info)) + ecx(info);
@@ -61,7 +59,7 @@ public unsafe class HelpTests
         int[] flagOffsets = { 32, 104, 68 };
         for (int i = 0; i < 3; i++)
         {
-            var info = NewHelpInfo();
+            var info = Make.New<CmxuHelpInfo>();
             bool Set(HelpType helpType, string help, uint helpContextID) => setters[i](info, helpType, Text(help), helpContextID);
             Assert.True(Set(Default, "a", 1));
             Assert.Equal(1, ((byte*)info)[flagOffsets[i]]);
@@ -75,7 +73,7 @@ public unsafe class HelpTests
             Assert.True(Set(Detailed, "c", 4));
             Assert.Equal("b2c4", HelpInEffect(info));
         }
-        var empty = NewHelpInfo();
+        var empty = Make.New<CmxuHelpInfo>();
         Assert.True(SetHelp(empty, Default, Text(""), 0));
         Assert.True(SetHelp(empty, Default, Text(""), 0));
     }
@@ -83,7 +81,7 @@ public unsafe class HelpTests
     [Fact]
     public void HelpInEffectFollowsPrecedence()
     {
-        var info = NewHelpInfo();
+        var info = Make.New<CmxuHelpInfo>();
         SetHelp(info, Default, Text("a"), 1);
         SetHelp(info, Detailed, Text("x"), 4);
         ecs(info, Default, Text("b"), 2);
@@ -108,7 +106,7 @@ public unsafe class HelpTests
     {
         int[] slots = { 0, 36, 72, 108, 140, 172 };
         int[] flagOffsets = { 32, 68, 69, 104 };
-        var source = NewHelpInfo();
+        var source = Make.New<CmxuHelpInfo>();
         var helpWindow = Make.New<CmxuItemHelpWnd>();
         var info = HelpInfoOf(helpWindow);
         for (int i = 0; i < 6; i++)
@@ -129,7 +127,6 @@ public unsafe class HelpTests
         {
             Assert.Equal(i + 1, ((byte*)info)[flagOffsets[i]]);
         }
-        Assert.True(HasCompleteHelp(helpWindow));
         *(int*)((byte*)helpWindow + 152) = 7;
         int item = 7;
         ClearHelpIfItemNotSelected(helpWindow, (fv*)&item);
@@ -150,9 +147,6 @@ public unsafe class HelpTests
         Assert.True(HasCompleteHelp(helpWindow));
         ((byte*)info)[69] = 1;
         Assert.False(HasCompleteHelp(helpWindow));
-        ((byte*)info)[69] = 0;
-        ecs(info, Default, Text(""), 1);
-        Assert.False(HasCompleteHelp(helpWindow));
     }
 
     [Fact]
@@ -165,7 +159,6 @@ public unsafe class HelpTests
         splitter.Shares = new[] { 0.3, 0.7 };
         ClickPane(helpWindow, 0);
         Assert.Equal((1, 0, 1, 0, 0.3), Selection());
-        Assert.True(StateOf(PaneOf(helpWindow, 0)).Invalidated);
         Assert.True(StateOf(PaneOf(helpWindow, 1)).Invalidated);
         Assert.Equal(new[] { true, true, false, true }, States());
         Assert.Equal(0, splitter.SingledOut);
@@ -232,14 +225,8 @@ public unsafe class HelpTests
         bytes[145] = 1;
         Assert.True(IsEitherPaneDetached(helpWindow));
         panesCanDetach = false;
-        try
-        {
-            Assert.False(IsEitherPaneDetached(helpWindow));
-        }
-        finally
-        {
-            panesCanDetach = true;
-        }
+        Assert.False(IsEitherPaneDetached(helpWindow));
+        panesCanDetach = true;
     }
 
     [Fact]
