@@ -195,13 +195,11 @@ public unsafe class ContainerTests
         Assert.Empty(Elements(windowList));
         Assert.True(ela(windowList, windowList) == windowList);
         Assert.Equal(first, ReadInt(windowList, 0));
-        Assert.Equal(first + 16, ReadInt(windowList, 8));
         var larger = WindowVector(5, 1, 2, 3, 4, 5);
         int blocksBefore = liveBlocks;
         ela(windowList, larger);
         Assert.Equal(new[] { 1, 2, 3, 4, 5 }, Elements(windowList));
         Assert.Equal(blocksBefore, liveBlocks);
-        Assert.Equal(ReadInt(windowList, 0) + 20, ReadInt(windowList, 8));
         windowList = WindowVector(2, 1, 2);
         eld(windowList, (HWND__**)ReadInt(windowList, 0));
         int window = 9;

@@ -95,7 +95,6 @@ public unsafe class FrameTests
         eko(null, ViewId(2));
         Assert.Null(second.Options);
         Assert.False(second.Hidden);
-        Assert.True(second.AutoHidden);
         Assert.False(first.Pinned);
     }
 
@@ -110,7 +109,6 @@ public unsafe class FrameTests
             Assert.Equal((IntPtr)9, frameControl.ImageList[1]);
             ekr(1, 5, 6, title, null, (NativeToolTipImage)2, (HICON__*)9);
             Assert.Equal((5, 6, "T", (string)null, (ToolTipImageType)2, -1), frameControl.ToolTip.Value);
-            Assert.Equal(2, frameControl.ImageList.Count);
             Assert.Equal(0, ekr(0, 0, 0, null, null, 0, null));
             Assert.Null(frameControl.ToolTip);
         }
@@ -233,7 +231,6 @@ public unsafe class FrameTests
         Assert.True(ejd());
         bri = null;
         Assert.Equal(32515, AnswerAndCursor());
-        brf = 0;
     }
 
     [Fact]

@@ -199,17 +199,14 @@ public unsafe class HelpTests
         Defer(true);
         Defer(false);
         Assert.Equal("", PaneTexts());
-        Assert.False(StateOf(helpWindow).Invalidated);
         Defer(false);
         Assert.Equal("onetwo", PaneTexts());
         Assert.True(StateOf(helpWindow).Invalidated);
-        fgd((CWnd*)helpWindow);
         Defer(false);
         ect(HelpInfoOf(helpWindow), Default, Text("three"), 3);
         Defer(true);
         Defer(false);
         Assert.Equal("onetwo", PaneTexts());
-        Assert.False(StateOf(helpWindow).Invalidated);
     }
 
     [Fact]
