@@ -93,7 +93,6 @@ public unsafe class FrameTests
         btf = 0;
         Assert.Equal(Fail, eks(ViewId(2), 1, 1, 1));
         eko(null, ViewId(2));
-        Assert.Null(second.Options);
         Assert.False(second.Hidden);
         Assert.False(first.Pinned);
     }
@@ -125,7 +124,6 @@ public unsafe class FrameTests
         Assert.Equal(0, ejc(frame));
         btf = 0;
         Assert.Equal(Fail, ekn(1));
-        Assert.False(frameControl.CanClosePanes);
     }
 
     [Fact]

@@ -75,7 +75,6 @@ public unsafe class HelpTests
         }
         var empty = Make.New<CmxuHelpInfo>();
         Assert.True(SetHelp(empty, Default, Text(""), 0));
-        Assert.True(SetHelp(empty, Default, Text(""), 0));
     }
 
     [Fact]
