@@ -15,17 +15,17 @@ internal static unsafe class Program
         Console.WriteLine($"  set 'Opens a file' (id 7): changed {Module1.SetHelp(info, HelpType.mxHelpTypeDefault, Make.Text("Opens a file"), 7u)}");
         Console.WriteLine($"  set detailed 'Opens a file from disk into the active view' (id 8): changed {Module1.SetHelp(info, HelpType.mxHelpTypeDetailed, Make.Text("Opens a file from disk into the active view"), 8u)}");
         Console.WriteLine($"  set 'Opens a file' (id 7) again: changed {Module1.SetHelp(info, HelpType.mxHelpTypeDefault, Make.Text("Opens a file"), 7u)}");
-        Console.WriteLine($"  override 'Opens a project' (id 9): changed {Module1.ect(info, HelpType.mxHelpTypeDefault, Make.Text("Opens a project"), 9u)}");
-        Console.WriteLine($"  in effect: '{Make.Read(Module1.ecu(info))}' (id {Module1.ecv(info)}), detailed '{Make.Read(Module1.ecw(info))}' (id {Module1.ecx(info)})");
+        Console.WriteLine($"  override 'Opens a project' (id 9): changed {Module1.SetOverrideHelp(info, HelpType.mxHelpTypeDefault, Make.Text("Opens a project"), 9u)}");
+        Console.WriteLine($"  in effect: '{Make.Read(Module1.EffectiveHelp(info))}' (id {Module1.EffectiveHelpContextID(info)}), detailed '{Make.Read(Module1.EffectiveDetailedHelp(info))}' (id {Module1.EffectiveDetailedHelpContextID(info)})");
 
         Console.WriteLine("Help window");
         byte* window = (byte*)Make.New<CmxuItemHelpWnd>();
-        Module1.CreateWindow((CWnd*)window, Module1.ebm(), 0, 0);
+        Module1.CreateWindow((CWnd*)window, Module1.GetHelpWndThisMessageMap(), 0, 0);
         int[] paneWindows = new int[2];
         for (int index = 0; index < 2; index++)
         {
             byte* pane = (byte*)Make.New<CmxuItemHelpPane>();
-            paneWindows[index] = (int)Module1.CreateWindow((CWnd*)pane, Module1.eba(), 0, 0);
+            paneWindows[index] = (int)Module1.CreateWindow((CWnd*)pane, Module1.GetHelpPaneThisMessageMap(), 0, 0);
             *(byte**)(pane + 132) = window;
             *(byte**)(window + 120 + 16 * index) = pane;
         }
@@ -46,8 +46,8 @@ internal static unsafe class Program
         control.Views.AddRange(views);
         control.ShortcutKeys.Add('S');
         Module1.ConstructExplorerFrame(Make.New<CmxuExplorerFrame>(), control);
-        Module1.eko(null, ViewID(views[0].Id));
-        Module1.ekp(null, ViewID(views[1].Id), 1);
+        Module1.HideView(null, ViewID(views[0].Id));
+        Module1.PinView(null, ViewID(views[1].Id), 1);
         foreach (ViewInfo view in views)
         {
             Console.WriteLine($"  view {view.Id.Instance}: hidden {view.Hidden}, pinned {view.Pinned}");
@@ -60,7 +60,7 @@ internal static unsafe class Program
             message->message = 256u;
             message->wParam = key;
             bool handled = false;
-            Thread sender = new Thread(() => handled = Module1.eik(message));
+            Thread sender = new Thread(() => handled = Module1.PreTranslateMessage(message));
             sender.Start();
             while (sender.IsAlive)
             {

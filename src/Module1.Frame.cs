@@ -5,21 +5,22 @@ using NationalInstruments.SignalExpress.UI;
 internal unsafe partial class Module1
 {
     /// <summary>
-    /// The registered message that egv sends or posts to a frame window.
+    /// The registered message that NotifyFrameWindow sends or posts to a frame window.
     /// </summary>
-    internal static uint btc;
+    internal static uint frameNotifyMessage;
 
     /// <summary>
     /// The frame window last activated or built.
     /// </summary>
-    internal static int btf;
+    internal static int activeFrameWindow;
 
     /// <summary>
-    /// Busy counters: while btp, or brf for any window but bri, is positive the cursor is busy.
+    /// Busy counters: while busyCount, or windowBusyCount for any window but busyExemptWindow, is
+    /// positive the cursor is busy.
     /// </summary>
-    internal static int btp;
-    internal static int brf;
-    internal static HWND__* bri;
+    internal static int busyCount;
+    internal static int windowBusyCount;
+    internal static HWND__* busyExemptWindow;
 
     /// <summary>
     /// The frame windows built in this module, tidied at exit.
@@ -30,8 +31,8 @@ internal unsafe partial class Module1
 
     static Module1()
     {
-        btc = RegisterWindowMessageW("CmxuExplorerFrame.Notify");
-        edo();
+        frameNotifyMessage = RegisterWindowMessageW("CmxuExplorerFrame.Notify");
+        InitializeFrameWindows();
     }
 
     /// <summary>
@@ -41,49 +42,49 @@ internal unsafe partial class Module1
     /// </summary>
     internal static unsafe HWND__* ConstructExplorerFrame(CmxuExplorerFrame* frame, ExplorerFrameControl control)
     {
-        HWND__* window = CreateWindow((CWnd*)frame, eep(), 0, 0);
+        HWND__* window = CreateWindow((CWnd*)frame, GetExplorerFrameThisMessageMap(), 0, 0);
         *(int*)((byte*)frame + 340) = (int)GCHandle.ToIntPtr(GCHandle.Alloc(control));
-        msclr.delegate_map.@internal.gu* delegateMap = (msclr.delegate_map.@internal.gu*)((byte*)frame + 344);
+        msclr.delegate_map.@internal.delegate_proxy_factory* delegateMap = (msclr.delegate_map.@internal.delegate_proxy_factory*)((byte*)frame + 344);
         ConstructDelegateMap(delegateMap);
-        CmxuExplorerFrame.delegate_proxy_type proxy = eky(delegateMap, frame);
-        control.HandleRecreated += proxy.egn;
-        control.MenuOpened += proxy.ejf;
-        control.MenuClosed += proxy.ejg;
-        control.ToolClicked += proxy.eji;
-        control.ViewClosed += proxy.ejm;
-        control.LayoutChanged += proxy.ejs;
-        control.ViewActivated += proxy.ejt;
-        eld(frameWindows, &window);
-        btf = (int)window;
+        CmxuExplorerFrame.delegate_proxy_type proxy = get_proxy(delegateMap, frame);
+        control.HandleRecreated += proxy.OnHandleRecreated;
+        control.MenuOpened += proxy.OnMenuOpened;
+        control.MenuClosed += proxy.OnMenuClosed;
+        control.ToolClicked += proxy.OnToolClicked;
+        control.ViewClosed += proxy.OnViewClosed;
+        control.LayoutChanged += proxy.OnLayoutChanged;
+        control.ViewActivated += proxy.OnViewActivated;
+        PushBackWindow(frameWindows, &window);
+        activeFrameWindow = (int)window;
         return window;
     }
 
-    internal static unsafe AFX_MSGMAP* eep()
+    internal static unsafe AFX_MSGMAP* GetExplorerFrameThisMessageMap()
     {
         if (frameMessageMap == null)
         {
             frameMessageMap = NewMessageMap(
-                new AFX_MSGMAP_ENTRY { nMessage = 0x0021u, nSig = AfxSig.iWww, pfn = (delegate*<CmxuExplorerFrame*, CWnd*, uint, uint, int>)&egx },
-                new AFX_MSGMAP_ENTRY { nMessage = 0x0005u, nSig = AfxSig.vwii, pfn = (delegate*<CmxuExplorerFrame*, uint, int, int, void>)&egy },
-                new AFX_MSGMAP_ENTRY { nMessage = 0x0014u, nSig = AfxSig.bD, pfn = (delegate*<CmxuExplorerFrame*, CDC*, int>)&ehu },
-                new AFX_MSGMAP_ENTRY { nMessage = 0x0046u, nSig = AfxSig.vPOS, pfn = (delegate*<CmxuExplorerFrame*, tagWINDOWPOS*, void>)&eis },
-                new AFX_MSGMAP_ENTRY { nMessage = 0x0087u, nSig = AfxSig.wv, pfn = (delegate*<CmxuExplorerFrame*, uint>)&eiw },
-                new AFX_MSGMAP_ENTRY { nMessage = 0x0020u, nSig = AfxSig.iWww, pfn = (delegate*<CmxuExplorerFrame*, CWnd*, uint, uint, int>)&eix },
-                new AFX_MSGMAP_ENTRY { nMessage = 0x037Fu, nSig = AfxSig.lwl, pfn = (delegate*<CmxuExplorerFrame*, uint, int, int>)&eiy },
-                new AFX_MSGMAP_ENTRY { nMessage = 1141u, nSig = AfxSig.lwl, pfn = (delegate*<CmxuExplorerFrame*, uint, int, int>)&ehn },
+                new AFX_MSGMAP_ENTRY { nMessage = 0x0021u, nSig = AfxSig.iWww, pfn = (delegate*<CmxuExplorerFrame*, CWnd*, uint, uint, int>)&FrameOnMouseActivate },
+                new AFX_MSGMAP_ENTRY { nMessage = 0x0005u, nSig = AfxSig.vwii, pfn = (delegate*<CmxuExplorerFrame*, uint, int, int, void>)&FrameOnSize },
+                new AFX_MSGMAP_ENTRY { nMessage = 0x0014u, nSig = AfxSig.bD, pfn = (delegate*<CmxuExplorerFrame*, CDC*, int>)&FrameOnEraseBackground },
+                new AFX_MSGMAP_ENTRY { nMessage = 0x0046u, nSig = AfxSig.vPOS, pfn = (delegate*<CmxuExplorerFrame*, tagWINDOWPOS*, void>)&FrameOnWindowPosChanging },
+                new AFX_MSGMAP_ENTRY { nMessage = 0x0087u, nSig = AfxSig.wv, pfn = (delegate*<CmxuExplorerFrame*, uint>)&FrameOnGetDlgCode },
+                new AFX_MSGMAP_ENTRY { nMessage = 0x0020u, nSig = AfxSig.iWww, pfn = (delegate*<CmxuExplorerFrame*, CWnd*, uint, uint, int>)&FrameOnSetCursor },
+                new AFX_MSGMAP_ENTRY { nMessage = 0x037Fu, nSig = AfxSig.lwl, pfn = (delegate*<CmxuExplorerFrame*, uint, int, int>)&FrameOnForwardMessage },
+                new AFX_MSGMAP_ENTRY { nMessage = 1141u, nSig = AfxSig.lwl, pfn = (delegate*<CmxuExplorerFrame*, uint, int, int>)&FrameOnIsMenuShown },
                 new AFX_MSGMAP_ENTRY { nMessage = 1135u, nSig = AfxSig.lwl, pfn = (delegate*<CmxuExplorerFrame*, uint, int, int>)&OnPretranslateMessage });
         }
         return frameMessageMap;
     }
 
     /// <summary>
-    /// The UI thread's half of eik's block: stores whether the message was handled, signals the
-    /// waiting thread, and frees the block when its own release is the last.
+    /// The UI thread's half of PreTranslateMessage's block: stores whether the message was handled,
+    /// signals the waiting thread, and frees the block when its own release is the last.
     /// </summary>
     internal static unsafe int OnPretranslateMessage(CmxuExplorerFrame* frame, uint wParam, int lParam)
     {
         byte* info = (byte*)lParam;
-        *(info + 8) = (byte)(eim(frame, *(tagMSG**)info, false) ? 1 : 0);
+        *(info + 8) = (byte)(FramePreTranslateMessage(frame, *(tagMSG**)info, false) ? 1 : 0);
         SetEvent(*(int*)(info + 4));
         if (InterlockedDecrement((int*)(info + 12)) == 0)
         {
@@ -93,20 +94,20 @@ internal unsafe partial class Module1
         return 0;
     }
 
-    internal static unsafe HWND__* egb()
+    internal static unsafe HWND__* GetActiveFrameWindow()
     {
-        return (HWND__*)btf;
+        return (HWND__*)activeFrameWindow;
     }
 
-    internal static unsafe CmxuExplorerFrame* egc()
+    internal static unsafe CmxuExplorerFrame* GetActiveFrame()
     {
-        return (CmxuExplorerFrame*)fav(egb());
+        return (CmxuExplorerFrame*)FromHandle(GetActiveFrameWindow());
     }
 
     /// <summary>
     /// The frame control behind the GC handle at +340, or null while there is none.
     /// </summary>
-    internal static unsafe ExplorerFrameControl ego(CmxuExplorerFrame* frame)
+    internal static unsafe ExplorerFrameControl ControlOf(CmxuExplorerFrame* frame)
     {
         int handle = *(int*)((byte*)frame + 340);
         if (handle == 0)
@@ -121,7 +122,7 @@ internal unsafe partial class Module1
     /// shortcut keys.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool csc(int handle, int msg)
+    internal static unsafe bool ControlPreProcessMessage(int handle, int msg)
     {
         tagMSG* message = (tagMSG*)msg;
         ExplorerFrameControl control = (ExplorerFrameControl)GCHandle.FromIntPtr((IntPtr)handle).Target;
@@ -129,7 +130,7 @@ internal unsafe partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool ein(CmxuExplorerFrame* frame, tagMSG* msg, [MarshalAs(UnmanagedType.U1)] bool onlyThisThread)
+    internal static unsafe bool ControlPreTranslateMessage(CmxuExplorerFrame* frame, tagMSG* msg, [MarshalAs(UnmanagedType.U1)] bool onlyThisThread)
     {
         if (frame == null)
         {
@@ -139,51 +140,51 @@ internal unsafe partial class Module1
         {
             return false;
         }
-        return csc(*(int*)((byte*)frame + 340), (int)msg);
+        return ControlPreProcessMessage(*(int*)((byte*)frame + 340), (int)msg);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool ehr(CmxuExplorerFrame* frame)
+    internal static unsafe bool CanClosePanes(CmxuExplorerFrame* frame)
     {
-        return ego(frame).CanClosePanes;
+        return ControlOf(frame).CanClosePanes;
     }
 
     /// <summary>
     /// Sends the tool's command to the window as WM_COMMAND.
     /// </summary>
-    internal static unsafe void dbm(int hwnd, ToolInfo tool)
+    internal static unsafe void SendToolCommand(int hwnd, ToolInfo tool)
     {
         SendMessageW((HWND__*)hwnd, 0x0111u, (uint)tool.CommandId, 0);
     }
 
-    internal static unsafe void ejp(CmxuExplorerFrame* frame, ViewInfo view)
+    internal static unsafe void CloseView(CmxuExplorerFrame* frame, ViewInfo view)
     {
-        ego(frame).HideView(view);
+        ControlOf(frame).HideView(view);
     }
 
-    internal static unsafe void eju(CmxuExplorerFrame* frame, ViewInfo view)
+    internal static unsafe void ActivateView(CmxuExplorerFrame* frame, ViewInfo view)
     {
-        ekd(frame);
+        RefreshFrame(frame);
     }
 
-    internal static unsafe void eke(CmxuExplorerFrame* frame)
+    internal static unsafe void RefreshViews(CmxuExplorerFrame* frame)
     {
-        ego(frame).RefreshViews();
+        ControlOf(frame).RefreshViews();
     }
 
-    internal static unsafe void ekf(CmxuExplorerFrame* frame)
+    internal static unsafe void RefreshTools(CmxuExplorerFrame* frame)
     {
-        ego(frame).RefreshTools();
+        ControlOf(frame).RefreshTools();
     }
 
-    internal static unsafe void ejx(CmxuExplorerFrame* frame)
+    internal static unsafe void RefreshStatusBar(CmxuExplorerFrame* frame)
     {
-        ego(frame).RefreshStatusBar();
+        ControlOf(frame).RefreshStatusBar();
     }
 
-    internal static unsafe void edp()
+    internal static unsafe void DestroyFrameWindows()
     {
-        ekz(frameWindows);
+        TidyWindowVector(frameWindows);
     }
 
     /// <summary>

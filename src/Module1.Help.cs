@@ -15,14 +15,14 @@ internal unsafe partial class Module1
         *(__MIDL___MIDL_itf_niim_0000_0000_0001*)((byte*)dispatch + 12) = *itemID;
     }
 
-    internal static unsafe CmxuNotifyTarget.NotifyDelayedSelectedDispatch* dtt(CmxuNotifyTarget.NotifyDelayedSelectedDispatch* dispatch, __MIDL___MIDL_itf_niim_0000_0000_0001* itemID, int selected)
+    internal static unsafe CmxuNotifyTarget.NotifyDelayedSelectedDispatch* ConstructNotifyDelayedSelectedDispatch(CmxuNotifyTarget.NotifyDelayedSelectedDispatch* dispatch, __MIDL___MIDL_itf_niim_0000_0000_0001* itemID, int selected)
     {
         ConstructBaseDispatch(dispatch, itemID);
         *(int*)((byte*)dispatch + 64) = selected;
         return dispatch;
     }
 
-    internal static unsafe CmxuNotifyTarget.NotifyUpdateUIDispatch* dtz(CmxuNotifyTarget.NotifyUpdateUIDispatch* dispatch, __MIDL___MIDL_itf_niim_0000_0000_0001* itemID, uint first, int second, uint third)
+    internal static unsafe CmxuNotifyTarget.NotifyUpdateUIDispatch* ConstructNotifyUpdateUIDispatch(CmxuNotifyTarget.NotifyUpdateUIDispatch* dispatch, __MIDL___MIDL_itf_niim_0000_0000_0001* itemID, uint first, int second, uint third)
     {
         ConstructBaseDispatch(dispatch, itemID);
         *(int*)((byte*)dispatch + 64) = (int)first;
@@ -31,7 +31,7 @@ internal unsafe partial class Module1
         return dispatch;
     }
 
-    internal static unsafe CmxuNotifyTarget.NotifyUpdateItemViewsDispatch* duf(CmxuNotifyTarget.NotifyUpdateItemViewsDispatch* dispatch, __MIDL___MIDL_itf_niim_0000_0000_0001* itemID, int first, int second, uint third, uint fourth, uint fifth)
+    internal static unsafe CmxuNotifyTarget.NotifyUpdateItemViewsDispatch* ConstructNotifyUpdateItemViewsDispatch(CmxuNotifyTarget.NotifyUpdateItemViewsDispatch* dispatch, __MIDL___MIDL_itf_niim_0000_0000_0001* itemID, int first, int second, uint third, uint fourth, uint fifth)
     {
         ConstructBaseDispatch(dispatch, itemID);
         *(int*)((byte*)dispatch + 64) = first;
@@ -42,25 +42,25 @@ internal unsafe partial class Module1
         return dispatch;
     }
 
-    internal static unsafe CmxuNotifyTarget.NotifySetActiveHelpDispatch* duk(CmxuNotifyTarget.NotifySetActiveHelpDispatch* dispatch, __MIDL___MIDL_itf_niim_0000_0000_0001* itemID, int active, __MIDL___MIDL_itf_MxProviderInterface_0000_0000_0016 helpType, std.at* help, uint helpContextID)
+    internal static unsafe CmxuNotifyTarget.NotifySetActiveHelpDispatch* ConstructNotifySetActiveHelpDispatch(CmxuNotifyTarget.NotifySetActiveHelpDispatch* dispatch, __MIDL___MIDL_itf_niim_0000_0000_0001* itemID, int active, __MIDL___MIDL_itf_MxProviderInterface_0000_0000_0016 helpType, std.wstring* help, uint helpContextID)
     {
         ConstructBaseDispatch(dispatch, itemID);
         *(int*)((byte*)dispatch + 64) = active;
         *(__MIDL___MIDL_itf_MxProviderInterface_0000_0000_0016*)((byte*)dispatch + 68) = helpType;
-        *(std.at*)((byte*)dispatch + 72) = default;
-        cdl((std.at*)((byte*)dispatch + 72), help, 0u, uint.MaxValue);
+        *(std.wstring*)((byte*)dispatch + 72) = default;
+        Assign((std.wstring*)((byte*)dispatch + 72), help, 0u, uint.MaxValue);
         *(int*)((byte*)dispatch + 100) = (int)helpContextID;
         return dispatch;
     }
 
-    internal static unsafe CmxuNotifyTarget.NotifySetActiveViewHelpDispatch* dup(CmxuNotifyTarget.NotifySetActiveViewHelpDispatch* dispatch, __MIDL___MIDL_itf_niim_0000_0000_0001* itemID, _mxViewID viewID, int active, __MIDL___MIDL_itf_MxProviderInterface_0000_0000_0016 helpType, std.at* help, uint helpContextID)
+    internal static unsafe CmxuNotifyTarget.NotifySetActiveViewHelpDispatch* ConstructNotifySetActiveViewHelpDispatch(CmxuNotifyTarget.NotifySetActiveViewHelpDispatch* dispatch, __MIDL___MIDL_itf_niim_0000_0000_0001* itemID, _mxViewID viewID, int active, __MIDL___MIDL_itf_MxProviderInterface_0000_0000_0016 helpType, std.wstring* help, uint helpContextID)
     {
         ConstructBaseDispatch(dispatch, itemID);
         *(_mxViewID*)((byte*)dispatch + 64) = viewID;
         *(int*)((byte*)dispatch + 84) = active;
         *(__MIDL___MIDL_itf_MxProviderInterface_0000_0000_0016*)((byte*)dispatch + 88) = helpType;
-        *(std.at*)((byte*)dispatch + 92) = default;
-        cdl((std.at*)((byte*)dispatch + 92), help, 0u, uint.MaxValue);
+        *(std.wstring*)((byte*)dispatch + 92) = default;
+        Assign((std.wstring*)((byte*)dispatch + 92), help, 0u, uint.MaxValue);
         *(int*)((byte*)dispatch + 120) = (int)helpContextID;
         return dispatch;
     }
@@ -68,12 +68,12 @@ internal unsafe partial class Module1
     /// <summary>
     /// Empties the six strings and zeroes their ids and the flag bytes.
     /// </summary>
-    internal static unsafe void ecy(CmxuHelpInfo* info)
+    internal static unsafe void ClearHelpInfo(CmxuHelpInfo* info)
     {
-        std.at empty = default;
+        std.wstring empty = default;
         foreach (int offset in new[] { 0, 36, 72, 108, 140, 172 })
         {
-            cdl((std.at*)((byte*)info + offset), &empty, 0u, uint.MaxValue);
+            Assign((std.wstring*)((byte*)info + offset), &empty, 0u, uint.MaxValue);
             *(int*)((byte*)info + offset + 28) = 0;
         }
         *((byte*)info + 32) = 0;
@@ -85,22 +85,22 @@ internal unsafe partial class Module1
     /// <summary>
     /// The first pane shows the first help text in effect.
     /// </summary>
-    internal static unsafe void ecj(CmxuItemHelpWnd* window)
+    internal static unsafe void ShowEffectiveHelp(CmxuItemHelpWnd* window)
     {
         byte* pane = *(byte**)((byte*)window + 120);
-        cdl((std.at*)(pane + 136), ecu((CmxuHelpInfo*)((byte*)window + 172)), 0u, uint.MaxValue);
+        Assign((std.wstring*)(pane + 136), EffectiveHelp((CmxuHelpInfo*)((byte*)window + 172)), 0u, uint.MaxValue);
     }
 
     /// <summary>
     /// The second pane shows the detailed help text in effect.
     /// </summary>
-    internal static unsafe void eck(CmxuItemHelpWnd* window)
+    internal static unsafe void ShowEffectiveDetailedHelp(CmxuItemHelpWnd* window)
     {
         byte* pane = *(byte**)((byte*)window + 136);
-        cdl((std.at*)(pane + 136), ecw((CmxuHelpInfo*)((byte*)window + 172)), 0u, uint.MaxValue);
+        Assign((std.wstring*)(pane + 136), EffectiveDetailedHelp((CmxuHelpInfo*)((byte*)window + 172)), 0u, uint.MaxValue);
     }
 
-    internal static unsafe void eca(CmxuItemHelpWnd* window)
+    internal static unsafe void Repaint(CmxuItemHelpWnd* window)
     {
         InvalidateRect(*(HWND__**)((byte*)window + 32), null, 1);
     }
@@ -108,7 +108,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Stores the pane's arrow direction at +164; redraw invalidates the pane.
     /// </summary>
-    internal static unsafe void ebj(CmxuItemHelpPane* pane, [MarshalAs(UnmanagedType.U1)] bool down, [MarshalAs(UnmanagedType.U1)] bool redraw)
+    internal static unsafe void SetArrowDirection(CmxuItemHelpPane* pane, [MarshalAs(UnmanagedType.U1)] bool down, [MarshalAs(UnmanagedType.U1)] bool redraw)
     {
         *((byte*)pane + 164) = (byte)(down ? 1 : 0);
         if (redraw)
@@ -117,12 +117,12 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static unsafe void eam(CmxuItemHelpBase* window)
+    internal static unsafe void HideHelpWindow(CmxuItemHelpBase* window)
     {
         ShowWindow(*(HWND__**)((byte*)window + 32), 0);
     }
 
-    internal static unsafe AFX_MSGMAP* ead()
+    internal static unsafe AFX_MSGMAP* GetHelpBaseThisMessageMap()
     {
         if (helpBaseMessageMap == null)
         {
@@ -135,7 +135,7 @@ internal unsafe partial class Module1
         return helpBaseMessageMap;
     }
 
-    internal static unsafe AFX_MSGMAP* eba()
+    internal static unsafe AFX_MSGMAP* GetHelpPaneThisMessageMap()
     {
         if (helpPaneMessageMap == null)
         {
@@ -145,7 +145,7 @@ internal unsafe partial class Module1
         return helpPaneMessageMap;
     }
 
-    internal static unsafe AFX_MSGMAP* ebm()
+    internal static unsafe AFX_MSGMAP* GetHelpWndThisMessageMap()
     {
         if (helpWndMessageMap == null)
         {

@@ -8,15 +8,16 @@ internal partial class Module1
 	/// <summary>
 	/// Stores a new help string and context id in the slot at 172/200, and returns true when either
 	/// differs from the one currently in effect. The current one is picked with the same precedence
-	/// as ecw and ecx, so the comparison is made before the store. Type 1 uses the second string
-	/// group; other types use the first group and also record at 104 whether the type was 0.
+	/// as EffectiveDetailedHelp and EffectiveDetailedHelpContextID, so the comparison is made
+	/// before the store. Type 1 uses the second string group; other types use the first group and
+	/// also record at 104 whether the type was 0.
 	/// </summary>
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool ecs(CmxuHelpInfo* d, __MIDL___MIDL_itf_MxProviderInterface_0000_0000_0016 helpType, std.at* help, uint helpContextID)
+	internal static unsafe bool SetPreferredHelp(CmxuHelpInfo* d, __MIDL___MIDL_itf_MxProviderInterface_0000_0000_0016 helpType, std.wstring* help, uint helpContextID)
 	{
-		std.at* h;
+		std.wstring* h;
 		uint i;
-		std.at* l;
+		std.wstring* l;
 		uint o;
 		int p;
 		bool s;
@@ -29,16 +30,16 @@ internal partial class Module1
 			{
 				if (*(int*)((nint)d + 188L) != 0)
 				{
-					h = (std.at*)((nint)d + 172L);
+					h = (std.wstring*)((nint)d + 172L);
 				}
 				else
 				{
-					h = (std.at*)((nint)d + 108L);
+					h = (std.wstring*)((nint)d + 108L);
 				}
 			}
 			else
 			{
-				h = (std.at*)((nint)d + 140L);
+				h = (std.wstring*)((nint)d + 140L);
 			}
 			// The string length is read at 16 and the capacity at 20. A capacity below 8 means the
 			// characters sit inline in the object. Otherwise the first field points to them.
@@ -51,7 +52,7 @@ internal partial class Module1
 			{
 				x = (char*)help;
 			}
-			if ((byte)((cnr(h, 0u, (uint)(*(int*)((nint)h + 16L)), x, ar) == 0) ? 1u : 0u) != 0U)
+			if ((byte)((Compare(h, 0u, (uint)(*(int*)((nint)h + 16L)), x, ar) == 0) ? 1u : 0u) != 0U)
 			{
 				if (*(int*)((nint)d + 156L) != 0)
 				{
@@ -79,7 +80,7 @@ internal partial class Module1
 				t = 1;
 			}
 			s = (byte)t != 0;
-			cdl((std.at*)((nint)d + 172L), help, 0u, uint.MaxValue);
+			Assign((std.wstring*)((nint)d + 172L), help, 0u, uint.MaxValue);
 			*(int*)((nint)d + 200L) = (int)helpContextID;
 		}
 		else
@@ -88,18 +89,18 @@ internal partial class Module1
 			{
 				if (*(int*)((nint)d + 88L) != 0)
 				{
-					l = (std.at*)((nint)d + 72L);
+					l = (std.wstring*)((nint)d + 72L);
 				}
 				else
 				{
-					l = (std.at*)d;
+					l = (std.wstring*)d;
 				}
 			}
 			else
 			{
-				l = (std.at*)((nint)d + 36L);
+				l = (std.wstring*)((nint)d + 36L);
 			}
-			if (cpq(l, help))
+			if (StringsEqual(l, help))
 			{
 				if (*(int*)((nint)d + 52L) != 0)
 				{
@@ -127,7 +128,7 @@ internal partial class Module1
 				p = 1;
 			}
 			s = (byte)p != 0;
-			cdl((std.at*)((nint)d + 72L), help, 0u, uint.MaxValue);
+			Assign((std.wstring*)((nint)d + 72L), help, 0u, uint.MaxValue);
 			*(int*)((nint)d + 100L) = (int)helpContextID;
 			y = ((helpType == (__MIDL___MIDL_itf_MxProviderInterface_0000_0000_0016)0) ? 1 : 0);
 			*(sbyte*)((nint)d + 104L) = (sbyte)y;
@@ -136,15 +137,16 @@ internal partial class Module1
 	}
 
 	/// <summary>
-	/// Same as ecs, but it stores into the slots at 140/168 and 36/64, which take precedence in
-	/// ecw/ecx and ecu/ecv. The flag goes to 68.
+	/// Same as SetPreferredHelp, but it stores into the slots at 140/168 and 36/64, which take
+	/// precedence in EffectiveDetailedHelp/EffectiveDetailedHelpContextID and
+	/// EffectiveHelp/EffectiveHelpContextID. The flag goes to 68.
 	/// </summary>
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool ect(CmxuHelpInfo* d, __MIDL___MIDL_itf_MxProviderInterface_0000_0000_0016 helpType, std.at* help, uint helpContextID)
+	internal static unsafe bool SetOverrideHelp(CmxuHelpInfo* d, __MIDL___MIDL_itf_MxProviderInterface_0000_0000_0016 helpType, std.wstring* help, uint helpContextID)
 	{
-		std.at* h;
+		std.wstring* h;
 		uint i;
-		std.at* l;
+		std.wstring* l;
 		uint o;
 		int p;
 		bool s;
@@ -157,16 +159,16 @@ internal partial class Module1
 			{
 				if (*(int*)((nint)d + 188L) != 0)
 				{
-					h = (std.at*)((nint)d + 172L);
+					h = (std.wstring*)((nint)d + 172L);
 				}
 				else
 				{
-					h = (std.at*)((nint)d + 108L);
+					h = (std.wstring*)((nint)d + 108L);
 				}
 			}
 			else
 			{
-				h = (std.at*)((nint)d + 140L);
+				h = (std.wstring*)((nint)d + 140L);
 			}
 			uint ar = (uint)(*(int*)((nint)help + 16L));
 			if (8u <= (uint)(*(int*)((nint)help + 20L)))
@@ -177,7 +179,7 @@ internal partial class Module1
 			{
 				x = (char*)help;
 			}
-			if ((byte)((cnr(h, 0u, (uint)(*(int*)((nint)h + 16L)), x, ar) == 0) ? 1u : 0u) != 0U)
+			if ((byte)((Compare(h, 0u, (uint)(*(int*)((nint)h + 16L)), x, ar) == 0) ? 1u : 0u) != 0U)
 			{
 				if (*(int*)((nint)d + 156L) != 0)
 				{
@@ -205,7 +207,7 @@ internal partial class Module1
 				t = 1;
 			}
 			s = (byte)t != 0;
-			cdl((std.at*)((nint)d + 140L), help, 0u, uint.MaxValue);
+			Assign((std.wstring*)((nint)d + 140L), help, 0u, uint.MaxValue);
 			*(int*)((nint)d + 168L) = (int)helpContextID;
 		}
 		else
@@ -214,18 +216,18 @@ internal partial class Module1
 			{
 				if (*(int*)((nint)d + 88L) != 0)
 				{
-					l = (std.at*)((nint)d + 72L);
+					l = (std.wstring*)((nint)d + 72L);
 				}
 				else
 				{
-					l = (std.at*)d;
+					l = (std.wstring*)d;
 				}
 			}
 			else
 			{
-				l = (std.at*)((nint)d + 36L);
+				l = (std.wstring*)((nint)d + 36L);
 			}
-			if (cpq(l, help))
+			if (StringsEqual(l, help))
 			{
 				if (*(int*)((nint)d + 52L) != 0)
 				{
@@ -253,7 +255,7 @@ internal partial class Module1
 				p = 1;
 			}
 			s = (byte)p != 0;
-			cdl((std.at*)((nint)d + 36L), help, 0u, uint.MaxValue);
+			Assign((std.wstring*)((nint)d + 36L), help, 0u, uint.MaxValue);
 			*(int*)((nint)d + 64L) = (int)helpContextID;
 			y = ((helpType == (__MIDL___MIDL_itf_MxProviderInterface_0000_0000_0016)0) ? 1 : 0);
 			*(sbyte*)((nint)d + 68L) = (sbyte)y;
@@ -265,24 +267,24 @@ internal partial class Module1
 	/// The string in effect, in this order of precedence: the slot at 36 if the byte at 69 is set
 	/// or 52 is nonzero, then the slot at 72 if 88 is nonzero, then the slot at 0.
 	/// </summary>
-	internal static unsafe std.at* ecu(CmxuHelpInfo* d)
+	internal static unsafe std.wstring* EffectiveHelp(CmxuHelpInfo* d)
 	{
 		if (*(byte*)((nint)d + 69L) == 0 && *(int*)((nint)d + 52L) == 0)
 		{
 			if (*(int*)((nint)d + 88L) != 0)
 			{
-				return (std.at*)((nint)d + 72L);
+				return (std.wstring*)((nint)d + 72L);
 			}
-			return (std.at*)d;
+			return (std.wstring*)d;
 		}
-		return (std.at*)((nint)d + 36L);
+		return (std.wstring*)((nint)d + 36L);
 	}
 
 	/// <summary>
 	/// The id follows a precedence of 52 before 88. It does not check the byte at 69, so it can
-	/// disagree with ecu when only that byte is set.
+	/// disagree with EffectiveHelp when only that byte is set.
 	/// </summary>
-	internal static unsafe uint ecv(CmxuHelpInfo* d)
+	internal static unsafe uint EffectiveHelpContextID(CmxuHelpInfo* d)
 	{
 		if (*(int*)((nint)d + 52L) != 0)
 		{
@@ -295,20 +297,20 @@ internal partial class Module1
 		return (uint)(*(int*)((nint)d + 28L));
 	}
 
-	internal static unsafe std.at* ecw(CmxuHelpInfo* d)
+	internal static unsafe std.wstring* EffectiveDetailedHelp(CmxuHelpInfo* d)
 	{
 		if (*(byte*)((nint)d + 69L) == 0 && *(int*)((nint)d + 156L) == 0)
 		{
 			if (*(int*)((nint)d + 188L) != 0)
 			{
-				return (std.at*)((nint)d + 172L);
+				return (std.wstring*)((nint)d + 172L);
 			}
-			return (std.at*)((nint)d + 108L);
+			return (std.wstring*)((nint)d + 108L);
 		}
-		return (std.at*)((nint)d + 140L);
+		return (std.wstring*)((nint)d + 140L);
 	}
 
-	internal static unsafe uint ecx(CmxuHelpInfo* d)
+	internal static unsafe uint EffectiveDetailedHelpContextID(CmxuHelpInfo* d)
 	{
 		if (*(int*)((nint)d + 156L) != 0)
 		{
@@ -321,7 +323,7 @@ internal partial class Module1
 		return (uint)(*(int*)((nint)d + 136L));
 	}
 
-	internal static unsafe void ecz(CWnd* d, tagPOINT* lpPoint)
+	internal static unsafe void ScreenToClient(CWnd* d, tagPOINT* lpPoint)
 	{
 		ScreenToClient(*(int*)((nint)d + 32L), lpPoint);
 	}
@@ -329,7 +331,7 @@ internal partial class Module1
 	/// <summary>
 	/// A null string reports length 0 without calling SysStringLen.
 	/// </summary>
-	internal static unsafe uint edb(CniBStr* d)
+	internal static unsafe uint BStrLength(CniBStr* d)
 	{
 		uint h = (uint)(*(int*)d);
 		if (h != 0)
@@ -339,19 +341,19 @@ internal partial class Module1
 		return 0u;
 	}
 
-	internal static unsafe CniInStream* edc(CniInStream* d, int* i)
+	internal static unsafe CniInStream* ReadInteger(CniInStream* d, int* i)
 	{
-		esq(*(int*)((nint)d + 4L), (CniStreamBase.ByteOrder)(*(int*)((nint)d + 24L)), i);
+		StreamReadInt(*(int*)((nint)d + 4L), (CniStreamBase.ByteOrder)(*(int*)((nint)d + 24L)), i);
 		return d;
 	}
 
-	internal static unsafe CniInStream* fjg(CniInStream* d, int* l)
+	internal static unsafe CniInStream* ReadLong(CniInStream* d, int* l)
 	{
-		esr(*(int*)((nint)d + 4L), (CniStreamBase.ByteOrder)(*(int*)((nint)d + 24L)), l);
+		StreamReadLong(*(int*)((nint)d + 4L), (CniStreamBase.ByteOrder)(*(int*)((nint)d + 24L)), l);
 		return d;
 	}
 
-	internal static unsafe CniRect* cib(CniRect* d, tagRECT* other)
+	internal static unsafe CniRect* AssignRect(CniRect* d, tagRECT* other)
 	{
 		*(int*)d = *(int*)other;
 		*(int*)((nint)d + 4L) = *(int*)((nint)other + 4L);
@@ -363,7 +365,7 @@ internal partial class Module1
 	/// <summary>
 	/// Both corners move by the same amount, so the width and height are kept.
 	/// </summary>
-	internal static unsafe void edd(CniRect* d, CniSize* offset)
+	internal static unsafe void OffsetRect(CniRect* d, CniSize* offset)
 	{
 		int h;
 		int i = *(int*)((nint)offset + 4L);
@@ -374,7 +376,7 @@ internal partial class Module1
 		*(int*)((nint)d + 12L) = *(int*)((nint)d + 12L) + i;
 	}
 
-	internal static unsafe void edd(CniRect* d, int cx, int cy)
+	internal static unsafe void OffsetRect(CniRect* d, int cx, int cy)
 	{
 		*(int*)d = *(int*)d + cx;
 		*(int*)((nint)d + 4L) = *(int*)((nint)d + 4L) + cy;
@@ -382,50 +384,50 @@ internal partial class Module1
 		*(int*)((nint)d + 12L) = *(int*)((nint)d + 12L) + cy;
 	}
 
-	internal static unsafe void edo()
+	internal static unsafe void InitializeFrameWindows()
 	{
-		_atexit_m((delegate*<void>)(&edp));
+		_atexit_m((delegate*<void>)(&DestroyFrameWindows));
 	}
 
-	internal static unsafe AFX_MSGMAP* eeo(CmxuExplorerFrame* d)
+	internal static unsafe AFX_MSGMAP* GetExplorerFrameMessageMap(CmxuExplorerFrame* d)
 	{
-		return eep();
+		return GetExplorerFrameThisMessageMap();
 	}
 
-	internal static unsafe void eet(std.se* d)
+	internal static unsafe void DestroyMap(std.se* d)
 	{
-		elf((std.so*)d);
+		DestroyTree((std.so*)d);
 	}
 
-	internal static unsafe void eeu(std.sf* d)
+	internal static unsafe void DestroyMap(std.sf* d)
 	{
-		ell((std.sr*)d);
+		DestroyTree((std.sr*)d);
 	}
 
-	internal static unsafe void eev(std.sg* d)
+	internal static unsafe void DestroyMap(std.sg* d)
 	{
-		elm((std.su*)d);
+		DestroyTree((std.su*)d);
 	}
 
-	internal static unsafe void eff()
+	internal static unsafe void PostToActiveFrame()
 	{
-		HWND__* d = egb();
+		HWND__* d = GetActiveFrameWindow();
 		if (d != null)
 		{
 			PostMessageW(d, 1134u, 0u, 0);
 		}
 	}
 
-	internal static unsafe void efo(ImxItemUI** activeItem)
+	internal static unsafe void SendActiveItemToFrame(ImxItemUI** activeItem)
 	{
-		HWND__* d = egb();
+		HWND__* d = GetActiveFrameWindow();
 		if (d != null)
 		{
 			SendMessageW(d, 1130u, 0u, activeItem);
 		}
 	}
 
-	internal static unsafe void efv(CmxuExplorerFrame.ItemViewInfo* d)
+	internal static unsafe void DestroyItemViewInfo(CmxuExplorerFrame.ItemViewInfo* d)
 	{
 		NIIMCleanup((__MIDL___MIDL_itf_niim_0000_0000_0001*)d);
 	}
@@ -440,43 +442,43 @@ internal partial class Module1
 		return 1;
 	}
 
-	internal static unsafe void egn(CmxuExplorerFrame* d, object sender, EventArgs args)
+	internal static unsafe void OnHandleRecreated(CmxuExplorerFrame* d, object sender, EventArgs args)
 	{
 		HWND__* h = (HWND__*)(*(int*)((nint)d + 32L));
-		ffy((CWnd*)d);
-		fdh((CWnd*)d, h);
+		Detach((CWnd*)d);
+		Attach((CWnd*)d, h);
 	}
 
-	internal static unsafe int egv(HWND__* wnd, int lParam)
+	internal static unsafe int NotifyFrameWindow(HWND__* wnd, int lParam)
 	{
 		// On the window's own thread the message is sent, so it is handled before returning. From
 		// any other thread it is posted, so the caller never blocks on the UI thread.
 		if (GetWindowThreadProcessId(wnd, 0) == GetCurrentThreadId())
 		{
-			SendMessageW(wnd, btc, (uint)lParam, 0);
+			SendMessageW(wnd, frameNotifyMessage, (uint)lParam, 0);
 		}
 		else
 		{
-			PostMessageW(wnd, btc, (uint)lParam, 0);
+			PostMessageW(wnd, frameNotifyMessage, (uint)lParam, 0);
 		}
 		return 1;
 	}
 
 	/// <summary>
-	/// The window handle is recorded in btf before the base handler runs, and open menus are closed
-	/// afterwards.
+	/// The window handle is recorded in activeFrameWindow before the base handler runs, and open
+	/// menus are closed afterwards.
 	/// </summary>
-	internal static unsafe int egx(CmxuExplorerFrame* d, CWnd* pDesktopWnd, uint nHitTest, uint message)
+	internal static unsafe int FrameOnMouseActivate(CmxuExplorerFrame* d, CWnd* pDesktopWnd, uint nHitTest, uint message)
 	{
-		btf = *(int*)((nint)d + 32L);
-		int h = fay((CWnd*)d);
-		ego(d).CloseMenus();
+		activeFrameWindow = *(int*)((nint)d + 32L);
+		int h = Default((CWnd*)d);
+		ControlOf(d).CloseMenus();
 		return h;
 	}
 
-	internal static unsafe void egy(CmxuExplorerFrame* d, uint nType, int cx, int cy)
+	internal static unsafe void FrameOnSize(CmxuExplorerFrame* d, uint nType, int cx, int cy)
 	{
-		fay((CWnd*)d);
+		Default((CWnd*)d);
 	}
 
 	internal static unsafe HWND__* egz(CmxuExplorerFrame* d)
@@ -498,9 +500,9 @@ internal partial class Module1
 	/// Reports 1 when the window replies 0 and 0 otherwise. With no window, it returns a negative
 	/// failure code.
 	/// </summary>
-	internal static unsafe int ehm()
+	internal static unsafe int IsMenuShown()
 	{
-		HWND__* d = egb();
+		HWND__* d = GetActiveFrameWindow();
 		if (d == null)
 		{
 			return -2147467259;
@@ -517,25 +519,25 @@ internal partial class Module1
 		return h;
 	}
 
-	internal static unsafe int ehn(CmxuExplorerFrame* d, uint h, int i)
+	internal static unsafe int FrameOnIsMenuShown(CmxuExplorerFrame* d, uint h, int i)
 	{
-		return (ego(d).IsMenuShown() ? 1 : 0);
+		return (ControlOf(d).IsMenuShown() ? 1 : 0);
 	}
 
-	internal static unsafe int ehu(CmxuExplorerFrame* d, CDC* pDC)
+	internal static unsafe int FrameOnEraseBackground(CmxuExplorerFrame* d, CDC* pDC)
 	{
 		return 0;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool eik(tagMSG* msg)
+	internal static unsafe bool PreTranslateMessage(tagMSG* msg)
 	{
 		CmxuExplorerFrame.PretranslateMsgInfo* d;
-		HWND__* h = egb();
+		HWND__* h = GetActiveFrameWindow();
 		if (h == null)
 		{
-			// With no window, ein still runs, with a zero frame pointer.
-			return ein(null, msg, false);
+			// With no window, ControlPreTranslateMessage still runs, with a zero frame pointer.
+			return ControlPreTranslateMessage(null, msg, false);
 		}
 		CmxuExplorerFrame.PretranslateMsgInfo* i;
 		CWnd* l;
@@ -545,15 +547,15 @@ internal partial class Module1
 		// While a menu is shown the message is always reported as not handled.
 		if (GetWindowThreadProcessId(h, 0) == GetCurrentThreadId())
 		{
-			l = fav(h);
+			l = FromHandle(h);
 			byte s;
-			if ((object)ego((CmxuExplorerFrame*)l) != null && ego((CmxuExplorerFrame*)l).IsMenuShown())
+			if ((object)ControlOf((CmxuExplorerFrame*)l) != null && ControlOf((CmxuExplorerFrame*)l).IsMenuShown())
 			{
 				s = 0;
 			}
 			else
 			{
-				s = (byte)(ein((CmxuExplorerFrame*)l, msg, false) ? 1u : 0u);
+				s = (byte)(ControlPreTranslateMessage((CmxuExplorerFrame*)l, msg, false) ? 1u : 0u);
 			}
 			return s != 0;
 		}
@@ -594,67 +596,67 @@ internal partial class Module1
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool eim(CmxuExplorerFrame* d, tagMSG* msg, [MarshalAs(UnmanagedType.U1)] bool onlyThisThread)
+	internal static unsafe bool FramePreTranslateMessage(CmxuExplorerFrame* d, tagMSG* msg, [MarshalAs(UnmanagedType.U1)] bool onlyThisThread)
 	{
-		if ((object)ego(d) != null && ego(d).IsMenuShown())
+		if ((object)ControlOf(d) != null && ControlOf(d).IsMenuShown())
 		{
 			return false;
 		}
-		return ein(d, msg, onlyThisThread);
+		return ControlPreTranslateMessage(d, msg, onlyThisThread);
 	}
 
 	/// <summary>
 	/// Bit 0x100 is always cleared from the flags field of the window position before it is used.
 	/// </summary>
-	internal static unsafe void eis(CmxuExplorerFrame* d, tagWINDOWPOS* lpwndpos)
+	internal static unsafe void FrameOnWindowPosChanging(CmxuExplorerFrame* d, tagWINDOWPOS* lpwndpos)
 	{
-		fay((CWnd*)d);
+		Default((CWnd*)d);
 		*(int*)((nint)lpwndpos + 24L) = *(int*)((nint)lpwndpos + 24L) & -257;
 	}
 
-	internal static unsafe uint eiw(CmxuExplorerFrame* d)
+	internal static unsafe uint FrameOnGetDlgCode(CmxuExplorerFrame* d)
 	{
 		return 4u;
 	}
 
-	internal static unsafe int eix(CmxuExplorerFrame* d, CWnd* pWnd, uint nHitTest, uint message)
+	internal static unsafe int FrameOnSetCursor(CmxuExplorerFrame* d, CWnd* pWnd, uint nHitTest, uint message)
 	{
 		// While either counter is positive, a system cursor is forced. The second counter exempts
-		// the window whose handle equals bri.
-		if (btp > 0 || (brf > 0 && (nint)(nuint)(uint)(*(int*)((nint)d + 32L)) != (nint)bri))
+		// the window whose handle equals busyExemptWindow.
+		if (busyCount > 0 || (windowBusyCount > 0 && (nint)(nuint)(uint)(*(int*)((nint)d + 32L)) != (nint)busyExemptWindow))
 		{
 			SetCursor(LoadCursorW(0, 32514));
 			return 1;
 		}
-		return fay((CWnd*)d);
+		return Default((CWnd*)d);
 	}
 
-	internal static unsafe int eiy(CmxuExplorerFrame* d, uint h, int i)
+	internal static unsafe int FrameOnForwardMessage(CmxuExplorerFrame* d, uint h, int i)
 	{
-		return (csc(*(int*)((nint)d + 340L), i) ? 1 : 0);
+		return (ControlPreProcessMessage(*(int*)((nint)d + 340L), i) ? 1 : 0);
 	}
 
 	/// <summary>
 	/// The pseudo handle of the current thread is duplicated into a real handle. The handle is
 	/// written through i, and the caller must close it.
 	/// </summary>
-	internal static unsafe int ejb(CmxuExplorerFrame* d, uint h, int i)
+	internal static unsafe int DuplicateThreadHandle(CmxuExplorerFrame* d, uint h, int i)
 	{
 		void* l = GetCurrentProcess();
 		DuplicateHandle(l, GetCurrentThread(), l, i, 0u, 0, 2u);
 		return 1;
 	}
 
-	internal static unsafe int ejc(CmxuExplorerFrame* d)
+	internal static unsafe int CanCloseFrame(CmxuExplorerFrame* d)
 	{
-		return (ehr(d) ? 1 : 0);
+		return (CanClosePanes(d) ? 1 : 0);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static bool ejd()
+	internal static bool IsBusy()
 	{
 		int d;
-		if (btp <= 0 && brf <= 0)
+		if (busyCount <= 0 && windowBusyCount <= 0)
 		{
 			d = 0;
 		}
@@ -665,51 +667,51 @@ internal partial class Module1
 		return (byte)d != 0;
 	}
 
-	internal static unsafe void ejf(CmxuExplorerFrame* d, object sender, EventArgs args)
+	internal static unsafe void OnMenuOpened(CmxuExplorerFrame* d, object sender, EventArgs args)
 	{
 	}
 
-	internal static unsafe void ejg(CmxuExplorerFrame* d, object sender, EventArgs args)
+	internal static unsafe void OnMenuClosed(CmxuExplorerFrame* d, object sender, EventArgs args)
 	{
 	}
 
-	internal static unsafe void eji(CmxuExplorerFrame* d, object sender, EventArgs args)
+	internal static unsafe void OnToolClicked(CmxuExplorerFrame* d, object sender, EventArgs args)
 {
     var tool = (NationalInstruments.SignalExpress.UI.ToolInfo)sender;
-    dbm(*(int*)((nint)d + 32L), tool);
+    SendToolCommand(*(int*)((nint)d + 32L), tool);
 }
 
-	internal static unsafe void ejj(CmxuExplorerFrame* d)
+	internal static unsafe void UpdateAndRefreshFrame(CmxuExplorerFrame* d)
 	{
-		fgd((CWnd*)d);
-		ekd(d);
+		UpdateWindow((CWnd*)d);
+		RefreshFrame(d);
 	}
 
-	internal static unsafe void ejm(CmxuExplorerFrame* d, object sender, NationalInstruments.SignalExpress.UI.EventArgsWithView args)
+	internal static unsafe void OnViewClosed(CmxuExplorerFrame* d, object sender, NationalInstruments.SignalExpress.UI.EventArgsWithView args)
 {
-    ejp(d, args.View);
+    CloseView(d, args.View);
 }
 
-	internal static unsafe void ejs(CmxuExplorerFrame* d, object sender, EventArgs args)
+	internal static unsafe void OnLayoutChanged(CmxuExplorerFrame* d, object sender, EventArgs args)
 	{
-		ekd(d);
+		RefreshFrame(d);
 	}
 
-	internal static unsafe void ejt(CmxuExplorerFrame* d, object sender, NationalInstruments.SignalExpress.UI.EventArgsWithView args)
+	internal static unsafe void OnViewActivated(CmxuExplorerFrame* d, object sender, NationalInstruments.SignalExpress.UI.EventArgsWithView args)
 {
-    eju(d, args.View);
+    ActivateView(d, args.View);
 }
 
-	internal static unsafe void eka(std.sj* d)
+	internal static unsafe void DestroyVector(std.sj* d)
 	{
-		ekb((std.sk*)d);
+		TidyVector((std.sk*)d);
 	}
 
 	/// <summary>
 	/// Runs only when the field at 496 is set and the byte at 739 is nonzero. The three updates are
 	/// bracketed by Begin/EndChanges of the same type, so they apply as one batch.
 	/// </summary>
-	internal static unsafe void ekd(CmxuExplorerFrame* d)
+	internal static unsafe void RefreshFrame(CmxuExplorerFrame* d)
 	{
 		int h;
 		if (*(int*)((nint)d + 496L) == 0)
@@ -722,15 +724,15 @@ internal partial class Module1
 		}
 		if ((byte)h != 0 && *(byte*)((nint)d + 739L) != 0)
 		{
-			ego(d).BeginChanges((NationalInstruments.SignalExpress.UI.BeginChangeType)2);
-			eke(d);
-			ekf(d);
-			ejx(d);
-			ego(d).EndChanges((NationalInstruments.SignalExpress.UI.BeginChangeType)2);
+			ControlOf(d).BeginChanges((NationalInstruments.SignalExpress.UI.BeginChangeType)2);
+			RefreshViews(d);
+			RefreshTools(d);
+			RefreshStatusBar(d);
+			ControlOf(d).EndChanges((NationalInstruments.SignalExpress.UI.BeginChangeType)2);
 		}
 	}
 
-	internal static int ekm(int show, _mxViewID viewID)
+	internal static int ShowView(int show, _mxViewID viewID)
 	{
 		return -2147467263;
 	}
@@ -739,13 +741,13 @@ internal partial class Module1
 	/// Works only on the window's own thread. Any other thread, or a missing frame, gets the
 	/// failure code.
 	/// </summary>
-	internal static unsafe int ekn(int canClose)
+	internal static unsafe int SetCanClosePanes(int canClose)
 	{
 		CmxuExplorerFrame* d;
-		HWND__* h = egb();
+		HWND__* h = GetActiveFrameWindow();
 		if (GetWindowThreadProcessId(h, 0) == GetCurrentThreadId())
 		{
-			d = (CmxuExplorerFrame*)fav(h);
+			d = (CmxuExplorerFrame*)FromHandle(h);
 			if (d != null)
 			{
 				byte l;
@@ -758,39 +760,39 @@ internal partial class Module1
 					l = 1;
 				}
 				byte i = l;
-				ego(d).CanClosePanes = (i != 0);
+				ControlOf(d).CanClosePanes = (i != 0);
 				return 0;
 			}
 		}
 		return -2147467259;
 	}
 
-	internal static unsafe int eko(__MIDL___MIDL_itf_niim_0000_0000_0001* itemID, _mxViewID viewID)
+	internal static unsafe int HideView(__MIDL___MIDL_itf_niim_0000_0000_0001* itemID, _mxViewID viewID)
 	{
 		CmxuExplorerFrame* d;
 		NationalInstruments.SignalExpress.UI.ViewInfo h = null;
-		d = egc();
-		if (d != null && ego(d).FindView(ToNETmxViewID(viewID), out h))
+		d = GetActiveFrame();
+		if (d != null && ControlOf(d).FindView(ToNETmxViewID(viewID), out h))
 		{
-			ego(d).HideView(h);
+			ControlOf(d).HideView(h);
 		}
 		return 0;
 	}
 
-	internal static unsafe int ekp(__MIDL___MIDL_itf_niim_0000_0000_0001* itemID, _mxViewID viewID, int pin)
+	internal static unsafe int PinView(__MIDL___MIDL_itf_niim_0000_0000_0001* itemID, _mxViewID viewID, int pin)
 	{
 		CmxuExplorerFrame* d;
 		NationalInstruments.SignalExpress.UI.ViewInfo h = null;
-		d = egc();
-		if (d != null && ego(d).FindView(ToNETmxViewID(viewID), out h))
+		d = GetActiveFrame();
+		if (d != null && ControlOf(d).FindView(ToNETmxViewID(viewID), out h))
 		{
 			if (pin != 0)
 			{
-				ego(d).PinView(h);
+				ControlOf(d).PinView(h);
 			}
 			else
 			{
-				ego(d).AutoHideView(h);
+				ControlOf(d).AutoHideView(h);
 			}
 		}
 		return 0;
@@ -799,9 +801,9 @@ internal partial class Module1
 	/// <summary>
 	/// An icon is added to the image list only for type 4. For any other type the index stays -1.
 	/// </summary>
-	internal static unsafe int ekr(int show, int x, int y, char* title, char* text, __MIDL___MIDL_itf_MxProviderInterface_0000_0000_0031 type, HICON__* icon)
+	internal static unsafe int ShowToolTip(int show, int x, int y, char* title, char* text, __MIDL___MIDL_itf_MxProviderInterface_0000_0000_0031 type, HICON__* icon)
 {
-    var d = egc();
+    var d = GetActiveFrame();
 if (d != null)
 	{
 		if (show != 0)
@@ -810,13 +812,13 @@ if (d != null)
     if (type == (__MIDL___MIDL_itf_MxProviderInterface_0000_0000_0031)4)
     {
         var handle = new System.IntPtr(icon);
-        index = NationalInstruments.SignalExpress.Shared.SharedImageList.AddIcon(ego(d).ImageList, handle);
+        index = NationalInstruments.SignalExpress.Shared.SharedImageList.AddIcon(ControlOf(d).ImageList, handle);
     }
-    ego(d).ShowToolTip(x, y, ToNETString(title), ToNETString(text), ImageTypeConvert(type), index);
+    ControlOf(d).ShowToolTip(x, y, ToNETString(title), ToNETString(text), ImageTypeConvert(type), index);
 }
 else
 {
-    ego(d).HideToolTip();
+    ControlOf(d).HideToolTip();
 }
 }
 return 0;
@@ -825,17 +827,17 @@ return 0;
 	/// <summary>
 	/// A missing frame or an unknown view both return the failure code, and nothing is changed.
 	/// </summary>
-	internal static unsafe int eks(_mxViewID viewID, int canClose, int canFloat, int canPin)
+	internal static unsafe int UpdateViewOptions(_mxViewID viewID, int canClose, int canFloat, int canPin)
 {
     CmxuExplorerFrame* d;
     byte h, i, l;
     NationalInstruments.SignalExpress.UI.mxTypes.mxViewID o;
     NationalInstruments.SignalExpress.UI.ViewInfo p = null;
-    d = egc();
+    d = GetActiveFrame();
     if (d != null)
 		{
 			o = ToNETmxViewID(viewID);
-			if (ego(d).FindView(o, out p))
+			if (ControlOf(d).FindView(o, out p))
 			{
 				byte s;
 				if (canPin == 0)
@@ -867,7 +869,7 @@ return 0;
 					x = 1;
 				}
 				h = x;
-				ego(d).UpdateViewOptions(p, (h != 0), (i != 0), (l != 0));
+				ControlOf(d).UpdateViewOptions(p, (h != 0), (i != 0), (l != 0));
 			}
 			else
 			{
@@ -881,7 +883,7 @@ return 0;
 	return 0;
 }
 
-	internal static unsafe void eku(CmxuExplorerFrame.StatusBarTextInfo* d)
+	internal static unsafe void DestroyStatusBarTextInfo(CmxuExplorerFrame.StatusBarTextInfo* d)
 	{
 		NIIMCleanup((__MIDL___MIDL_itf_niim_0000_0000_0001*)d);
 	}
@@ -890,7 +892,7 @@ return 0;
 	/// Counts UTF-16 units up to the terminator. For example, "ab" holds 4 bytes, and shifting by 1
 	/// gives 2. An empty string gives 0.
 	/// </summary>
-	internal static unsafe uint dbu(std.at* d, char* _Ptr, uint _Off)
+	internal static unsafe uint Find(std.wstring* d, char* _Ptr, uint _Off)
 	{
 		char* h = _Ptr;
 		if (*(short*)_Ptr != 0)
@@ -902,14 +904,14 @@ return 0;
 			while (*(short*)h != 0);
 		}
 		uint i = (uint)(int)((nint)h - (nint)_Ptr >> 1);
-		return dbu(d, _Ptr, _Off, i);
+		return Find(d, _Ptr, _Off, i);
 	}
 
 	/// <summary>
 	/// The proxy is created only on first use and stored in the GC handle. Later calls return the
 	/// same proxy, whatever pNativeTarget they pass.
 	/// </summary>
-	internal static unsafe CmxuExplorerFrame.delegate_proxy_type eky(msclr.delegate_map.@internal.gu* d, CmxuExplorerFrame* pNativeTarget)
+	internal static unsafe CmxuExplorerFrame.delegate_proxy_type get_proxy(msclr.delegate_map.@internal.delegate_proxy_factory* d, CmxuExplorerFrame* pNativeTarget)
 	{
 		nint h = new IntPtr(*(int*)((nint)d + 4L));
 		GCHandle handle = (GCHandle)h;
@@ -928,11 +930,11 @@ return 0;
 	/// <summary>
 	/// Frees the buffer, then zeroes all three pointers, so calling it again is harmless.
 	/// </summary>
-	internal static unsafe void ekz(std.si* d)
+	internal static unsafe void TidyWindowVector(std.si* d)
 	{
 		if (*(int*)d != 0)
 		{
-			fau((std._Container_base0*)d);
+			OrphanAll((std._Container_base0*)d);
 			delete(*(int*)d);
 		}
 		*(int*)d = 0;
@@ -946,11 +948,11 @@ return 0;
 	/// appended. Otherwise the old buffer is freed before new storage is reserved. Self-assignment
 	/// is a no-op.
 	/// </summary>
-	internal static unsafe std.si* ela(std.si* d, std.si* _Right)
+	internal static unsafe std.si* AssignWindowVector(std.si* d, std.si* _Right)
 	{
 		if ((nint)d != (nint)_Right)
 		{
-			fau((std._Container_base0*)d);
+			OrphanAll((std._Container_base0*)d);
 			int h;
 			int i;
 			HWND__** l;
@@ -963,7 +965,7 @@ return 0;
 			o = x - i >> 2;
 			if (o == 0)
 			{
-				elv(d);
+				Clear(d);
 			}
 			else
 			{
@@ -981,7 +983,7 @@ return 0;
 					if ((uint)o <= (uint)(*(int*)((nint)d + 8L) - h >> 2))
 					{
 						l = (HWND__**)(t * 4 + i);
-						etv(i, l, h);
+						CopyWindows(i, l, h);
 						HWND__** ar = (HWND__**)(*(int*)((nint)d + 4L));
 						p = (uint)(int)((*(int*)((nint)_Right + 4L) - (nint)l >> 2) * 4);
 						*(int*)((nint)d + 4L) = (int)((nint)memmove((void*)ar, (void*)l, p) + (int)p);
@@ -993,9 +995,9 @@ return 0;
 							delete(h);
 						}
 						y = (uint)(*(int*)((nint)_Right + 4L) - *(int*)_Right >> 2);
-						if (elw(d, y))
+						if (AllocateVector(d, y))
 						{
-							*(int*)((nint)d + 4L) = etw(d, *(int*)_Right, *(int*)((nint)_Right + 4L), *(int*)d);
+							*(int*)((nint)d + 4L) = UninitializedCopy(d, *(int*)_Right, *(int*)((nint)_Right + 4L), *(int*)d);
 						}
 					}
 				}
@@ -1004,13 +1006,13 @@ return 0;
 		return d;
 	}
 
-	internal static unsafe std.rm* elb(std.si* d, std.rm* h)
+	internal static unsafe std.rm* BeginOf(std.si* d, std.rm* h)
 	{
 		*(int*)h = *(int*)d;
 		return h;
 	}
 
-	internal static unsafe std.rm* elc(std.si* d, std.rm* h)
+	internal static unsafe std.rm* EndOf(std.si* d, std.rm* h)
 	{
 		*(int*)h = *(int*)((nint)d + 4L);
 		return h;
@@ -1018,10 +1020,10 @@ return 0;
 
 	/// <summary>
 	/// Appends one handle. When the value lives inside this vector's own storage, its index is
-	/// taken before elx may reallocate, and the source is re-read afterwards. Without that, growth
-	/// would leave _Val dangling.
+	/// taken before Reserve may reallocate, and the source is re-read afterwards. Without that,
+	/// growth would leave _Val dangling.
 	/// </summary>
-	internal static unsafe void eld(std.si* d, HWND__** _Val)
+	internal static unsafe void PushBackWindow(std.si* d, HWND__** _Val)
 	{
 		void* h;
 		HWND__** i;
@@ -1041,7 +1043,7 @@ return 0;
 			nint x = (nint)_Val - *(int*)d >> 2;
 			if ((int)l == *(int*)((nint)d + 8L))
 			{
-				elx(d, 1u);
+				Reserve(d, 1u);
 			}
 			HWND__** s;
 			HWND__** t = (HWND__**)(x * 4 + *(int*)d);
@@ -1069,7 +1071,7 @@ return 0;
 		{
 			if ((int)l == *(int*)((nint)d + 8L))
 			{
-				elx(d, 1u);
+				Reserve(d, 1u);
 			}
 			h = (void*)(*(int*)((nint)d + 4L));
 			p = (HWND__**)h;
@@ -1098,7 +1100,7 @@ return 0;
 	/// </summary>
 	[SecurityCritical]
 	[DebuggerStepThrough]
-	internal static unsafe void ele(sn* d)
+	internal static unsafe void FreeGcHandle(gcroot* d)
 	{
 		nint h = new IntPtr(*(int*)d);
 		GCHandle i = (GCHandle)h;
@@ -1111,7 +1113,7 @@ return 0;
 	/// 4, so there are 4 slots per block. It resets to 0 once the queue is empty, and an empty
 	/// queue is left untouched.
 	/// </summary>
-	internal static unsafe void elk(std.sq* d)
+	internal static unsafe void PopFront(std.sq* d)
 	{
 		uint h;
 		uint i = (uint)(*(int*)((nint)d + 16L));
@@ -1132,21 +1134,21 @@ return 0;
 		}
 	}
 
-	internal static unsafe std.te* elq(std.td* d, std.te* h)
+	internal static unsafe std.te* EndOf(std.td* d, std.te* h)
 	{
 		*(int*)h = *(int*)((nint)d + 4L);
 		return h;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool els(std.rp* d, std.rp* _Right)
+	internal static unsafe bool IteratorsDiffer(std.rp* d, std.rp* _Right)
 	{
 		return (byte)(((*(int*)d == *(int*)_Right) ? 1u : 0u) == 0U ? 1u : 0u) != 0U;
 	}
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
-	internal static unsafe void elu(ha* d)
+	internal static unsafe void FreeGcHandle(auto_gcroot* d)
 	{
 		nint h = new IntPtr(*(int*)d);
 		GCHandle i = (GCHandle)h;
@@ -1154,7 +1156,7 @@ return 0;
 		*(int*)d = 0;
 	}
 
-	internal static unsafe void ely(std.tl* d, HWND__** _Ptr, uint __unnamed001)
+	internal static unsafe void Deallocate(std.tl* d, HWND__** _Ptr, uint __unnamed001)
 	{
 		delete(_Ptr);
 	}
@@ -1164,14 +1166,14 @@ return 0;
 	/// recursion depth follows only one side. The byte at 65 marks the sentinel node, where the
 	/// walk stops.
 	/// </summary>
-	internal static unsafe void elz(std.sm* d, std.tp._Node* _Rootnode)
+	internal static unsafe void EraseSubtree(std.sm* d, std.tp._Node* _Rootnode)
 	{
 		std.tp._Node* h = _Rootnode;
 		if (*(sbyte*)((nint)((byte*)_Rootnode + 65L)) == 0)
 		{
 			do
 			{
-				elz(d, (std.tp._Node*)(*(int*)((nint)h + 8L)));
+				EraseSubtree(d, (std.tp._Node*)(*(int*)((nint)h + 8L)));
 				h = (std.tp._Node*)(*(int*)h);
 				NIIMCleanup((__MIDL___MIDL_itf_niim_0000_0000_0001*)((nint)((byte*)_Rootnode + 12L)));
 				delete(_Rootnode);
@@ -1181,62 +1183,62 @@ return 0;
 		}
 	}
 
-	internal static unsafe std.tp._Node** ema(std.sm* d)
+	internal static unsafe std.tp._Node** RootOf(std.sm* d)
 	{
 		return (std.tp._Node**)(*(int*)((nint)d + 4L) + 4);
 	}
 
-	internal static unsafe void emb(std.tq* d)
+	internal static unsafe void FreeNode(std.tq* d)
 	{
 		delete(*(int*)((nint)d + 4L));
 	}
 
-	internal static unsafe CNIIM* emc(std.tp._Node* _Pnode)
+	internal static unsafe CNIIM* ValueOf(std.tp._Node* _Pnode)
 	{
 		return (CNIIM*)((nint)((byte*)_Pnode + 12L));
 	}
 
-	internal static unsafe std.ts._Node** emf(std.so* d)
+	internal static unsafe std.ts._Node** RootOf(std.so* d)
 	{
 		return (std.ts._Node**)(*(int*)((nint)d + 4L) + 4);
 	}
 
-	internal static unsafe void emi(std.tt* d)
+	internal static unsafe void FreeNode(std.tt* d)
 	{
 		delete(*(int*)((nint)d + 4L));
 	}
 
-	internal static unsafe sbyte* emj(std.ts._Node* _Pnode)
+	internal static unsafe sbyte* ColorOf(std.ts._Node* _Pnode)
 	{
 		return (sbyte*)((nint)((byte*)_Pnode + 40L));
 	}
 
-	internal static unsafe sbyte* emk(std.ts._Node* _Pnode)
+	internal static unsafe sbyte* IsNilOf(std.ts._Node* _Pnode)
 	{
 		return (sbyte*)((nint)((byte*)_Pnode + 41L));
 	}
 
-	internal static unsafe std.ts._Node** eml(std.ts._Node* _Pnode)
+	internal static unsafe std.ts._Node** LeftOf(std.ts._Node* _Pnode)
 	{
 		return (std.ts._Node**)_Pnode;
 	}
 
-	internal static unsafe std.ts._Node** emm(std.ts._Node* _Pnode)
+	internal static unsafe std.ts._Node** ParentOf(std.ts._Node* _Pnode)
 	{
 		return (std.ts._Node**)((nint)((byte*)_Pnode + 4L));
 	}
 
-	internal static unsafe std.ts._Node** emn(std.ts._Node* _Pnode)
+	internal static unsafe std.ts._Node** RightOf(std.ts._Node* _Pnode)
 	{
 		return (std.ts._Node**)((nint)((byte*)_Pnode + 8L));
 	}
 
-	internal static unsafe void emr(std.tu* d, std.ts._Node* _Ptr, uint __unnamed001)
+	internal static unsafe void Deallocate(std.tu* d, std.ts._Node* _Ptr, uint __unnamed001)
 	{
 		delete(_Ptr);
 	}
 
-	internal static unsafe std.tm* ems(std.sq* d, std.tm* h)
+	internal static unsafe std.tm* DequeBegin(std.sq* d, std.tm* h)
 	{
 		uint i = (uint)(*(int*)((nint)d + 12L));
 		*(int*)((nint)h + 4L) = 0;
@@ -1246,20 +1248,20 @@ return 0;
 	}
 
 	/// <summary>
-	/// Same erase pattern as elz, with the sentinel byte at 25. Each node's payload at 12 is
-	/// released before the node is deleted.
+	/// Same erase pattern as EraseSubtree, with the sentinel byte at 25. Each node's payload at 12
+	/// is released before the node is deleted.
 	/// </summary>
-	internal static unsafe void emx(std.sr* d, std.tx._Node* _Rootnode)
+	internal static unsafe void EraseSubtree(std.sr* d, std.tx._Node* _Rootnode)
 	{
 		std.tx._Node* h = _Rootnode;
 		if (*(sbyte*)((nint)((byte*)_Rootnode + 25L)) == 0)
 		{
 			do
 			{
-				emx(d, (std.tx._Node*)(*(int*)((nint)h + 8L)));
+				EraseSubtree(d, (std.tx._Node*)(*(int*)((nint)h + 8L)));
 				h = (std.tx._Node*)(*(int*)h);
 				std.sj* i = (std.sj*)((nint)((byte*)_Rootnode + 12L));
-				ekb((std.sk*)i);
+				TidyVector((std.sk*)i);
 				delete(_Rootnode);
 				_Rootnode = h;
 			}
@@ -1267,7 +1269,7 @@ return 0;
 		}
 	}
 
-	internal static unsafe std.tx._Node** emy(std.sr* d)
+	internal static unsafe std.tx._Node** RootOf(std.sr* d)
 	{
 		return (std.tx._Node**)(*(int*)((nint)d + 4L) + 4);
 	}

@@ -3,8 +3,9 @@ using System.Runtime.InteropServices;
 internal unsafe partial class Module1
 {
     /// <summary>
-    /// Builds a 68-byte copy from the header at +12 and the int at +64. If dtt throws, finally
-    /// frees the block. If allocation returns null, null is returned and dtt is not called.
+    /// Builds a 68-byte copy from the header at +12 and the int at +64. If
+    /// ConstructNotifyDelayedSelectedDispatch throws, finally frees the block. If allocation
+    /// returns null, null is returned and ConstructNotifyDelayedSelectedDispatch is not called.
     /// </summary>
     internal static unsafe CmxuNotifyTarget.BaseDispatch* CloneNotifyDelayedSelectedDispatch(CmxuNotifyTarget.NotifyDelayedSelectedDispatch* source)
     {
@@ -15,7 +16,7 @@ internal unsafe partial class Module1
         {
             if (memory != null)
             {
-                copy = dtt(memory, (__MIDL___MIDL_itf_niim_0000_0000_0001*)((byte*)source + 12), *(int*)((byte*)source + 64));
+                copy = ConstructNotifyDelayedSelectedDispatch(memory, (__MIDL___MIDL_itf_niim_0000_0000_0001*)((byte*)source + 12), *(int*)((byte*)source + 64));
             }
             constructed = true;
         }
@@ -41,7 +42,7 @@ internal unsafe partial class Module1
         {
             if (memory != null)
             {
-                copy = dtz(memory, (__MIDL___MIDL_itf_niim_0000_0000_0001*)((byte*)source + 12), (uint)(*(int*)((byte*)source + 64)), *(int*)((byte*)source + 72), (uint)(*(int*)((byte*)source + 68)));
+                copy = ConstructNotifyUpdateUIDispatch(memory, (__MIDL___MIDL_itf_niim_0000_0000_0001*)((byte*)source + 12), (uint)(*(int*)((byte*)source + 64)), *(int*)((byte*)source + 72), (uint)(*(int*)((byte*)source + 68)));
             }
             constructed = true;
         }
@@ -67,7 +68,7 @@ internal unsafe partial class Module1
         {
             if (memory != null)
             {
-                copy = duf(memory, (__MIDL___MIDL_itf_niim_0000_0000_0001*)((byte*)source + 12), *(int*)((byte*)source + 64), *(int*)((byte*)source + 68), (uint)(*(int*)((byte*)source + 72)), (uint)(*(int*)((byte*)source + 76)), (uint)(*(int*)((byte*)source + 80)));
+                copy = ConstructNotifyUpdateItemViewsDispatch(memory, (__MIDL___MIDL_itf_niim_0000_0000_0001*)((byte*)source + 12), *(int*)((byte*)source + 64), *(int*)((byte*)source + 68), (uint)(*(int*)((byte*)source + 72)), (uint)(*(int*)((byte*)source + 76)), (uint)(*(int*)((byte*)source + 80)));
             }
             constructed = true;
         }
@@ -93,7 +94,7 @@ internal unsafe partial class Module1
         {
             if (memory != null)
             {
-                copy = duk(memory, (__MIDL___MIDL_itf_niim_0000_0000_0001*)((byte*)source + 12), *(int*)((byte*)source + 64), *(__MIDL___MIDL_itf_MxProviderInterface_0000_0000_0016*)((byte*)source + 68), (std.at*)((byte*)source + 72), (uint)(*(int*)((byte*)source + 100)));
+                copy = ConstructNotifySetActiveHelpDispatch(memory, (__MIDL___MIDL_itf_niim_0000_0000_0001*)((byte*)source + 12), *(int*)((byte*)source + 64), *(__MIDL___MIDL_itf_MxProviderInterface_0000_0000_0016*)((byte*)source + 68), (std.wstring*)((byte*)source + 72), (uint)(*(int*)((byte*)source + 100)));
             }
             constructed = true;
         }
@@ -120,7 +121,7 @@ internal unsafe partial class Module1
         {
             if (memory != null)
             {
-                copy = dup(memory, (__MIDL___MIDL_itf_niim_0000_0000_0001*)((byte*)source + 12), *(_mxViewID*)((byte*)source + 64), *(int*)((byte*)source + 84), *(__MIDL___MIDL_itf_MxProviderInterface_0000_0000_0016*)((byte*)source + 88), (std.at*)((byte*)source + 92), (uint)(*(int*)((byte*)source + 120)));
+                copy = ConstructNotifySetActiveViewHelpDispatch(memory, (__MIDL___MIDL_itf_niim_0000_0000_0001*)((byte*)source + 12), *(_mxViewID*)((byte*)source + 64), *(int*)((byte*)source + 84), *(__MIDL___MIDL_itf_MxProviderInterface_0000_0000_0016*)((byte*)source + 88), (std.wstring*)((byte*)source + 92), (uint)(*(int*)((byte*)source + 120)));
             }
             constructed = true;
         }
@@ -142,7 +143,7 @@ internal unsafe partial class Module1
     {
         if (*(int*)vector != 0)
         {
-            fau((std._Container_base0*)vector);
+            OrphanAll((std._Container_base0*)vector);
             delete(*(void**)vector);
         }
         *(int*)vector = 0;
@@ -157,16 +158,16 @@ internal unsafe partial class Module1
     internal static unsafe void PushBackDispatch(std.po* vector, CmxuNotifyTarget.BaseDispatch** value)
     {
         CmxuNotifyTarget.BaseDispatch** last = *(CmxuNotifyTarget.BaseDispatch***)((byte*)vector + 4);
-        // Value may point into this vector's own storage. Its index is saved before growing
-        // because dvq can move the buffer and leave value dangling, so the source is found again
-        // from the new buffer.
+        // Value may point into this vector's own storage. Its index is saved before growing because
+        // Reserve can move the buffer and leave value dangling, so the source is found again from
+        // the new buffer.
         if (value < last && *(CmxuNotifyTarget.BaseDispatch***)vector <= value)
         {
             long index = value - *(CmxuNotifyTarget.BaseDispatch***)vector;
             // Grows only when full, that is when last equals end of storage.
             if (last == *(CmxuNotifyTarget.BaseDispatch***)((byte*)vector + 8))
             {
-                dvq(vector, 1u);
+                Reserve(vector, 1u);
             }
             CmxuNotifyTarget.BaseDispatch** source = *(CmxuNotifyTarget.BaseDispatch***)vector + index;
             CmxuNotifyTarget.BaseDispatch** target = *(CmxuNotifyTarget.BaseDispatch***)((byte*)vector + 4);
@@ -192,7 +193,7 @@ internal unsafe partial class Module1
         {
             if (last == *(CmxuNotifyTarget.BaseDispatch***)((byte*)vector + 8))
             {
-                dvq(vector, 1u);
+                Reserve(vector, 1u);
             }
             CmxuNotifyTarget.BaseDispatch** target = *(CmxuNotifyTarget.BaseDispatch***)((byte*)vector + 4);
             bool constructed = false;
@@ -438,7 +439,7 @@ internal unsafe partial class Module1
 
     internal static unsafe std.ph* ConstructIterator(std.ph* iterator)
     {
-        dxz((std.qx*)iterator);
+        ConstructIterator((std.qx*)iterator);
         return iterator;
     }
 
@@ -456,7 +457,7 @@ internal unsafe partial class Module1
 
     internal static unsafe std.pi* ConstructIterator(std.pi* iterator)
     {
-        dyb((std.qy*)iterator);
+        ConstructIterator((std.qy*)iterator);
         return iterator;
     }
 
@@ -628,13 +629,13 @@ internal unsafe partial class Module1
 
     internal static unsafe std.ph* ConstructIteratorBase(std.ph* iterator)
     {
-        dzh((std.qx*)iterator);
+        ConstructIteratorBase((std.qx*)iterator);
         return iterator;
     }
 
     internal static unsafe std.pi* ConstructIteratorBase(std.pi* iterator)
     {
-        dzi((std.qy*)iterator);
+        ConstructIteratorBase((std.qy*)iterator);
         return iterator;
     }
 
@@ -649,7 +650,7 @@ internal unsafe partial class Module1
         {
             if (target != null)
             {
-                fjf((std.qg*)target, (HWND__**)source, (CmxuNotifyTarget.NotifySelectedInfo*)((byte*)source + 4));
+                ConstructPair((std.qg*)target, (HWND__**)source, (CmxuNotifyTarget.NotifySelectedInfo*)((byte*)source + 4));
             }
             constructed = true;
         }
@@ -669,7 +670,7 @@ internal unsafe partial class Module1
         {
             if (target != null)
             {
-                dzt(target, source);
+                CopyPair(target, source);
             }
             constructed = true;
         }
@@ -684,7 +685,7 @@ internal unsafe partial class Module1
 
     internal static unsafe AFX_MSGMAP* GetHelpBaseMessageMap(CmxuItemHelpBase* window)
     {
-        return ead();
+        return GetHelpBaseThisMessageMap();
     }
 
     /// <summary>
@@ -703,13 +704,13 @@ internal unsafe partial class Module1
         uint item = *(uint*)((byte*)window + 120);
         if (item != 0u)
         {
-            ffc(item);
+            NotifyItem(item);
         }
     }
 
     internal static unsafe void HelpBaseOnShowWindow(CmxuItemHelpBase* window, int bShow, uint nStatus)
     {
-        fay((CWnd*)window);
+        Default((CWnd*)window);
     }
 
     /// <summary>
@@ -726,17 +727,17 @@ internal unsafe partial class Module1
 
     internal static unsafe void FloatingFrameOnClose(CmxuItemHelpFloatingFrame* frame)
     {
-        eam((CmxuItemHelpBase*)frame);
+        HideHelpWindow((CmxuItemHelpBase*)frame);
     }
 
     internal static unsafe void FloatingFrameOnActivateApp(CmxuItemHelpFloatingFrame* frame, int bActive, uint dwThreadID)
     {
-        fay((CWnd*)frame);
+        Default((CWnd*)frame);
     }
 
     internal static unsafe AFX_MSGMAP* GetHelpPaneMessageMap(CmxuItemHelpPane* pane)
     {
-        return eba();
+        return GetHelpPaneThisMessageMap();
     }
 
     /// <summary>
@@ -750,7 +751,7 @@ internal unsafe partial class Module1
 
     internal static unsafe AFX_MSGMAP* GetHelpWndMessageMap(CmxuItemHelpWnd* window)
     {
-        return ebm();
+        return GetHelpWndThisMessageMap();
     }
 
     /// <summary>
@@ -759,29 +760,29 @@ internal unsafe partial class Module1
     /// </summary>
     internal static unsafe CmxuHelpInfo* AssignHelpInfo(CmxuHelpInfo* target, CmxuHelpInfo* source)
     {
-        cdl((std.at*)target, (std.at*)source, 0u, uint.MaxValue);
+        Assign((std.wstring*)target, (std.wstring*)source, 0u, uint.MaxValue);
         *(int*)((byte*)target + 28) = *(int*)((byte*)source + 28);
         *((byte*)target + 32) = *((byte*)source + 32);
-        cdl((std.at*)((byte*)target + 36), (std.at*)((byte*)source + 36), 0u, uint.MaxValue);
+        Assign((std.wstring*)((byte*)target + 36), (std.wstring*)((byte*)source + 36), 0u, uint.MaxValue);
         *(int*)((byte*)target + 64) = *(int*)((byte*)source + 64);
         *((byte*)target + 68) = *((byte*)source + 68);
         *((byte*)target + 69) = *((byte*)source + 69);
-        cdl((std.at*)((byte*)target + 72), (std.at*)((byte*)source + 72), 0u, uint.MaxValue);
+        Assign((std.wstring*)((byte*)target + 72), (std.wstring*)((byte*)source + 72), 0u, uint.MaxValue);
         *(int*)((byte*)target + 100) = *(int*)((byte*)source + 100);
         *((byte*)target + 104) = *((byte*)source + 104);
-        cdl((std.at*)((byte*)target + 108), (std.at*)((byte*)source + 108), 0u, uint.MaxValue);
+        Assign((std.wstring*)((byte*)target + 108), (std.wstring*)((byte*)source + 108), 0u, uint.MaxValue);
         *(int*)((byte*)target + 136) = *(int*)((byte*)source + 136);
-        cdl((std.at*)((byte*)target + 140), (std.at*)((byte*)source + 140), 0u, uint.MaxValue);
+        Assign((std.wstring*)((byte*)target + 140), (std.wstring*)((byte*)source + 140), 0u, uint.MaxValue);
         *(int*)((byte*)target + 168) = *(int*)((byte*)source + 168);
-        cdl((std.at*)((byte*)target + 172), (std.at*)((byte*)source + 172), 0u, uint.MaxValue);
+        Assign((std.wstring*)((byte*)target + 172), (std.wstring*)((byte*)source + 172), 0u, uint.MaxValue);
         *(int*)((byte*)target + 200) = *(int*)((byte*)source + 200);
         return target;
     }
 
     /// <summary>
-    /// Calls nest. Only the false call that brings the counter at +376 back to zero runs ecj, eck
-    /// and eca, in that order. An unmatched false call leaves the counter below zero, so later
-    /// pairs never reach zero and never refresh.
+    /// Calls nest. Only the false call that brings the counter at +376 back to zero runs
+    /// ShowEffectiveHelp, ShowEffectiveDetailedHelp and Repaint, in that order. An unmatched false
+    /// call leaves the counter below zero, so later pairs never reach zero and never refresh.
     /// </summary>
     internal static unsafe void DeferUpdates(CmxuItemHelpWnd* window, [MarshalAs(UnmanagedType.U1)] bool defer)
     {
@@ -794,22 +795,22 @@ internal unsafe partial class Module1
             *(int*)((byte*)window + 376) -= 1;
             if (*(int*)((byte*)window + 376) == 0)
             {
-                ecj(window);
-                eck(window);
-                eca(window);
+                ShowEffectiveHelp(window);
+                ShowEffectiveDetailedHelp(window);
+                Repaint(window);
             }
         }
     }
 
     /// <summary>
-    /// Clears the help info at +172 when cyy returns false for the item's id in the collection at
-    /// +152.
+    /// Clears the help info at +172 when RefersTo returns false for the item's id in the collection
+    /// at +152.
     /// </summary>
-    internal static unsafe void ClearHelpIfItemNotSelected(CmxuItemHelpWnd* window, fv* item)
+    internal static unsafe void ClearHelpIfItemNotSelected(CmxuItemHelpWnd* window, ItemReference* item)
     {
-        if (!cyy((fv*)((byte*)window + 152), *(int*)item))
+        if (!RefersTo((ItemReference*)((byte*)window + 152), *(int*)item))
         {
-            ecy((CmxuHelpInfo*)((byte*)window + 172));
+            ClearHelpInfo((CmxuHelpInfo*)((byte*)window + 172));
         }
     }
 
@@ -819,8 +820,8 @@ internal unsafe partial class Module1
         // Help info starts at +172 in the window. It holds six string slots at 0, 36, 72, 108, 140
         // and 172, and the length of each string is at its +16.
         byte* info = (byte*)window + 172;
-        std.at* firstHelp;
-        std.at* secondHelp;
+        std.wstring* firstHelp;
+        std.wstring* secondHelp;
         byte overridden = *(info + 69);
         // First text priority: slot 36 when the byte at +69 is set or slot 36 is non-empty, else
         // slot 72 if non-empty, else slot 0.
@@ -828,16 +829,16 @@ internal unsafe partial class Module1
         {
             if (*(int*)(info + 88) != 0)
             {
-                firstHelp = (std.at*)(info + 72);
+                firstHelp = (std.wstring*)(info + 72);
             }
             else
             {
-                firstHelp = (std.at*)info;
+                firstHelp = (std.wstring*)info;
             }
         }
         else
         {
-            firstHelp = (std.at*)(info + 36);
+            firstHelp = (std.wstring*)(info + 36);
         }
         // Both chosen texts must be non-empty. An empty first text returns false without looking
         // at the second.
@@ -848,16 +849,16 @@ internal unsafe partial class Module1
             {
                 if (*(int*)(info + 188) != 0)
                 {
-                    secondHelp = (std.at*)(info + 172);
+                    secondHelp = (std.wstring*)(info + 172);
                 }
                 else
                 {
-                    secondHelp = (std.at*)(info + 108);
+                    secondHelp = (std.wstring*)(info + 108);
                 }
             }
             else
             {
-                secondHelp = (std.at*)(info + 140);
+                secondHelp = (std.wstring*)(info + 140);
             }
             if (*(int*)((byte*)secondHelp + 16) != 0)
             {
@@ -870,8 +871,9 @@ internal unsafe partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal static unsafe bool IsEitherPaneDetached(CmxuItemHelpWnd* window)
     {
-        // When fes() returns false, this always reports false whatever the pane bytes hold.
-        if (!fes())
+        // When PanesCanDetach() returns false, this always reports false whatever the pane bytes
+        // hold.
+        if (!PanesCanDetach())
         {
             return false;
         }
@@ -880,8 +882,8 @@ internal unsafe partial class Module1
 
     internal static unsafe void HelpWndOnSize(CmxuItemHelpWnd* window, uint nType, int cx, int cy)
     {
-        fay((CWnd*)window);
-        eca(window);
+        Default((CWnd*)window);
+        Repaint(window);
     }
 
     /// <summary>
@@ -894,7 +896,7 @@ internal unsafe partial class Module1
 
     internal static unsafe void HelpWndOnShowWindow(CmxuItemHelpWnd* window, int bShow, uint nStatus)
     {
-        fay((CWnd*)window);
+        Default((CWnd*)window);
     }
 
     internal static unsafe void OnPaneSelected(CmxuItemHelpWnd* window, CmxuItemHelpPane* pane)
@@ -909,7 +911,7 @@ internal unsafe partial class Module1
             // again.
             if (*(self + 144) == 0 && *(self + 128) == 0)
             {
-                *(double*)(self + 160) = ffh(*(int*)(self + 148), 0);
+                *(double*)(self + 160) = GetPaneShare(*(int*)(self + 148), 0);
             }
             CmxuItemHelpPane* secondPane = *(CmxuItemHelpPane**)(self + 136);
             if (pane == secondPane)
@@ -932,12 +934,12 @@ internal unsafe partial class Module1
                     *(self + 144) = 0;
                 }
             }
-            ebj(secondPane, *(self + 144) != 0, true);
-            ebj(*(CmxuItemHelpPane**)(self + 120), *(self + 128) != 0, true);
+            SetArrowDirection(secondPane, *(self + 144) != 0, true);
+            SetArrowDirection(*(CmxuItemHelpPane**)(self + 120), *(self + 128) != 0, true);
             byte firstVisible = *(self + 128);
             bool anyShown = firstVisible != 0 || *(self + 144) != 0;
-            ffn(*(int*)(self + 148), 0, firstVisible != 0, anyShown, false);
-            ffn(*(int*)(self + 148), 1, *(self + 144) != 0, anyShown, false);
+            SetPaneState(*(int*)(self + 148), 0, firstVisible != 0, anyShown, false);
+            SetPaneState(*(int*)(self + 148), 1, *(self + 144) != 0, anyShown, false);
             // With no pane singled out, both return to the saved split. A saved ratio of 0.3 gives
             // the first pane 0.3 and the second 1 - 0.3 = 0.7.
             if (!anyShown)
@@ -954,7 +956,7 @@ internal unsafe partial class Module1
                     // pointer.
                     firstHandle = *(HWND__**)((byte*)firstWindow + 32);
                 }
-                ffg(*(int*)(self + 148), firstHandle, 100d, *(double*)(self + 160), false);
+                SetPaneShare(*(int*)(self + 148), firstHandle, 100d, *(double*)(self + 160), false);
                 CWnd* secondWindow = *(CWnd**)(self + 136);
                 HWND__* secondHandle;
                 if (secondWindow == null)
@@ -965,18 +967,18 @@ internal unsafe partial class Module1
                 {
                     secondHandle = *(HWND__**)((byte*)secondWindow + 32);
                 }
-                ffg(*(int*)(self + 148), secondHandle, 100d, 1d - *(double*)(self + 160), true);
+                SetPaneShare(*(int*)(self + 148), secondHandle, 100d, 1d - *(double*)(self + 160), true);
             }
             else
             {
-                // Index 0 is the first pane and 1 the second, the same numbering as the ffn calls
-                // above.
+                // Index 0 is the first pane and 1 the second, the same numbering as the
+                // SetPaneState calls above.
                 int index = 0;
                 if (*(self + 144) != 0)
                 {
                     index = 1;
                 }
-                ffk(*(int*)(self + 148), index, 27, true);
+                SingleOutPane(*(int*)(self + 148), index, 27, true);
             }
         }
     }
@@ -1001,7 +1003,7 @@ internal unsafe partial class Module1
     /// and the id matches.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool SetHelp(CmxuHelpInfo* info, __MIDL___MIDL_itf_MxProviderInterface_0000_0000_0016 helpType, std.at* help, uint helpContextID)
+    internal static unsafe bool SetHelp(CmxuHelpInfo* info, __MIDL___MIDL_itf_MxProviderInterface_0000_0000_0016 helpType, std.wstring* help, uint helpContextID)
     {
         byte* self = (byte*)info;
         bool changed;
@@ -1010,7 +1012,7 @@ internal unsafe partial class Module1
             bool unchanged = false;
             if (*(int*)((byte*)help + 16) != 0)
             {
-                std.at* current;
+                std.wstring* current;
                 // The comparison is against the effective text chosen by the same priority as
                 // HasCompleteHelp. This may be slot 140 or 172 rather than slot 108, which is the
                 // slot written below.
@@ -1018,22 +1020,22 @@ internal unsafe partial class Module1
                 {
                     if (*(int*)(self + 188) != 0)
                     {
-                        current = (std.at*)(self + 172);
+                        current = (std.wstring*)(self + 172);
                     }
                     else
                     {
-                        current = (std.at*)(self + 108);
+                        current = (std.wstring*)(self + 108);
                     }
                 }
                 else
                 {
-                    current = (std.at*)(self + 140);
+                    current = (std.wstring*)(self + 140);
                 }
-                unchanged = cpq(current, help) && ecx(info) == helpContextID;
+                unchanged = StringsEqual(current, help) && EffectiveDetailedHelpContextID(info) == helpContextID;
             }
             // Empty help is always reported as changed. The new text is stored either way.
             changed = !unchanged;
-            cdl((std.at*)(self + 108), help, 0u, uint.MaxValue);
+            Assign((std.wstring*)(self + 108), help, 0u, uint.MaxValue);
             *(int*)(self + 136) = (int)helpContextID;
         }
         else
@@ -1041,27 +1043,27 @@ internal unsafe partial class Module1
             bool unchanged = false;
             if (*(int*)((byte*)help + 16) != 0)
             {
-                std.at* current;
+                std.wstring* current;
                 // Same priority as the first text in HasCompleteHelp: slot 36, then 72, then 0.
                 if (*(self + 69) == 0 && *(int*)(self + 52) == 0)
                 {
                     if (*(int*)(self + 88) != 0)
                     {
-                        current = (std.at*)(self + 72);
+                        current = (std.wstring*)(self + 72);
                     }
                     else
                     {
-                        current = (std.at*)self;
+                        current = (std.wstring*)self;
                     }
                 }
                 else
                 {
-                    current = (std.at*)(self + 36);
+                    current = (std.wstring*)(self + 36);
                 }
-                unchanged = cpq(current, help) && ecv(info) == helpContextID;
+                unchanged = StringsEqual(current, help) && EffectiveHelpContextID(info) == helpContextID;
             }
             changed = !unchanged;
-            cdl((std.at*)self, help, 0u, uint.MaxValue);
+            Assign((std.wstring*)self, help, 0u, uint.MaxValue);
             *(int*)(self + 28) = (int)helpContextID;
             // The byte at +32 is 1 only for mxHelpTypeDefault; every other non-detailed type
             // stores 0.

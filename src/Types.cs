@@ -134,19 +134,19 @@ internal struct CmxuExplorerFrame
             m_p_native_target = pNativeTarget;
         }
 
-        internal void egn(object sender, System.EventArgs args) => Module1.egn(m_p_native_target, sender, args);
+        internal void OnHandleRecreated(object sender, System.EventArgs args) => Module1.OnHandleRecreated(m_p_native_target, sender, args);
 
-        internal void ejf(object sender, System.EventArgs args) => Module1.ejf(m_p_native_target, sender, args);
+        internal void OnMenuOpened(object sender, System.EventArgs args) => Module1.OnMenuOpened(m_p_native_target, sender, args);
 
-        internal void ejg(object sender, System.EventArgs args) => Module1.ejg(m_p_native_target, sender, args);
+        internal void OnMenuClosed(object sender, System.EventArgs args) => Module1.OnMenuClosed(m_p_native_target, sender, args);
 
-        internal void eji(object sender, System.EventArgs args) => Module1.eji(m_p_native_target, sender, args);
+        internal void OnToolClicked(object sender, System.EventArgs args) => Module1.OnToolClicked(m_p_native_target, sender, args);
 
-        internal void ejm(object sender, NationalInstruments.SignalExpress.UI.EventArgsWithView args) => Module1.ejm(m_p_native_target, sender, args);
+        internal void OnViewClosed(object sender, NationalInstruments.SignalExpress.UI.EventArgsWithView args) => Module1.OnViewClosed(m_p_native_target, sender, args);
 
-        internal void ejs(object sender, System.EventArgs args) => Module1.ejs(m_p_native_target, sender, args);
+        internal void OnLayoutChanged(object sender, System.EventArgs args) => Module1.OnLayoutChanged(m_p_native_target, sender, args);
 
-        internal void ejt(object sender, NationalInstruments.SignalExpress.UI.EventArgsWithView args) => Module1.ejt(m_p_native_target, sender, args);
+        internal void OnViewActivated(object sender, NationalInstruments.SignalExpress.UI.EventArgsWithView args) => Module1.OnViewActivated(m_p_native_target, sender, args);
     }
 }
 

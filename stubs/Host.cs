@@ -20,7 +20,7 @@ internal struct CNIIM { }
 /// An item reference: the item's id at 0.
 /// </summary>
 [StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct fv { }
+internal struct ItemReference { }
 
 [StructLayout(LayoutKind.Sequential, Size = 16)]
 internal struct CniRect { }
@@ -47,7 +47,8 @@ internal struct CniStreamBase
 }
 
 /// <summary>
-/// Two panes, by window handle, with their shares, the states ffn sets and the pane singled out.
+/// Two panes, by window handle, with their shares, the states SetPaneState sets and the pane
+/// singled out.
 /// </summary>
 internal sealed class Splitter
 {
@@ -73,7 +74,7 @@ internal unsafe partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool cyy(fv* item, int itemID)
+    internal static bool RefersTo(ItemReference* item, int itemID)
     {
         return *(int*)item == itemID;
     }
@@ -81,7 +82,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Reads a 4-byte int in the given byte order from the stream behind the GC handle.
     /// </summary>
-    internal static void esq(int stream, CniStreamBase.ByteOrder order, int* value)
+    internal static void StreamReadInt(int stream, CniStreamBase.ByteOrder order, int* value)
     {
         byte[] bytes = new byte[4];
         if (((Stream)GCHandle.FromIntPtr((IntPtr)stream).Target).Read(bytes, 0, 4) != 4)
@@ -95,9 +96,9 @@ internal unsafe partial class Module1
         *value = BitConverter.ToInt32(bytes, 0);
     }
 
-    internal static void esr(int stream, CniStreamBase.ByteOrder order, int* value)
+    internal static void StreamReadLong(int stream, CniStreamBase.ByteOrder order, int* value)
     {
-        esq(stream, order, value);
+        StreamReadInt(stream, order, value);
     }
 
     /// <summary>
@@ -138,18 +139,18 @@ internal unsafe partial class Module1
     /// <summary>
     /// The pane's share of the splitter.
     /// </summary>
-    internal static double ffh(int splitter, int pane)
+    internal static double GetPaneShare(int splitter, int pane)
     {
         return SplitterOf(splitter).Shares[pane];
     }
 
-    internal static void ffg(int splitter, HWND__* pane, double minimumSize, double share, [MarshalAs(UnmanagedType.U1)] bool layout)
+    internal static void SetPaneShare(int splitter, HWND__* pane, double minimumSize, double share, [MarshalAs(UnmanagedType.U1)] bool layout)
     {
         Splitter target = SplitterOf(splitter);
         target.Shares[Array.IndexOf(target.Panes, (int)pane)] = share;
     }
 
-    internal static void ffn(int splitter, int pane, [MarshalAs(UnmanagedType.U1)] bool singledOut, [MarshalAs(UnmanagedType.U1)] bool anySingledOut, [MarshalAs(UnmanagedType.U1)] bool layout)
+    internal static void SetPaneState(int splitter, int pane, [MarshalAs(UnmanagedType.U1)] bool singledOut, [MarshalAs(UnmanagedType.U1)] bool anySingledOut, [MarshalAs(UnmanagedType.U1)] bool layout)
     {
         Splitter target = SplitterOf(splitter);
         target.States[pane, 0] = singledOut;
@@ -160,7 +161,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Singles out one pane: it takes the whole splitter.
     /// </summary>
-    internal static void ffk(int splitter, int pane, int flags, [MarshalAs(UnmanagedType.U1)] bool layout)
+    internal static void SingleOutPane(int splitter, int pane, int flags, [MarshalAs(UnmanagedType.U1)] bool layout)
     {
         SplitterOf(splitter).SingledOut = pane;
     }
@@ -169,12 +170,12 @@ internal unsafe partial class Module1
     /// The setting that lets help panes detach from their window.
     /// </summary>
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static bool fes()
+    internal static bool PanesCanDetach()
     {
         return panesCanDetach;
     }
 
-    internal static void ffc(uint item)
+    internal static void NotifyItem(uint item)
     {
         lock (notifiedItems)
         {

@@ -75,7 +75,7 @@ internal unsafe partial class Module1
         }
         if (entry == null || entry->pfn == null)
         {
-            return fay(window);
+            return Default(window);
         }
         void* pfn = entry->pfn;
         uint low = (uint)lParam & 0xFFFFu;
@@ -92,13 +92,13 @@ internal unsafe partial class Module1
                 ((delegate*<CWnd*, int, uint, void>)pfn)(window, (int)wParam, (uint)lParam);
                 return 0;
             case AfxSig.vW:
-                ((delegate*<CWnd*, CWnd*, void>)pfn)(window, fav((HWND__*)wParam));
+                ((delegate*<CWnd*, CWnd*, void>)pfn)(window, FromHandle((HWND__*)wParam));
                 return 0;
             case AfxSig.vwii:
                 ((delegate*<CWnd*, uint, int, int, void>)pfn)(window, wParam, (int)low, (int)high);
                 return 0;
             case AfxSig.iWww:
-                return ((delegate*<CWnd*, CWnd*, uint, uint, int>)pfn)(window, fav((HWND__*)wParam), low, high);
+                return ((delegate*<CWnd*, CWnd*, uint, uint, int>)pfn)(window, FromHandle((HWND__*)wParam), low, high);
             case AfxSig.vPOS:
                 ((delegate*<CWnd*, tagWINDOWPOS*, void>)pfn)(window, (tagWINDOWPOS*)lParam);
                 return 0;
@@ -112,7 +112,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// FromHandle: the CWnd attached to the window, or null.
     /// </summary>
-    internal static CWnd* fav(HWND__* hwnd)
+    internal static CWnd* FromHandle(HWND__* hwnd)
     {
         Window window = WindowOf((int)hwnd);
         return window == null ? null : window.Object;
@@ -121,7 +121,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Default: DefWindowProc's answer for the messages handled here.
     /// </summary>
-    internal static int fay(CWnd* window)
+    internal static int Default(CWnd* window)
     {
         return 0;
     }
@@ -129,7 +129,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Detach: the window no longer maps to this CWnd.
     /// </summary>
-    internal static HWND__* ffy(CWnd* window)
+    internal static HWND__* Detach(CWnd* window)
     {
         HWND__* hwnd = *(HWND__**)((byte*)window + 32);
         Window entry = WindowOf((int)hwnd);
@@ -144,7 +144,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// Attach: the window maps to this CWnd, which holds it at +32.
     /// </summary>
-    internal static int fdh(CWnd* window, HWND__* hwnd)
+    internal static int Attach(CWnd* window, HWND__* hwnd)
     {
         Window entry = WindowOf((int)hwnd);
         if (entry == null)
@@ -159,7 +159,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// UpdateWindow: paints what was invalidated.
     /// </summary>
-    internal static int fgd(CWnd* window)
+    internal static int UpdateWindow(CWnd* window)
     {
         Window entry = WindowOf(*(int*)((byte*)window + 32));
         if (entry == null)

@@ -10,7 +10,7 @@ namespace std
     /// them at 0; the size at +16.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Size = 28)]
-    internal struct at { }
+    internal struct wstring { }
 
     [StructLayout(LayoutKind.Sequential, Size = 1)]
     internal struct _Container_base0 { }
@@ -91,23 +91,23 @@ namespace msclr.delegate_map.@internal
     /// The delegate map: the GC handle of its proxy at +4.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Size = 8)]
-    internal struct gu { }
+    internal struct delegate_proxy_factory { }
 }
 
 /// <summary>
 /// msclr's gcroot and auto_gcroot: a GC handle at 0.
 /// </summary>
 [StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct sn { }
+internal struct gcroot { }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct ha { }
+internal struct auto_gcroot { }
 
 internal unsafe partial class Module1
 {
     internal const uint npos = uint.MaxValue;
 
-    internal static unsafe char* StringChars(std.at* text)
+    internal static unsafe char* StringChars(std.wstring* text)
     {
         return *(uint*)((byte*)text + 20) >= 8u ? *(char**)text : (char*)text;
     }
@@ -116,7 +116,7 @@ internal unsafe partial class Module1
     /// Assigns count characters of right from off (fewer where right ends first). Safe when right
     /// is this string.
     /// </summary>
-    internal static unsafe std.at* cdl(std.at* d, std.at* right, uint off, uint count)
+    internal static unsafe std.wstring* Assign(std.wstring* d, std.wstring* right, uint off, uint count)
     {
         uint size = *(uint*)((byte*)right + 16);
         if (off > size)
@@ -153,17 +153,17 @@ internal unsafe partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool cpq(std.at* left, std.at* right)
+    internal static unsafe bool StringsEqual(std.wstring* left, std.wstring* right)
     {
         uint size = *(uint*)((byte*)right + 16);
-        return cnr(left, 0u, *(uint*)((byte*)left + 16), StringChars(right), size) == 0;
+        return Compare(left, 0u, *(uint*)((byte*)left + 16), StringChars(right), size) == 0;
     }
 
     /// <summary>
     /// Compares count0 characters from off with count characters at ptr: 0 when equal, negative
     /// when this string sorts first.
     /// </summary>
-    internal static unsafe int cnr(std.at* d, uint off, uint count0, char* ptr, uint count)
+    internal static unsafe int Compare(std.wstring* d, uint off, uint count0, char* ptr, uint count)
     {
         uint size = *(uint*)((byte*)d + 16);
         uint length = Math.Min(count0, size - off);
@@ -181,7 +181,7 @@ internal unsafe partial class Module1
     /// <summary>
     /// The first position at or after off where the count characters at ptr stand, or npos.
     /// </summary>
-    internal static unsafe uint dbu(std.at* d, char* ptr, uint off, uint count)
+    internal static unsafe uint Find(std.wstring* d, char* ptr, uint off, uint count)
     {
         uint size = *(uint*)((byte*)d + 16);
         char* chars = StringChars(d);
@@ -223,29 +223,29 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static unsafe void dvq(std.po* d, uint count)
+    internal static unsafe void Reserve(std.po* d, uint count)
     {
         GrowVector(d, count);
     }
 
-    internal static unsafe void elx(std.si* d, uint count)
+    internal static unsafe void Reserve(std.si* d, uint count)
     {
         GrowVector(d, count);
     }
 
-    internal static unsafe void elv(std.si* d)
+    internal static unsafe void Clear(std.si* d)
     {
         *(int*)((byte*)d + 4) = *(int*)d;
     }
 
-    internal static unsafe HWND__** etv(int first, HWND__** last, int destination)
+    internal static unsafe HWND__** CopyWindows(int first, HWND__** last, int destination)
     {
         uint byteCount = (uint)((byte*)last - (byte*)first);
         return (HWND__**)((byte*)memmove(destination, (void*)first, byteCount) + byteCount);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool elw(std.si* d, uint count)
+    internal static unsafe bool AllocateVector(std.si* d, uint count)
     {
         if (count == 0u)
         {
@@ -258,42 +258,42 @@ internal unsafe partial class Module1
         return true;
     }
 
-    internal static unsafe int etw(std.si* d, int first, int last, int destination)
+    internal static unsafe int UninitializedCopy(std.si* d, int first, int last, int destination)
     {
-        return (int)etv(first, (HWND__**)last, destination);
+        return (int)CopyWindows(first, (HWND__**)last, destination);
     }
 
-    internal static unsafe void fau(std._Container_base0* d)
+    internal static unsafe void OrphanAll(std._Container_base0* d)
     {
     }
 
-    internal static unsafe void dxz(std.qx* d)
-    {
-        *(int*)d = 0;
-    }
-
-    internal static unsafe void dyb(std.qy* d)
+    internal static unsafe void ConstructIterator(std.qx* d)
     {
         *(int*)d = 0;
     }
 
-    internal static unsafe void dzh(std.qx* d)
+    internal static unsafe void ConstructIterator(std.qy* d)
     {
         *(int*)d = 0;
     }
 
-    internal static unsafe void dzi(std.qy* d)
+    internal static unsafe void ConstructIteratorBase(std.qx* d)
     {
         *(int*)d = 0;
     }
 
-    internal static unsafe std.qc* dzt(std.qc* d, std.qc* right)
+    internal static unsafe void ConstructIteratorBase(std.qy* d)
+    {
+        *(int*)d = 0;
+    }
+
+    internal static unsafe std.qc* CopyPair(std.qc* d, std.qc* right)
     {
         memmove(d, right, 56u);
         return d;
     }
 
-    internal static unsafe std.qg* fjf(std.qg* d, HWND__** key, CmxuNotifyTarget.NotifySelectedInfo* info)
+    internal static unsafe std.qg* ConstructPair(std.qg* d, HWND__** key, CmxuNotifyTarget.NotifySelectedInfo* info)
     {
         *(HWND__**)d = *key;
         memmove((byte*)d + 4, info, 56u);
@@ -303,9 +303,9 @@ internal unsafe partial class Module1
     /// <summary>
     /// Frees every node below the head's root (nil byte at +41), then the head.
     /// </summary>
-    internal static unsafe void elf(std.so* d)
+    internal static unsafe void DestroyTree(std.so* d)
     {
-        EraseNodes(*emf(d), 41);
+        EraseNodes(*RootOf(d), 41);
         delete(*(void**)((byte*)d + 4));
     }
 
@@ -320,26 +320,26 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static unsafe void ell(std.sr* d)
+    internal static unsafe void DestroyTree(std.sr* d)
     {
-        emx(d, *emy(d));
+        EraseSubtree(d, *RootOf(d));
         delete(*(void**)((byte*)d + 4));
     }
 
-    internal static unsafe void elm(std.su* d)
+    internal static unsafe void DestroyTree(std.su* d)
     {
         delete(*(void**)((byte*)d + 4));
     }
 
-    internal static unsafe void ekb(std.sk* d)
+    internal static unsafe void TidyVector(std.sk* d)
     {
-        ekz((std.si*)d);
+        TidyWindowVector((std.si*)d);
     }
 
     /// <summary>
-    /// Constructs a delegate map: an empty GC handle at +4 that eky fills with the proxy.
+    /// Constructs a delegate map: an empty GC handle at +4 that get_proxy fills with the proxy.
     /// </summary>
-    internal static unsafe void ConstructDelegateMap(msclr.delegate_map.@internal.gu* map)
+    internal static unsafe void ConstructDelegateMap(msclr.delegate_map.@internal.delegate_proxy_factory* map)
     {
         *(int*)((byte*)map + 4) = (int)GCHandle.ToIntPtr(GCHandle.Alloc(null));
     }

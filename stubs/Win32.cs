@@ -57,7 +57,7 @@ internal unsafe partial class Module1
         {
             windows[hwnd] = new Window { ThreadId = GetCurrentThreadId(), MessageMap = map, Origin = new tagPOINT { x = x, y = y }, Visible = true };
         }
-        fdh(owner, (HWND__*)hwnd);
+        Attach(owner, (HWND__*)hwnd);
         return (HWND__*)hwnd;
     }
 

@@ -52,7 +52,7 @@ public unsafe class ContainerTests
     static void AssertCloneEqualsSource(int size, Cloner clone, int textOffset = 0, string text = null)
     {
         var source = Pattern(size);
-        var sourceText = (std.at*)(source + textOffset);
+        var sourceText = (std.wstring*)(source + textOffset);
         if (text != null)
         {
             *sourceText = default;
@@ -69,7 +69,7 @@ public unsafe class ContainerTests
         }
         if (onHeap)
         {
-            Assert.Equal(text, Make.Read((std.at*)(copy + textOffset)));
+            Assert.Equal(text, Make.Read((std.wstring*)(copy + textOffset)));
             Assert.NotEqual(ReadInt(source, textOffset), ReadInt(copy, textOffset));
         }
     }
@@ -152,7 +152,7 @@ public unsafe class ContainerTests
     [Fact]
     public void DequePopFront()
     {
-        var popFronts = new Operation[] { (deque, _) => PopFront((std.pz*)deque), (deque, _) => elk((std.sq*)deque) };
+        var popFronts = new Operation[] { (deque, _) => PopFront((std.pz*)deque), (deque, _) => PopFront((std.sq*)deque) };
         foreach (var popFront in popFronts)
         {
             int* deque = stackalloc[] { 0, 0, 2, 6, 3 };
@@ -175,11 +175,11 @@ public unsafe class ContainerTests
         AssertErasesEveryNode(74, 73, (tree, root) => EraseSubtree((std.pt*)tree, (std.qn._Node*)root));
         AssertErasesEveryNode(70, 69, (tree, root) => EraseSubtree((std.pw*)tree, (std.qq._Node*)root));
         AssertErasesEveryNode(26, 25, (tree, root) => EraseSubtree((std.pr*)tree, (std.qj._Node*)root));
-        AssertErasesEveryNode(66, 65, (tree, root) => elz((std.sm*)tree, (std.tp._Node*)root));
-        AssertErasesEveryNode(26, 25, (tree, root) => emx((std.sr*)tree, (std.tx._Node*)root), true);
-        Assert.Equal(5, BlocksFreed(Tree(42, 41), (tree, _) => eet((std.se*)tree)));
-        Assert.Equal(9, BlocksFreed(Tree(26, 25, true), (tree, _) => eeu((std.sf*)tree)));
-        Assert.Equal(1, BlocksFreed(Tree(26, 25), (tree, _) => eev((std.sg*)tree)));
+        AssertErasesEveryNode(66, 65, (tree, root) => EraseSubtree((std.sm*)tree, (std.tp._Node*)root));
+        AssertErasesEveryNode(26, 25, (tree, root) => EraseSubtree((std.sr*)tree, (std.tx._Node*)root), true);
+        Assert.Equal(5, BlocksFreed(Tree(42, 41), (tree, _) => DestroyMap((std.se*)tree)));
+        Assert.Equal(9, BlocksFreed(Tree(26, 25, true), (tree, _) => DestroyMap((std.sf*)tree)));
+        Assert.Equal(1, BlocksFreed(Tree(26, 25), (tree, _) => DestroyMap((std.sg*)tree)));
     }
 
     [Fact]
@@ -187,27 +187,27 @@ public unsafe class ContainerTests
     {
         var windowList = WindowVector(4, 1, 2, 3);
         int first = ReadInt(windowList, 0);
-        ela(windowList, WindowVector(2, 7, 8));
+        AssignWindowVector(windowList, WindowVector(2, 7, 8));
         Assert.Equal(new[] { 7, 8 }, Elements(windowList));
-        ela(windowList, WindowVector(3, 4, 5, 6));
+        AssignWindowVector(windowList, WindowVector(3, 4, 5, 6));
         Assert.Equal(new[] { 4, 5, 6 }, Elements(windowList));
-        ela(windowList, (std.si*)Block(12));
+        AssignWindowVector(windowList, (std.si*)Block(12));
         Assert.Empty(Elements(windowList));
-        Assert.True(ela(windowList, windowList) == windowList);
+        Assert.True(AssignWindowVector(windowList, windowList) == windowList);
         Assert.Equal(first, ReadInt(windowList, 0));
         var larger = WindowVector(5, 1, 2, 3, 4, 5);
         int blocksBefore = liveBlocks;
-        ela(windowList, larger);
+        AssignWindowVector(windowList, larger);
         Assert.Equal(new[] { 1, 2, 3, 4, 5 }, Elements(windowList));
         Assert.Equal(blocksBefore, liveBlocks);
         windowList = WindowVector(2, 1, 2);
-        eld(windowList, (HWND__**)ReadInt(windowList, 0));
+        PushBackWindow(windowList, (HWND__**)ReadInt(windowList, 0));
         int window = 9;
-        eld(windowList, (HWND__**)&window);
+        PushBackWindow(windowList, (HWND__**)&window);
         Assert.Equal(new[] { 1, 2, 1, 9 }, Elements(windowList));
         blocksBefore = liveBlocks;
-        eka((std.sj*)windowList);
-        ekz(windowList);
+        DestroyVector((std.sj*)windowList);
+        TidyWindowVector(windowList);
         Assert.Equal(new[] { blocksBefore - 1, 0, 0, 0 }, LiveBlocksAndPointers(windowList));
     }
 }

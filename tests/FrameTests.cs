@@ -24,9 +24,9 @@ public unsafe class FrameTests
         }
         frameControl.ShortcutKeys.Add(65);
         frameWindow = ConstructExplorerFrame(frame, frameControl);
-        btp = 0;
-        brf = 0;
-        bri = null;
+        busyCount = 0;
+        windowBusyCount = 0;
+        busyExemptWindow = null;
         recorded.Clear();
     }
 
@@ -79,20 +79,20 @@ public unsafe class FrameTests
     {
         ViewInfo first = frameControl.Views[0];
         ViewInfo second = frameControl.Views[1];
-        Assert.Equal(0, eko(null, ViewId(1)));
+        Assert.Equal(0, HideView(null, ViewId(1)));
         Assert.True(first.Hidden);
-        ekp(null, ViewId(2), 1);
+        PinView(null, ViewId(2), 1);
         Assert.True(second.Pinned);
-        ekp(null, ViewId(2), 0);
+        PinView(null, ViewId(2), 0);
         Assert.True(second.AutoHidden);
-        Assert.Equal(0, eks(ViewId(1), 1, 0, 0));
+        Assert.Equal(0, UpdateViewOptions(ViewId(1), 1, 0, 0));
         Assert.Equal(new[] { true, false, false }, first.Options);
-        Assert.Equal(Fail, eks(ViewId(3), 1, 1, 1));
-        ekp(null, ViewId(3), 1);
-        Assert.Equal(-2147467263, ekm(1, ViewId(1)));
-        btf = 0;
-        Assert.Equal(Fail, eks(ViewId(2), 1, 1, 1));
-        eko(null, ViewId(2));
+        Assert.Equal(Fail, UpdateViewOptions(ViewId(3), 1, 1, 1));
+        PinView(null, ViewId(3), 1);
+        Assert.Equal(-2147467263, ShowView(1, ViewId(1)));
+        activeFrameWindow = 0;
+        Assert.Equal(Fail, UpdateViewOptions(ViewId(2), 1, 1, 1));
+        HideView(null, ViewId(2));
         Assert.False(second.Hidden);
         Assert.False(first.Pinned);
     }
@@ -103,12 +103,12 @@ public unsafe class FrameTests
         frameControl.ImageList.Add((IntPtr)1);
         fixed (char* title = "T", text = "X")
         {
-            ekr(1, 3, 4, title, text, (NativeToolTipImage)4, (HICON__*)9);
+            ShowToolTip(1, 3, 4, title, text, (NativeToolTipImage)4, (HICON__*)9);
             Assert.Equal((3, 4, "T", "X", ToolTipImageType.Icon, 1), frameControl.ToolTip.Value);
             Assert.Equal((IntPtr)9, frameControl.ImageList[1]);
-            ekr(1, 5, 6, title, null, (NativeToolTipImage)2, (HICON__*)9);
+            ShowToolTip(1, 5, 6, title, null, (NativeToolTipImage)2, (HICON__*)9);
             Assert.Equal((5, 6, "T", (string)null, (ToolTipImageType)2, -1), frameControl.ToolTip.Value);
-            Assert.Equal(0, ekr(0, 0, 0, null, null, 0, null));
+            Assert.Equal(0, ShowToolTip(0, 0, 0, null, null, 0, null));
             Assert.Null(frameControl.ToolTip);
         }
     }
@@ -116,14 +116,14 @@ public unsafe class FrameTests
     [Fact]
     public void PanesCloseSetOnlyOnFrameThread()
     {
-        Assert.Equal(0, ekn(1));
-        Assert.Equal(1, ejc(frame));
-        Assert.Equal(Fail, OnOtherThread(() => ekn(0)));
+        Assert.Equal(0, SetCanClosePanes(1));
+        Assert.Equal(1, CanCloseFrame(frame));
+        Assert.Equal(Fail, OnOtherThread(() => SetCanClosePanes(0)));
         Assert.True(frameControl.CanClosePanes);
-        ekn(0);
-        Assert.Equal(0, ejc(frame));
-        btf = 0;
-        Assert.Equal(Fail, ekn(1));
+        SetCanClosePanes(0);
+        Assert.Equal(0, CanCloseFrame(frame));
+        activeFrameWindow = 0;
+        Assert.Equal(Fail, SetCanClosePanes(1));
     }
 
     [Fact]
@@ -139,12 +139,12 @@ public unsafe class FrameTests
         frameControl.ViewActivated(frameControl, arguments);
         Assert.Equal(10, frameControl.Log.Count);
         *((byte*)frame + 739) = 0;
-        ekd(frame);
+        RefreshFrame(frame);
         Assert.Equal(10, frameControl.Log.Count);
         frameControl.ViewClosed(frameControl, arguments);
         Assert.True(arguments.View.Hidden);
         frameControl.HandleRecreated(frameControl, arguments);
-        Assert.True(fav(frameWindow) == frame);
+        Assert.True(FromHandle(frameWindow) == frame);
         frameControl.MenuOpened(frameControl, arguments);
         frameControl.MenuClosed(frameControl, arguments);
         RecordingWindow(0x111, frame);
@@ -155,48 +155,48 @@ public unsafe class FrameTests
     [Fact]
     public void MessagesReachFrameWindow()
     {
-        Assert.Equal(1, ehm());
+        Assert.Equal(1, IsMenuShown());
         frameControl.MenuShown = true;
-        Assert.Equal(0, ehm());
-        btf = (int)RecordingWindow(1134);
-        eff();
+        Assert.Equal(0, IsMenuShown());
+        activeFrameWindow = (int)RecordingWindow(1134);
+        PostToActiveFrame();
         Assert.Empty(recorded);
         PumpMessages();
-        btf = (int)RecordingWindow(1130);
-        efo((ImxItemUI**)8);
-        var window = RecordingWindow(btc);
-        egv(window, 5);
+        activeFrameWindow = (int)RecordingWindow(1130);
+        SendActiveItemToFrame((ImxItemUI**)8);
+        var window = RecordingWindow(frameNotifyMessage);
+        NotifyFrameWindow(window, 5);
         Assert.Equal(new[] { (0u, 0), (0u, 8), (5u, 0) }, recorded);
-        OnOtherThread(() => egv(window, 6));
+        OnOtherThread(() => NotifyFrameWindow(window, 6));
         Assert.Equal(3, recorded.Count);
         PumpMessages();
         Assert.Equal((6u, 0), recorded[3]);
-        btf = 0;
-        Assert.Equal(Fail, ehm());
+        activeFrameWindow = 0;
+        Assert.Equal(Fail, IsMenuShown());
     }
 
     [Fact]
     public void KeysOnFrameThread()
     {
-        Assert.True(eik(KeyMessage(256, 65)));
+        Assert.True(PreTranslateMessage(KeyMessage(256, 65)));
         Assert.Equal(1, SendMessageW(frameWindow, 0x37F, 0, (int)KeyMessage(256, 65)));
         frameControl.MenuShown = true;
-        Assert.False(eik(KeyMessage(256, 65)));
+        Assert.False(PreTranslateMessage(KeyMessage(256, 65)));
         frameControl.MenuShown = false;
-        btf = 0;
-        Assert.False(eik(KeyMessage(256, 65)));
+        activeFrameWindow = 0;
+        Assert.False(PreTranslateMessage(KeyMessage(256, 65)));
     }
 
     [Fact]
     public void KeysFromOtherThreadGoThroughPump()
     {
         int handleCount = handles.Count;
-        Assert.True(OnOtherThread(() => eik(KeyMessage(256, 65)), true));
-        Assert.False(OnOtherThread(() => eik(KeyMessage(256, 67)), true));
-        Assert.False(OnOtherThread(() => eik(KeyMessage(257, 65))));
-        Assert.False(OnOtherThread(() => eim(frame, KeyMessage(256, 65), true)));
+        Assert.True(OnOtherThread(() => PreTranslateMessage(KeyMessage(256, 65)), true));
+        Assert.False(OnOtherThread(() => PreTranslateMessage(KeyMessage(256, 67)), true));
+        Assert.False(OnOtherThread(() => PreTranslateMessage(KeyMessage(257, 65))));
+        Assert.False(OnOtherThread(() => FramePreTranslateMessage(frame, KeyMessage(256, 65), true)));
         frameControl.MenuShown = true;
-        Assert.False(OnOtherThread(() => eik(KeyMessage(256, 65)), true));
+        Assert.False(OnOtherThread(() => PreTranslateMessage(KeyMessage(256, 65)), true));
         Assert.Equal(handleCount, handles.Count);
     }
 
@@ -206,7 +206,7 @@ public unsafe class FrameTests
         int handleCount = handles.Count;
         // not a shortcut: true only from the timeout
         var keyMessage = KeyMessage(256, 67);
-        Assert.True(OnOtherThread(() => eik(keyMessage)));
+        Assert.True(OnOtherThread(() => PreTranslateMessage(keyMessage)));
         Assert.Equal(handleCount + 1, handles.Count);
         PumpMessages();
         Assert.Equal(handleCount, handles.Count);
@@ -218,26 +218,26 @@ public unsafe class FrameTests
         // the handler's answer plus the cursor it set
         int AnswerAndCursor() => SendMessageW(frameWindow, 0x20, 0, 0) + SetCursor(0);
         Assert.Equal(0, AnswerAndCursor());
-        Assert.False(ejd());
-        btp = 1;
+        Assert.False(IsBusy());
+        busyCount = 1;
         Assert.Equal(32515, AnswerAndCursor());
-        Assert.True(ejd());
-        btp = 0;
-        brf = 1;
-        bri = frameWindow;
+        Assert.True(IsBusy());
+        busyCount = 0;
+        windowBusyCount = 1;
+        busyExemptWindow = frameWindow;
         Assert.Equal(0, AnswerAndCursor());
-        Assert.True(ejd());
-        bri = null;
+        Assert.True(IsBusy());
+        busyExemptWindow = null;
         Assert.Equal(32515, AnswerAndCursor());
     }
 
     [Fact]
     public void FrameHandlers()
     {
-        btf = 0;
+        activeFrameWindow = 0;
         frameControl.MenuShown = true;
         SendMessageW(frameWindow, 0x21, 0, 0);
-        Assert.Equal((int)frameWindow, btf);
+        Assert.Equal((int)frameWindow, activeFrameWindow);
         Assert.False(frameControl.MenuShown);
         var windowPosition = Make.New<tagWINDOWPOS>();
         windowPosition->flags = 0x1FF;
@@ -245,7 +245,7 @@ public unsafe class FrameTests
         Assert.Equal(0xFFu, windowPosition->flags);
         Assert.Equal(4, SendMessageW(frameWindow, 0x87, 0, 0));
         int threadHandle = 0;
-        Assert.Equal(1, ejb(frame, 0, (int)&threadHandle));
+        Assert.Equal(1, DuplicateThreadHandle(frame, 0, (int)&threadHandle));
         Assert.Same(Thread.CurrentThread, handles[threadHandle]);
         // egz and eha take the frame's part at +116
         var framePart = (byte*)frame + 116;

@@ -8,17 +8,17 @@ public unsafe class HelpTests
     const HelpType Default = HelpType.mxHelpTypeDefault;
     const HelpType Detailed = HelpType.mxHelpTypeDetailed;
 
-    delegate bool Setter(CmxuHelpInfo* info, HelpType helpType, std.at* help, uint helpContextID);
+    delegate bool Setter(CmxuHelpInfo* info, HelpType helpType, std.wstring* help, uint helpContextID);
 
-    static std.at* Text(string value) => Make.Text(value);
+    static std.wstring* Text(string value) => Make.Text(value);
 
-    static string ReadText(void* block, int offset = 0) => Make.Read((std.at*)((byte*)block + offset));
+    static string ReadText(void* block, int offset = 0) => Make.Read((std.wstring*)((byte*)block + offset));
 
     static ref int ContextId(void* block, int slot) => ref *(int*)((byte*)block + slot + 28);
 
     static CmxuHelpInfo* HelpInfoOf(void* window) => (CmxuHelpInfo*)((byte*)window + 172);
 
-    static string HelpInEffect(CmxuHelpInfo* info) => ReadText(ecu(info)) + ecv(info) + ReadText(ecw(info)) + ecx(info);
+    static string HelpInEffect(CmxuHelpInfo* info) => ReadText(EffectiveHelp(info)) + EffectiveHelpContextID(info) + ReadText(EffectiveDetailedHelp(info)) + EffectiveDetailedHelpContextID(info);
 
     static HWND__* HandleOf(void* window) => *(HWND__**)((byte*)window + 32);
 
@@ -37,11 +37,11 @@ public unsafe class HelpTests
     static CmxuItemHelpWnd* NewHelpWindow(out Splitter splitter)
     {
         var helpWindow = Make.New<CmxuItemHelpWnd>();
-        CreateWindow((CWnd*)helpWindow, ebm(), 0, 0);
+        CreateWindow((CWnd*)helpWindow, GetHelpWndThisMessageMap(), 0, 0);
         for (int i = 0; i < 2; i++)
         {
             var pane = Make.New<CmxuItemHelpPane>();
-            CreateWindow((CWnd*)pane, eba(), 0, 0);
+            CreateWindow((CWnd*)pane, GetHelpPaneThisMessageMap(), 0, 0);
             *(CmxuItemHelpWnd**)((byte*)pane + 132) = helpWindow;
             *(void**)((byte*)helpWindow + 120 + 16 * i) = pane;
         }
@@ -55,7 +55,7 @@ public unsafe class HelpTests
     [Fact]
     public void SettersReportChangesOfTheHelpInEffect()
     {
-        var setters = new Setter[] { SetHelp, ecs, ect };
+        var setters = new Setter[] { SetHelp, SetPreferredHelp, SetOverrideHelp };
         int[] flagOffsets = { 32, 104, 68 };
         for (int i = 0; i < 3; i++)
         {
@@ -83,21 +83,21 @@ public unsafe class HelpTests
         var info = Make.New<CmxuHelpInfo>();
         SetHelp(info, Default, Text("a"), 1);
         SetHelp(info, Detailed, Text("x"), 4);
-        ecs(info, Default, Text("b"), 2);
-        ecs(info, Detailed, Text("y"), 5);
-        ect(info, Default, Text("c"), 3);
-        ect(info, Detailed, Text("z"), 6);
+        SetPreferredHelp(info, Default, Text("b"), 2);
+        SetPreferredHelp(info, Detailed, Text("y"), 5);
+        SetOverrideHelp(info, Default, Text("c"), 3);
+        SetOverrideHelp(info, Detailed, Text("z"), 6);
         Assert.Equal("c3z6", HelpInEffect(info));
         Assert.True(SetHelp(info, Default, Text("a"), 1));
         Assert.False(SetHelp(info, Default, Text("c"), 3));
-        ect(info, Default, Text(""), 0);
-        ect(info, Detailed, Text(""), 0);
+        SetOverrideHelp(info, Default, Text(""), 0);
+        SetOverrideHelp(info, Detailed, Text(""), 0);
         Assert.Equal("b2y5", HelpInEffect(info));
-        ecs(info, Default, Text(""), 0);
-        ecs(info, Detailed, Text(""), 0);
+        SetPreferredHelp(info, Default, Text(""), 0);
+        SetPreferredHelp(info, Detailed, Text(""), 0);
         Assert.Equal("c3x4", HelpInEffect(info));
         ((byte*)info)[69] = 1;
-        Assert.Equal("", ReadText(ecu(info)) + ReadText(ecw(info)));
+        Assert.Equal("", ReadText(EffectiveHelp(info)) + ReadText(EffectiveDetailedHelp(info)));
     }
 
     [Fact]
@@ -110,7 +110,7 @@ public unsafe class HelpTests
         var info = HelpInfoOf(helpWindow);
         for (int i = 0; i < 6; i++)
         {
-            Make.Text((std.at*)((byte*)source + slots[i]), i % 2 == 0 ? "s" + i : "a longer string " + i);
+            Make.Text((std.wstring*)((byte*)source + slots[i]), i % 2 == 0 ? "s" + i : "a longer string " + i);
             ContextId(source, slots[i]) = i + 1;
         }
         for (int i = 0; i < 4; i++)
@@ -128,10 +128,10 @@ public unsafe class HelpTests
         }
         *(int*)((byte*)helpWindow + 152) = 7;
         int item = 7;
-        ClearHelpIfItemNotSelected(helpWindow, (fv*)&item);
+        ClearHelpIfItemNotSelected(helpWindow, (ItemReference*)&item);
         Assert.Equal("s0", ReadText(info));
         item = 8;
-        ClearHelpIfItemNotSelected(helpWindow, (fv*)&item);
+        ClearHelpIfItemNotSelected(helpWindow, (ItemReference*)&item);
         for (int i = 0; i < 6; i++)
         {
             Assert.Equal("0", ReadText(info, slots[i]) + ContextId(info, slots[i]));
@@ -140,9 +140,9 @@ public unsafe class HelpTests
         {
             Assert.Equal(0, ((byte*)info)[flagOffsets[i]]);
         }
-        ecs(info, Default, Text("first"), 1);
+        SetPreferredHelp(info, Default, Text("first"), 1);
         Assert.False(HasCompleteHelp(helpWindow));
-        ecs(info, Detailed, Text("second"), 2);
+        SetPreferredHelp(info, Detailed, Text("second"), 2);
         Assert.True(HasCompleteHelp(helpWindow));
         ((byte*)info)[69] = 1;
         Assert.False(HasCompleteHelp(helpWindow));
@@ -202,7 +202,7 @@ public unsafe class HelpTests
         Assert.Equal("onetwo", PaneTexts());
         Assert.True(StateOf(helpWindow).Invalidated);
         Defer(false);
-        ect(HelpInfoOf(helpWindow), Default, Text("three"), 3);
+        SetOverrideHelp(HelpInfoOf(helpWindow), Default, Text("three"), 3);
         Defer(true);
         Defer(false);
         Assert.Equal("onetwo", PaneTexts());
@@ -230,7 +230,7 @@ public unsafe class HelpTests
     {
         var helpBase = (byte*)Make.New<CmxuItemHelpBase>();
         var header = new tagNMHDR();
-        CreateWindow((CWnd*)helpBase, ead(), 0, 0);
+        CreateWindow((CWnd*)helpBase, GetHelpBaseThisMessageMap(), 0, 0);
         focusWindow = -1;
         notifiedItems.Clear();
         Send(helpBase, 7);

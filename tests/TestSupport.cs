@@ -6,19 +6,19 @@ internal static unsafe class Make
 {
     internal static T* New<T>() where T : unmanaged => (T*)Module1.@new((uint)sizeof(T));
 
-    internal static std.at* Text(string value) => Text(New<std.at>(), value);
+    internal static std.wstring* Text(string value) => Text(New<std.wstring>(), value);
 
-    internal static std.at* Text(std.at* text, string value)
+    internal static std.wstring* Text(std.wstring* text, string value)
     {
         fixed (char* chars = value)
         {
-            std.at source = default;
+            std.wstring source = default;
             *(char**)&source = chars;
             *(int*)((byte*)&source + 16) = value.Length;
             *(int*)((byte*)&source + 20) = 8;
-            return Module1.cdl(text, &source, 0u, uint.MaxValue);
+            return Module1.Assign(text, &source, 0u, uint.MaxValue);
         }
     }
 
-    internal static string Read(std.at* text) => new string(Module1.StringChars(text), 0, *(int*)((byte*)text + 16));
+    internal static string Read(std.wstring* text) => new string(Module1.StringChars(text), 0, *(int*)((byte*)text + 16));
 }

@@ -9,11 +9,11 @@ public unsafe class ValueTests
 
     static int GcHandleTo(object target) => (int)GCHandle.ToIntPtr(GCHandle.Alloc(target));
 
-    static uint Find(std.at* text, string pattern, uint offset)
+    static uint Find(std.wstring* text, string pattern, uint offset)
     {
         fixed (char* chars = pattern)
         {
-            return dbu(text, chars, offset);
+            return Module1.Find(text, chars, offset);
         }
     }
 
@@ -22,14 +22,14 @@ public unsafe class ValueTests
     {
         var rectangle = Make.New<CniRect>();
         var source = new tagRECT { left = 1, top = 2, right = 11, bottom = 22 };
-        Assert.True(cib(rectangle, &source) == rectangle);
+        Assert.True(AssignRect(rectangle, &source) == rectangle);
         Assert.Equal(new[] { 1, 2, 11, 22 }, Corners(rectangle));
         var size = Make.New<CniSize>();
         ((int*)size)[0] = 5;
         ((int*)size)[1] = -1;
-        edd(rectangle, size);
+        OffsetRect(rectangle, size);
         Assert.Equal(new[] { 6, 1, 16, 21 }, Corners(rectangle));
-        edd(rectangle, -6, 3);
+        OffsetRect(rectangle, -6, 3);
         Assert.Equal(new[] { 0, 4, 10, 24 }, Corners(rectangle));
     }
 
@@ -40,9 +40,9 @@ public unsafe class ValueTests
         block[0] = 6;
         var bstr = Make.New<CniBStr>();
         *(int*)bstr = (int)(block + 1);
-        Assert.Equal(3u, edb(bstr));
+        Assert.Equal(3u, BStrLength(bstr));
         *(int*)bstr = 0;
-        Assert.Equal(0u, edb(bstr));
+        Assert.Equal(0u, BStrLength(bstr));
     }
 
     [Fact]
@@ -55,7 +55,7 @@ public unsafe class ValueTests
             int value = 0;
             *(int*)(stream + 24) = i & 1;
             var inStream = (CniInStream*)stream;
-            Assert.True((i < 2 ? edc(inStream, &value) : fjg(inStream, &value)) == inStream);
+            Assert.True((i < 2 ? ReadInteger(inStream, &value) : ReadLong(inStream, &value)) == inStream);
             Assert.Equal(258, value);
         }
     }
@@ -71,19 +71,19 @@ public unsafe class ValueTests
     [Fact]
     public void FreeingGcHandleZeroesField()
     {
-        var delegateHandle = Make.New<sn>();
+        var delegateHandle = Make.New<gcroot>();
         *(int*)delegateHandle = GcHandleTo("x");
-        ele(delegateHandle);
+        FreeGcHandle(delegateHandle);
         Assert.Equal(0, *(int*)delegateHandle);
     }
 
     [Fact]
     public void DelegateProxyMadeOnce()
     {
-        var delegateMap = Make.New<msclr.delegate_map.@internal.gu>();
+        var delegateMap = Make.New<msclr.delegate_map.@internal.delegate_proxy_factory>();
         ConstructDelegateMap(delegateMap);
-        var proxy = eky(delegateMap, Make.New<CmxuExplorerFrame>());
+        var proxy = get_proxy(delegateMap, Make.New<CmxuExplorerFrame>());
         Assert.NotNull(proxy);
-        Assert.Same(proxy, eky(delegateMap, Make.New<CmxuExplorerFrame>()));
+        Assert.Same(proxy, get_proxy(delegateMap, Make.New<CmxuExplorerFrame>()));
     }
 }
