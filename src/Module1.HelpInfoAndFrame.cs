@@ -676,10 +676,10 @@ internal partial class Module1
 	}
 
 	internal static unsafe void OnToolClicked(CmxuExplorerFrame* d, object sender, EventArgs args)
-{
-    var tool = (NationalInstruments.SignalExpress.UI.ToolInfo)sender;
-    SendToolCommand(*(int*)((nint)d + 32L), tool);
-}
+	{
+		var tool = (NationalInstruments.SignalExpress.UI.ToolInfo)sender;
+		SendToolCommand(*(int*)((nint)d + 32L), tool);
+	}
 
 	internal static unsafe void UpdateAndRefreshFrame(CmxuExplorerFrame* d)
 	{
@@ -688,9 +688,9 @@ internal partial class Module1
 	}
 
 	internal static unsafe void OnViewClosed(CmxuExplorerFrame* d, object sender, NationalInstruments.SignalExpress.UI.EventArgsWithView args)
-{
-    CloseView(d, args.View);
-}
+	{
+		CloseView(d, args.View);
+	}
 
 	internal static unsafe void OnLayoutChanged(CmxuExplorerFrame* d, object sender, EventArgs args)
 	{
@@ -698,9 +698,9 @@ internal partial class Module1
 	}
 
 	internal static unsafe void OnViewActivated(CmxuExplorerFrame* d, object sender, NationalInstruments.SignalExpress.UI.EventArgsWithView args)
-{
-    ActivateView(d, args.View);
-}
+	{
+		ActivateView(d, args.View);
+	}
 
 	internal static unsafe void DestroyVector(std.sj* d)
 	{
@@ -802,39 +802,39 @@ internal partial class Module1
 	/// An icon is added to the image list only for type 4. For any other type the index stays -1.
 	/// </summary>
 	internal static unsafe int ShowToolTip(int show, int x, int y, char* title, char* text, __MIDL___MIDL_itf_MxProviderInterface_0000_0000_0031 type, HICON__* icon)
-{
-    var d = GetActiveFrame();
-if (d != null)
 	{
-		if (show != 0)
-{
-    var index = -1;
-    if (type == (__MIDL___MIDL_itf_MxProviderInterface_0000_0000_0031)4)
-    {
-        var handle = new System.IntPtr(icon);
-        index = NationalInstruments.SignalExpress.Shared.SharedImageList.AddIcon(ControlOf(d).ImageList, handle);
-    }
-    ControlOf(d).ShowToolTip(x, y, ToNETString(title), ToNETString(text), ImageTypeConvert(type), index);
-}
-else
-{
-    ControlOf(d).HideToolTip();
-}
-}
-return 0;
-}
+		var d = GetActiveFrame();
+		if (d != null)
+		{
+			if (show != 0)
+			{
+				var index = -1;
+				if (type == (__MIDL___MIDL_itf_MxProviderInterface_0000_0000_0031)4)
+				{
+					var handle = new System.IntPtr(icon);
+					index = NationalInstruments.SignalExpress.Shared.SharedImageList.AddIcon(ControlOf(d).ImageList, handle);
+				}
+				ControlOf(d).ShowToolTip(x, y, ToNETString(title), ToNETString(text), ImageTypeConvert(type), index);
+			}
+			else
+			{
+				ControlOf(d).HideToolTip();
+			}
+		}
+		return 0;
+	}
 
 	/// <summary>
 	/// A missing frame or an unknown view both return the failure code, and nothing is changed.
 	/// </summary>
 	internal static unsafe int UpdateViewOptions(_mxViewID viewID, int canClose, int canFloat, int canPin)
-{
-    CmxuExplorerFrame* d;
-    byte h, i, l;
-    NationalInstruments.SignalExpress.UI.mxTypes.mxViewID o;
-    NationalInstruments.SignalExpress.UI.ViewInfo p = null;
-    d = GetActiveFrame();
-    if (d != null)
+	{
+		CmxuExplorerFrame* d;
+		byte h, i, l;
+		NationalInstruments.SignalExpress.UI.mxTypes.mxViewID o;
+		NationalInstruments.SignalExpress.UI.ViewInfo p = null;
+		d = GetActiveFrame();
+		if (d != null)
 		{
 			o = ToNETmxViewID(viewID);
 			if (ControlOf(d).FindView(o, out p))
@@ -876,12 +876,12 @@ return 0;
 				return -2147467259;
 			}
 		}
-	else
-	{
-		return -2147467259;
+		else
+		{
+			return -2147467259;
+		}
+		return 0;
 	}
-	return 0;
-}
 
 	internal static unsafe void DestroyStatusBarTextInfo(CmxuExplorerFrame.StatusBarTextInfo* d)
 	{
