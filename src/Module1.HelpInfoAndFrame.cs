@@ -13,127 +13,127 @@ internal partial class Module1
 	/// also record at 104 whether the type was 0.
 	/// </summary>
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool SetPreferredHelp(CmxuHelpInfo* d, __MIDL___MIDL_itf_MxProviderInterface_0000_0000_0016 helpType, std.wstring* help, uint helpContextID)
+	internal static unsafe bool SetPreferredHelp(CmxuHelpInfo* info, __MIDL___MIDL_itf_MxProviderInterface_0000_0000_0016 helpType, std.wstring* help, uint helpContextID)
 	{
-		std.wstring* h;
-		uint i;
-		std.wstring* l;
-		uint o;
-		int p;
-		bool s;
-		int t;
-		char* x;
-		int y;
+		std.wstring* currentDetailedHelp;
+		uint currentContextID;
+		std.wstring* currentHelp;
+		uint currentDetailedContextID;
+		int helpChanged;
+		bool changed;
+		int detailedChanged;
+		char* helpChars;
+		int isDefault;
 		if (helpType == (__MIDL___MIDL_itf_MxProviderInterface_0000_0000_0016)1)
 		{
-			if (*(byte*)((nint)d + 69L) == 0 && *(int*)((nint)d + 156L) == 0)
+			if (*(byte*)((nint)info + 69L) == 0 && *(int*)((nint)info + 156L) == 0)
 			{
-				if (*(int*)((nint)d + 188L) != 0)
+				if (*(int*)((nint)info + 188L) != 0)
 				{
-					h = (std.wstring*)((nint)d + 172L);
+					currentDetailedHelp = (std.wstring*)((nint)info + 172L);
 				}
 				else
 				{
-					h = (std.wstring*)((nint)d + 108L);
+					currentDetailedHelp = (std.wstring*)((nint)info + 108L);
 				}
 			}
 			else
 			{
-				h = (std.wstring*)((nint)d + 140L);
+				currentDetailedHelp = (std.wstring*)((nint)info + 140L);
 			}
 			// The string length is read at 16 and the capacity at 20. A capacity below 8 means the
 			// characters sit inline in the object. Otherwise the first field points to them.
-			uint ar = (uint)(*(int*)((nint)help + 16L));
+			uint helpLength = (uint)(*(int*)((nint)help + 16L));
 			if (8u <= (uint)(*(int*)((nint)help + 20L)))
 			{
-				x = (char*)(*(int*)help);
+				helpChars = (char*)(*(int*)help);
 			}
 			else
 			{
-				x = (char*)help;
+				helpChars = (char*)help;
 			}
-			if ((byte)((Compare(h, 0u, (uint)(*(int*)((nint)h + 16L)), x, ar) == 0) ? 1u : 0u) != 0U)
+			if ((byte)((Compare(currentDetailedHelp, 0u, (uint)(*(int*)((nint)currentDetailedHelp + 16L)), helpChars, helpLength) == 0) ? 1u : 0u) != 0U)
 			{
-				if (*(int*)((nint)d + 156L) != 0)
+				if (*(int*)((nint)info + 156L) != 0)
 				{
-					o = (uint)(*(int*)((nint)d + 168L));
+					currentDetailedContextID = (uint)(*(int*)((nint)info + 168L));
 				}
-				else if (*(int*)((nint)d + 188L) != 0)
+				else if (*(int*)((nint)info + 188L) != 0)
 				{
-					o = (uint)(*(int*)((nint)d + 200L));
-				}
-				else
-				{
-					o = (uint)(*(int*)((nint)d + 136L));
-				}
-				if (o == helpContextID)
-				{
-					t = 0;
+					currentDetailedContextID = (uint)(*(int*)((nint)info + 200L));
 				}
 				else
 				{
-					t = 1;
+					currentDetailedContextID = (uint)(*(int*)((nint)info + 136L));
+				}
+				if (currentDetailedContextID == helpContextID)
+				{
+					detailedChanged = 0;
+				}
+				else
+				{
+					detailedChanged = 1;
 				}
 			}
 			else
 			{
-				t = 1;
+				detailedChanged = 1;
 			}
-			s = (byte)t != 0;
-			Assign((std.wstring*)((nint)d + 172L), help, 0u, uint.MaxValue);
-			*(int*)((nint)d + 200L) = (int)helpContextID;
+			changed = (byte)detailedChanged != 0;
+			Assign((std.wstring*)((nint)info + 172L), help, 0u, uint.MaxValue);
+			*(int*)((nint)info + 200L) = (int)helpContextID;
 		}
 		else
 		{
-			if (*(byte*)((nint)d + 69L) == 0 && *(int*)((nint)d + 52L) == 0)
+			if (*(byte*)((nint)info + 69L) == 0 && *(int*)((nint)info + 52L) == 0)
 			{
-				if (*(int*)((nint)d + 88L) != 0)
+				if (*(int*)((nint)info + 88L) != 0)
 				{
-					l = (std.wstring*)((nint)d + 72L);
+					currentHelp = (std.wstring*)((nint)info + 72L);
 				}
 				else
 				{
-					l = (std.wstring*)d;
+					currentHelp = (std.wstring*)info;
 				}
 			}
 			else
 			{
-				l = (std.wstring*)((nint)d + 36L);
+				currentHelp = (std.wstring*)((nint)info + 36L);
 			}
-			if (StringsEqual(l, help))
+			if (StringsEqual(currentHelp, help))
 			{
-				if (*(int*)((nint)d + 52L) != 0)
+				if (*(int*)((nint)info + 52L) != 0)
 				{
-					i = (uint)(*(int*)((nint)d + 64L));
+					currentContextID = (uint)(*(int*)((nint)info + 64L));
 				}
-				else if (*(int*)((nint)d + 88L) != 0)
+				else if (*(int*)((nint)info + 88L) != 0)
 				{
-					i = (uint)(*(int*)((nint)d + 100L));
-				}
-				else
-				{
-					i = (uint)(*(int*)((nint)d + 28L));
-				}
-				if (i == helpContextID)
-				{
-					p = 0;
+					currentContextID = (uint)(*(int*)((nint)info + 100L));
 				}
 				else
 				{
-					p = 1;
+					currentContextID = (uint)(*(int*)((nint)info + 28L));
+				}
+				if (currentContextID == helpContextID)
+				{
+					helpChanged = 0;
+				}
+				else
+				{
+					helpChanged = 1;
 				}
 			}
 			else
 			{
-				p = 1;
+				helpChanged = 1;
 			}
-			s = (byte)p != 0;
-			Assign((std.wstring*)((nint)d + 72L), help, 0u, uint.MaxValue);
-			*(int*)((nint)d + 100L) = (int)helpContextID;
-			y = ((helpType == (__MIDL___MIDL_itf_MxProviderInterface_0000_0000_0016)0) ? 1 : 0);
-			*(sbyte*)((nint)d + 104L) = (sbyte)y;
+			changed = (byte)helpChanged != 0;
+			Assign((std.wstring*)((nint)info + 72L), help, 0u, uint.MaxValue);
+			*(int*)((nint)info + 100L) = (int)helpContextID;
+			isDefault = ((helpType == (__MIDL___MIDL_itf_MxProviderInterface_0000_0000_0016)0) ? 1 : 0);
+			*(sbyte*)((nint)info + 104L) = (sbyte)isDefault;
 		}
-		return s;
+		return changed;
 	}
 
 	/// <summary>
@@ -142,246 +142,246 @@ internal partial class Module1
 	/// EffectiveHelp/EffectiveHelpContextID. The flag goes to 68.
 	/// </summary>
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool SetOverrideHelp(CmxuHelpInfo* d, __MIDL___MIDL_itf_MxProviderInterface_0000_0000_0016 helpType, std.wstring* help, uint helpContextID)
+	internal static unsafe bool SetOverrideHelp(CmxuHelpInfo* info, __MIDL___MIDL_itf_MxProviderInterface_0000_0000_0016 helpType, std.wstring* help, uint helpContextID)
 	{
-		std.wstring* h;
-		uint i;
-		std.wstring* l;
-		uint o;
-		int p;
-		bool s;
-		int t;
-		char* x;
-		int y;
+		std.wstring* currentDetailedHelp;
+		uint currentContextID;
+		std.wstring* currentHelp;
+		uint currentDetailedContextID;
+		int helpChanged;
+		bool changed;
+		int detailedChanged;
+		char* helpChars;
+		int isDefault;
 		if (helpType == (__MIDL___MIDL_itf_MxProviderInterface_0000_0000_0016)1)
 		{
-			if (*(byte*)((nint)d + 69L) == 0 && *(int*)((nint)d + 156L) == 0)
+			if (*(byte*)((nint)info + 69L) == 0 && *(int*)((nint)info + 156L) == 0)
 			{
-				if (*(int*)((nint)d + 188L) != 0)
+				if (*(int*)((nint)info + 188L) != 0)
 				{
-					h = (std.wstring*)((nint)d + 172L);
+					currentDetailedHelp = (std.wstring*)((nint)info + 172L);
 				}
 				else
 				{
-					h = (std.wstring*)((nint)d + 108L);
+					currentDetailedHelp = (std.wstring*)((nint)info + 108L);
 				}
 			}
 			else
 			{
-				h = (std.wstring*)((nint)d + 140L);
+				currentDetailedHelp = (std.wstring*)((nint)info + 140L);
 			}
-			uint ar = (uint)(*(int*)((nint)help + 16L));
+			uint helpLength = (uint)(*(int*)((nint)help + 16L));
 			if (8u <= (uint)(*(int*)((nint)help + 20L)))
 			{
-				x = (char*)(*(int*)help);
+				helpChars = (char*)(*(int*)help);
 			}
 			else
 			{
-				x = (char*)help;
+				helpChars = (char*)help;
 			}
-			if ((byte)((Compare(h, 0u, (uint)(*(int*)((nint)h + 16L)), x, ar) == 0) ? 1u : 0u) != 0U)
+			if ((byte)((Compare(currentDetailedHelp, 0u, (uint)(*(int*)((nint)currentDetailedHelp + 16L)), helpChars, helpLength) == 0) ? 1u : 0u) != 0U)
 			{
-				if (*(int*)((nint)d + 156L) != 0)
+				if (*(int*)((nint)info + 156L) != 0)
 				{
-					o = (uint)(*(int*)((nint)d + 168L));
+					currentDetailedContextID = (uint)(*(int*)((nint)info + 168L));
 				}
-				else if (*(int*)((nint)d + 188L) != 0)
+				else if (*(int*)((nint)info + 188L) != 0)
 				{
-					o = (uint)(*(int*)((nint)d + 200L));
-				}
-				else
-				{
-					o = (uint)(*(int*)((nint)d + 136L));
-				}
-				if (o == helpContextID)
-				{
-					t = 0;
+					currentDetailedContextID = (uint)(*(int*)((nint)info + 200L));
 				}
 				else
 				{
-					t = 1;
+					currentDetailedContextID = (uint)(*(int*)((nint)info + 136L));
+				}
+				if (currentDetailedContextID == helpContextID)
+				{
+					detailedChanged = 0;
+				}
+				else
+				{
+					detailedChanged = 1;
 				}
 			}
 			else
 			{
-				t = 1;
+				detailedChanged = 1;
 			}
-			s = (byte)t != 0;
-			Assign((std.wstring*)((nint)d + 140L), help, 0u, uint.MaxValue);
-			*(int*)((nint)d + 168L) = (int)helpContextID;
+			changed = (byte)detailedChanged != 0;
+			Assign((std.wstring*)((nint)info + 140L), help, 0u, uint.MaxValue);
+			*(int*)((nint)info + 168L) = (int)helpContextID;
 		}
 		else
 		{
-			if (*(byte*)((nint)d + 69L) == 0 && *(int*)((nint)d + 52L) == 0)
+			if (*(byte*)((nint)info + 69L) == 0 && *(int*)((nint)info + 52L) == 0)
 			{
-				if (*(int*)((nint)d + 88L) != 0)
+				if (*(int*)((nint)info + 88L) != 0)
 				{
-					l = (std.wstring*)((nint)d + 72L);
+					currentHelp = (std.wstring*)((nint)info + 72L);
 				}
 				else
 				{
-					l = (std.wstring*)d;
+					currentHelp = (std.wstring*)info;
 				}
 			}
 			else
 			{
-				l = (std.wstring*)((nint)d + 36L);
+				currentHelp = (std.wstring*)((nint)info + 36L);
 			}
-			if (StringsEqual(l, help))
+			if (StringsEqual(currentHelp, help))
 			{
-				if (*(int*)((nint)d + 52L) != 0)
+				if (*(int*)((nint)info + 52L) != 0)
 				{
-					i = (uint)(*(int*)((nint)d + 64L));
+					currentContextID = (uint)(*(int*)((nint)info + 64L));
 				}
-				else if (*(int*)((nint)d + 88L) != 0)
+				else if (*(int*)((nint)info + 88L) != 0)
 				{
-					i = (uint)(*(int*)((nint)d + 100L));
-				}
-				else
-				{
-					i = (uint)(*(int*)((nint)d + 28L));
-				}
-				if (i == helpContextID)
-				{
-					p = 0;
+					currentContextID = (uint)(*(int*)((nint)info + 100L));
 				}
 				else
 				{
-					p = 1;
+					currentContextID = (uint)(*(int*)((nint)info + 28L));
+				}
+				if (currentContextID == helpContextID)
+				{
+					helpChanged = 0;
+				}
+				else
+				{
+					helpChanged = 1;
 				}
 			}
 			else
 			{
-				p = 1;
+				helpChanged = 1;
 			}
-			s = (byte)p != 0;
-			Assign((std.wstring*)((nint)d + 36L), help, 0u, uint.MaxValue);
-			*(int*)((nint)d + 64L) = (int)helpContextID;
-			y = ((helpType == (__MIDL___MIDL_itf_MxProviderInterface_0000_0000_0016)0) ? 1 : 0);
-			*(sbyte*)((nint)d + 68L) = (sbyte)y;
+			changed = (byte)helpChanged != 0;
+			Assign((std.wstring*)((nint)info + 36L), help, 0u, uint.MaxValue);
+			*(int*)((nint)info + 64L) = (int)helpContextID;
+			isDefault = ((helpType == (__MIDL___MIDL_itf_MxProviderInterface_0000_0000_0016)0) ? 1 : 0);
+			*(sbyte*)((nint)info + 68L) = (sbyte)isDefault;
 		}
-		return s;
+		return changed;
 	}
 
 	/// <summary>
 	/// The string in effect, in this order of precedence: the slot at 36 if the byte at 69 is set
 	/// or 52 is nonzero, then the slot at 72 if 88 is nonzero, then the slot at 0.
 	/// </summary>
-	internal static unsafe std.wstring* EffectiveHelp(CmxuHelpInfo* d)
+	internal static unsafe std.wstring* EffectiveHelp(CmxuHelpInfo* info)
 	{
-		if (*(byte*)((nint)d + 69L) == 0 && *(int*)((nint)d + 52L) == 0)
+		if (*(byte*)((nint)info + 69L) == 0 && *(int*)((nint)info + 52L) == 0)
 		{
-			if (*(int*)((nint)d + 88L) != 0)
+			if (*(int*)((nint)info + 88L) != 0)
 			{
-				return (std.wstring*)((nint)d + 72L);
+				return (std.wstring*)((nint)info + 72L);
 			}
-			return (std.wstring*)d;
+			return (std.wstring*)info;
 		}
-		return (std.wstring*)((nint)d + 36L);
+		return (std.wstring*)((nint)info + 36L);
 	}
 
 	/// <summary>
 	/// The id follows a precedence of 52 before 88. It does not check the byte at 69, so it can
 	/// disagree with EffectiveHelp when only that byte is set.
 	/// </summary>
-	internal static unsafe uint EffectiveHelpContextID(CmxuHelpInfo* d)
+	internal static unsafe uint EffectiveHelpContextID(CmxuHelpInfo* info)
 	{
-		if (*(int*)((nint)d + 52L) != 0)
+		if (*(int*)((nint)info + 52L) != 0)
 		{
-			return (uint)(*(int*)((nint)d + 64L));
+			return (uint)(*(int*)((nint)info + 64L));
 		}
-		if (*(int*)((nint)d + 88L) != 0)
+		if (*(int*)((nint)info + 88L) != 0)
 		{
-			return (uint)(*(int*)((nint)d + 100L));
+			return (uint)(*(int*)((nint)info + 100L));
 		}
-		return (uint)(*(int*)((nint)d + 28L));
+		return (uint)(*(int*)((nint)info + 28L));
 	}
 
-	internal static unsafe std.wstring* EffectiveDetailedHelp(CmxuHelpInfo* d)
+	internal static unsafe std.wstring* EffectiveDetailedHelp(CmxuHelpInfo* info)
 	{
-		if (*(byte*)((nint)d + 69L) == 0 && *(int*)((nint)d + 156L) == 0)
+		if (*(byte*)((nint)info + 69L) == 0 && *(int*)((nint)info + 156L) == 0)
 		{
-			if (*(int*)((nint)d + 188L) != 0)
+			if (*(int*)((nint)info + 188L) != 0)
 			{
-				return (std.wstring*)((nint)d + 172L);
+				return (std.wstring*)((nint)info + 172L);
 			}
-			return (std.wstring*)((nint)d + 108L);
+			return (std.wstring*)((nint)info + 108L);
 		}
-		return (std.wstring*)((nint)d + 140L);
+		return (std.wstring*)((nint)info + 140L);
 	}
 
-	internal static unsafe uint EffectiveDetailedHelpContextID(CmxuHelpInfo* d)
+	internal static unsafe uint EffectiveDetailedHelpContextID(CmxuHelpInfo* info)
 	{
-		if (*(int*)((nint)d + 156L) != 0)
+		if (*(int*)((nint)info + 156L) != 0)
 		{
-			return (uint)(*(int*)((nint)d + 168L));
+			return (uint)(*(int*)((nint)info + 168L));
 		}
-		if (*(int*)((nint)d + 188L) != 0)
+		if (*(int*)((nint)info + 188L) != 0)
 		{
-			return (uint)(*(int*)((nint)d + 200L));
+			return (uint)(*(int*)((nint)info + 200L));
 		}
-		return (uint)(*(int*)((nint)d + 136L));
+		return (uint)(*(int*)((nint)info + 136L));
 	}
 
-	internal static unsafe void ScreenToClient(CWnd* d, tagPOINT* lpPoint)
+	internal static unsafe void ScreenToClient(CWnd* window, tagPOINT* lpPoint)
 	{
-		ScreenToClient(*(int*)((nint)d + 32L), lpPoint);
+		ScreenToClient(*(int*)((nint)window + 32L), lpPoint);
 	}
 
 	/// <summary>
 	/// A null string reports length 0 without calling SysStringLen.
 	/// </summary>
-	internal static unsafe uint BStrLength(CniBStr* d)
+	internal static unsafe uint BStrLength(CniBStr* bstr)
 	{
-		uint h = (uint)(*(int*)d);
-		if (h != 0)
+		uint pointer = (uint)(*(int*)bstr);
+		if (pointer != 0)
 		{
-			return SysStringLen(h);
+			return SysStringLen(pointer);
 		}
 		return 0u;
 	}
 
-	internal static unsafe CniInStream* ReadInteger(CniInStream* d, int* i)
+	internal static unsafe CniInStream* ReadInteger(CniInStream* stream, int* value)
 	{
-		StreamReadInt(*(int*)((nint)d + 4L), (CniStreamBase.ByteOrder)(*(int*)((nint)d + 24L)), i);
-		return d;
+		StreamReadInt(*(int*)((nint)stream + 4L), (CniStreamBase.ByteOrder)(*(int*)((nint)stream + 24L)), value);
+		return stream;
 	}
 
-	internal static unsafe CniInStream* ReadLong(CniInStream* d, int* l)
+	internal static unsafe CniInStream* ReadLong(CniInStream* stream, int* value)
 	{
-		StreamReadLong(*(int*)((nint)d + 4L), (CniStreamBase.ByteOrder)(*(int*)((nint)d + 24L)), l);
-		return d;
+		StreamReadLong(*(int*)((nint)stream + 4L), (CniStreamBase.ByteOrder)(*(int*)((nint)stream + 24L)), value);
+		return stream;
 	}
 
-	internal static unsafe CniRect* AssignRect(CniRect* d, tagRECT* other)
+	internal static unsafe CniRect* AssignRect(CniRect* rect, tagRECT* other)
 	{
-		*(int*)d = *(int*)other;
-		*(int*)((nint)d + 4L) = *(int*)((nint)other + 4L);
-		*(int*)((nint)d + 8L) = *(int*)((nint)other + 8L);
-		*(int*)((nint)d + 12L) = *(int*)((nint)other + 12L);
-		return d;
+		*(int*)rect = *(int*)other;
+		*(int*)((nint)rect + 4L) = *(int*)((nint)other + 4L);
+		*(int*)((nint)rect + 8L) = *(int*)((nint)other + 8L);
+		*(int*)((nint)rect + 12L) = *(int*)((nint)other + 12L);
+		return rect;
 	}
 
 	/// <summary>
 	/// Both corners move by the same amount, so the width and height are kept.
 	/// </summary>
-	internal static unsafe void OffsetRect(CniRect* d, CniSize* offset)
+	internal static unsafe void OffsetRect(CniRect* rect, CniSize* offset)
 	{
-		int h;
-		int i = *(int*)((nint)offset + 4L);
-		h = *(int*)offset;
-		*(int*)d = *(int*)d + h;
-		*(int*)((nint)d + 4L) = *(int*)((nint)d + 4L) + i;
-		*(int*)((nint)d + 8L) = *(int*)((nint)d + 8L) + h;
-		*(int*)((nint)d + 12L) = *(int*)((nint)d + 12L) + i;
+		int dx;
+		int dy = *(int*)((nint)offset + 4L);
+		dx = *(int*)offset;
+		*(int*)rect = *(int*)rect + dx;
+		*(int*)((nint)rect + 4L) = *(int*)((nint)rect + 4L) + dy;
+		*(int*)((nint)rect + 8L) = *(int*)((nint)rect + 8L) + dx;
+		*(int*)((nint)rect + 12L) = *(int*)((nint)rect + 12L) + dy;
 	}
 
-	internal static unsafe void OffsetRect(CniRect* d, int cx, int cy)
+	internal static unsafe void OffsetRect(CniRect* rect, int cx, int cy)
 	{
-		*(int*)d = *(int*)d + cx;
-		*(int*)((nint)d + 4L) = *(int*)((nint)d + 4L) + cy;
-		*(int*)((nint)d + 8L) = *(int*)((nint)d + 8L) + cx;
-		*(int*)((nint)d + 12L) = *(int*)((nint)d + 12L) + cy;
+		*(int*)rect = *(int*)rect + cx;
+		*(int*)((nint)rect + 4L) = *(int*)((nint)rect + 4L) + cy;
+		*(int*)((nint)rect + 8L) = *(int*)((nint)rect + 8L) + cx;
+		*(int*)((nint)rect + 12L) = *(int*)((nint)rect + 12L) + cy;
 	}
 
 	internal static unsafe void InitializeFrameWindows()
@@ -389,64 +389,64 @@ internal partial class Module1
 		_atexit_m((delegate*<void>)(&DestroyFrameWindows));
 	}
 
-	internal static unsafe AFX_MSGMAP* GetExplorerFrameMessageMap(CmxuExplorerFrame* d)
+	internal static unsafe AFX_MSGMAP* GetExplorerFrameMessageMap(CmxuExplorerFrame* frame)
 	{
 		return GetExplorerFrameThisMessageMap();
 	}
 
-	internal static unsafe void DestroyMap(std.se* d)
+	internal static unsafe void DestroyMap(std.se* map)
 	{
-		DestroyTree((std.so*)d);
+		DestroyTree((std.so*)map);
 	}
 
-	internal static unsafe void DestroyMap(std.sf* d)
+	internal static unsafe void DestroyMap(std.sf* map)
 	{
-		DestroyTree((std.sr*)d);
+		DestroyTree((std.sr*)map);
 	}
 
-	internal static unsafe void DestroyMap(std.sg* d)
+	internal static unsafe void DestroyMap(std.sg* map)
 	{
-		DestroyTree((std.su*)d);
+		DestroyTree((std.su*)map);
 	}
 
 	internal static unsafe void PostToActiveFrame()
 	{
-		HWND__* d = GetActiveFrameWindow();
-		if (d != null)
+		HWND__* window = GetActiveFrameWindow();
+		if (window != null)
 		{
-			PostMessageW(d, 1134u, 0u, 0);
+			PostMessageW(window, 1134u, 0u, 0);
 		}
 	}
 
 	internal static unsafe void SendActiveItemToFrame(ImxItemUI** activeItem)
 	{
-		HWND__* d = GetActiveFrameWindow();
-		if (d != null)
+		HWND__* window = GetActiveFrameWindow();
+		if (window != null)
 		{
-			SendMessageW(d, 1130u, 0u, activeItem);
+			SendMessageW(window, 1130u, 0u, activeItem);
 		}
 	}
 
-	internal static unsafe void DestroyItemViewInfo(CmxuExplorerFrame.ItemViewInfo* d)
+	internal static unsafe void DestroyItemViewInfo(CmxuExplorerFrame.ItemViewInfo* info)
 	{
-		NIIMCleanup((__MIDL___MIDL_itf_niim_0000_0000_0001*)d);
+		NIIMCleanup((__MIDL___MIDL_itf_niim_0000_0000_0001*)info);
 	}
 
-	internal static unsafe int egl(CmxuExplorerFrame* d, uint h, int i)
+	internal static unsafe int egl(CmxuExplorerFrame* frame, uint wParam, int lParam)
 	{
 		return 0;
 	}
 
-	internal static unsafe int egm(CmxuExplorerFrame* d, uint h, int i)
+	internal static unsafe int egm(CmxuExplorerFrame* frame, uint wParam, int lParam)
 	{
 		return 1;
 	}
 
-	internal static unsafe void OnHandleRecreated(CmxuExplorerFrame* d, object sender, EventArgs args)
+	internal static unsafe void OnHandleRecreated(CmxuExplorerFrame* frame, object sender, EventArgs args)
 	{
-		HWND__* h = (HWND__*)(*(int*)((nint)d + 32L));
-		Detach((CWnd*)d);
-		Attach((CWnd*)d, h);
+		HWND__* window = (HWND__*)(*(int*)((nint)frame + 32L));
+		Detach((CWnd*)frame);
+		Attach((CWnd*)frame, window);
 	}
 
 	internal static unsafe int NotifyFrameWindow(HWND__* wnd, int lParam)
@@ -468,32 +468,32 @@ internal partial class Module1
 	/// The window handle is recorded in activeFrameWindow before the base handler runs, and open
 	/// menus are closed afterwards.
 	/// </summary>
-	internal static unsafe int FrameOnMouseActivate(CmxuExplorerFrame* d, CWnd* pDesktopWnd, uint nHitTest, uint message)
+	internal static unsafe int FrameOnMouseActivate(CmxuExplorerFrame* frame, CWnd* pDesktopWnd, uint nHitTest, uint message)
 	{
-		activeFrameWindow = *(int*)((nint)d + 32L);
-		int h = Default((CWnd*)d);
-		ControlOf(d).CloseMenus();
-		return h;
+		activeFrameWindow = *(int*)((nint)frame + 32L);
+		int result = Default((CWnd*)frame);
+		ControlOf(frame).CloseMenus();
+		return result;
 	}
 
-	internal static unsafe void FrameOnSize(CmxuExplorerFrame* d, uint nType, int cx, int cy)
+	internal static unsafe void FrameOnSize(CmxuExplorerFrame* frame, uint nType, int cx, int cy)
 	{
-		Default((CWnd*)d);
+		Default((CWnd*)frame);
 	}
 
-	internal static unsafe HWND__* egz(CmxuExplorerFrame* d)
+	internal static unsafe HWND__* egz(CmxuExplorerFrame* frame)
 	{
-		if (*(byte*)((nint)d + 384L) != 0)
+		if (*(byte*)((nint)frame + 384L) != 0)
 		{
 			return null;
 		}
-		return (HWND__*)(*(int*)((nint)d - 84L));
+		return (HWND__*)(*(int*)((nint)frame - 84L));
 	}
 
-	internal static unsafe void eha(CmxuExplorerFrame* d)
+	internal static unsafe void eha(CmxuExplorerFrame* frame)
 	{
-		*(sbyte*)((nint)d + 387L) = 0;
-		*(sbyte*)((nint)d + 621L) = 0;
+		*(sbyte*)((nint)frame + 387L) = 0;
+		*(sbyte*)((nint)frame + 621L) = 0;
 	}
 
 	/// <summary>
@@ -502,29 +502,29 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe int IsMenuShown()
 	{
-		HWND__* d = GetActiveFrameWindow();
-		if (d == null)
+		HWND__* window = GetActiveFrameWindow();
+		if (window == null)
 		{
 			return -2147467259;
 		}
-		int h;
-		if (SendMessageW(d, 1141u, 0u, 0) == 0)
+		int result;
+		if (SendMessageW(window, 1141u, 0u, 0) == 0)
 		{
-			h = 1;
+			result = 1;
 		}
 		else
 		{
-			h = 0;
+			result = 0;
 		}
-		return h;
+		return result;
 	}
 
-	internal static unsafe int FrameOnIsMenuShown(CmxuExplorerFrame* d, uint h, int i)
+	internal static unsafe int FrameOnIsMenuShown(CmxuExplorerFrame* frame, uint wParam, int lParam)
 	{
-		return (ControlOf(d).IsMenuShown() ? 1 : 0);
+		return (ControlOf(frame).IsMenuShown() ? 1 : 0);
 	}
 
-	internal static unsafe int FrameOnEraseBackground(CmxuExplorerFrame* d, CDC* pDC)
+	internal static unsafe int FrameOnEraseBackground(CmxuExplorerFrame* frame, CDC* pDC)
 	{
 		return 0;
 	}
@@ -532,38 +532,38 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static unsafe bool PreTranslateMessage(tagMSG* msg)
 	{
-		CmxuExplorerFrame.PretranslateMsgInfo* d;
-		HWND__* h = GetActiveFrameWindow();
-		if (h == null)
+		CmxuExplorerFrame.PretranslateMsgInfo* block;
+		HWND__* window = GetActiveFrameWindow();
+		if (window == null)
 		{
 			// With no window, ControlPreTranslateMessage still runs, with a zero frame pointer.
 			return ControlPreTranslateMessage(null, msg, false);
 		}
-		CmxuExplorerFrame.PretranslateMsgInfo* i;
-		CWnd* l;
-		CmxuExplorerFrame.PretranslateMsgInfo* o;
-		uint p;
+		CmxuExplorerFrame.PretranslateMsgInfo* eventHandle;
+		CWnd* frame;
+		CmxuExplorerFrame.PretranslateMsgInfo* referenceCount;
+		uint message;
 		// On the window's own thread the message is handled directly, with no cross-thread block.
 		// While a menu is shown the message is always reported as not handled.
-		if (GetWindowThreadProcessId(h, 0) == GetCurrentThreadId())
+		if (GetWindowThreadProcessId(window, 0) == GetCurrentThreadId())
 		{
-			l = FromHandle(h);
-			byte s;
-			if ((object)ControlOf((CmxuExplorerFrame*)l) != null && ControlOf((CmxuExplorerFrame*)l).IsMenuShown())
+			frame = FromHandle(window);
+			byte handled;
+			if ((object)ControlOf((CmxuExplorerFrame*)frame) != null && ControlOf((CmxuExplorerFrame*)frame).IsMenuShown())
 			{
-				s = 0;
+				handled = 0;
 			}
 			else
 			{
-				s = (byte)(ControlPreTranslateMessage((CmxuExplorerFrame*)l, msg, false) ? 1u : 0u);
+				handled = (byte)(ControlPreTranslateMessage((CmxuExplorerFrame*)frame, msg, false) ? 1u : 0u);
 			}
-			return s != 0;
+			return handled != 0;
 		}
-		p = (uint)(*(int*)((nint)msg + 4L));
+		message = (uint)(*(int*)((nint)msg + 4L));
 		// Only messages 256 and 260 are forwarded from other threads. Lead bytes of a double-byte
 		// character are not forwarded, and every other message returns false without reaching the
 		// UI thread.
-		if (p == 256 || p == 260)
+		if (message == 256 || message == 260)
 		{
 			if (isleadbyte(*(int*)((nint)msg + 8L)) == 0)
 			{
@@ -571,164 +571,164 @@ internal partial class Module1
 				// at 0, an event at 4, a result byte at 8 preset to 1, and a reference count at 12
 				// starting at 2. Whichever thread drops the count to zero closes the event and
 				// frees the block, so neither side may touch it after its own decrement.
-				d = (CmxuExplorerFrame.PretranslateMsgInfo*)@new(16u);
-				*(int*)d = (int)msg;
-				i = (CmxuExplorerFrame.PretranslateMsgInfo*)((nint)d + 4L);
-				*(int*)i = CreateEventW(0, 0, 0, 0);
-				*(sbyte*)((nint)d + 8L) = 1;
-				o = (CmxuExplorerFrame.PretranslateMsgInfo*)((nint)d + 12L);
-				*(int*)o = 2;
-				PostMessageW(h, 1135u, 0u, d);
-				NiMsgWaitForObjects2((void**)i, 1u, 500u);
+				block = (CmxuExplorerFrame.PretranslateMsgInfo*)@new(16u);
+				*(int*)block = (int)msg;
+				eventHandle = (CmxuExplorerFrame.PretranslateMsgInfo*)((nint)block + 4L);
+				*(int*)eventHandle = CreateEventW(0, 0, 0, 0);
+				*(sbyte*)((nint)block + 8L) = 1;
+				referenceCount = (CmxuExplorerFrame.PretranslateMsgInfo*)((nint)block + 12L);
+				*(int*)referenceCount = 2;
+				PostMessageW(window, 1135u, 0u, block);
+				NiMsgWaitForObjects2((void**)eventHandle, 1u, 500u);
 				// The wait is capped at 500 ms. If it runs out, the UI thread still holds its
 				// reference to the block, so the block is not freed here. The result byte then
 				// still holds its preset 1, so the message counts as handled.
-				bool t = *(byte*)((nint)d + 8L) != 0;
-				if (InterlockedDecrement((int*)o) == 0)
+				bool result = *(byte*)((nint)block + 8L) != 0;
+				if (InterlockedDecrement((int*)referenceCount) == 0)
 				{
-					CloseHandle(*(int*)i);
-					delete(d);
+					CloseHandle(*(int*)eventHandle);
+					delete(block);
 				}
-				return t;
+				return result;
 			}
 		}
 		return false;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool FramePreTranslateMessage(CmxuExplorerFrame* d, tagMSG* msg, [MarshalAs(UnmanagedType.U1)] bool onlyThisThread)
+	internal static unsafe bool FramePreTranslateMessage(CmxuExplorerFrame* frame, tagMSG* msg, [MarshalAs(UnmanagedType.U1)] bool onlyThisThread)
 	{
-		if ((object)ControlOf(d) != null && ControlOf(d).IsMenuShown())
+		if ((object)ControlOf(frame) != null && ControlOf(frame).IsMenuShown())
 		{
 			return false;
 		}
-		return ControlPreTranslateMessage(d, msg, onlyThisThread);
+		return ControlPreTranslateMessage(frame, msg, onlyThisThread);
 	}
 
 	/// <summary>
 	/// Bit 0x100 is always cleared from the flags field of the window position before it is used.
 	/// </summary>
-	internal static unsafe void FrameOnWindowPosChanging(CmxuExplorerFrame* d, tagWINDOWPOS* lpwndpos)
+	internal static unsafe void FrameOnWindowPosChanging(CmxuExplorerFrame* frame, tagWINDOWPOS* lpwndpos)
 	{
-		Default((CWnd*)d);
+		Default((CWnd*)frame);
 		*(int*)((nint)lpwndpos + 24L) = *(int*)((nint)lpwndpos + 24L) & -257;
 	}
 
-	internal static unsafe uint FrameOnGetDlgCode(CmxuExplorerFrame* d)
+	internal static unsafe uint FrameOnGetDlgCode(CmxuExplorerFrame* frame)
 	{
 		return 4u;
 	}
 
-	internal static unsafe int FrameOnSetCursor(CmxuExplorerFrame* d, CWnd* pWnd, uint nHitTest, uint message)
+	internal static unsafe int FrameOnSetCursor(CmxuExplorerFrame* frame, CWnd* pWnd, uint nHitTest, uint message)
 	{
 		// While either counter is positive, a system cursor is forced. The second counter exempts
 		// the window whose handle equals busyExemptWindow.
-		if (busyCount > 0 || (windowBusyCount > 0 && (nint)(nuint)(uint)(*(int*)((nint)d + 32L)) != (nint)busyExemptWindow))
+		if (busyCount > 0 || (windowBusyCount > 0 && (nint)(nuint)(uint)(*(int*)((nint)frame + 32L)) != (nint)busyExemptWindow))
 		{
 			SetCursor(LoadCursorW(0, 32514));
 			return 1;
 		}
-		return Default((CWnd*)d);
+		return Default((CWnd*)frame);
 	}
 
-	internal static unsafe int FrameOnForwardMessage(CmxuExplorerFrame* d, uint h, int i)
+	internal static unsafe int FrameOnForwardMessage(CmxuExplorerFrame* frame, uint wParam, int lParam)
 	{
-		return (ControlPreProcessMessage(*(int*)((nint)d + 340L), i) ? 1 : 0);
+		return (ControlPreProcessMessage(*(int*)((nint)frame + 340L), lParam) ? 1 : 0);
 	}
 
 	/// <summary>
 	/// The pseudo handle of the current thread is duplicated into a real handle. The handle is
-	/// written through i, and the caller must close it.
+	/// written through lParam, and the caller must close it.
 	/// </summary>
-	internal static unsafe int DuplicateThreadHandle(CmxuExplorerFrame* d, uint h, int i)
+	internal static unsafe int DuplicateThreadHandle(CmxuExplorerFrame* frame, uint wParam, int lParam)
 	{
-		void* l = GetCurrentProcess();
-		DuplicateHandle(l, GetCurrentThread(), l, i, 0u, 0, 2u);
+		void* process = GetCurrentProcess();
+		DuplicateHandle(process, GetCurrentThread(), process, lParam, 0u, 0, 2u);
 		return 1;
 	}
 
-	internal static unsafe int CanCloseFrame(CmxuExplorerFrame* d)
+	internal static unsafe int CanCloseFrame(CmxuExplorerFrame* frame)
 	{
-		return (CanClosePanes(d) ? 1 : 0);
+		return (CanClosePanes(frame) ? 1 : 0);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsBusy()
 	{
-		int d;
+		int busy;
 		if (busyCount <= 0 && windowBusyCount <= 0)
 		{
-			d = 0;
+			busy = 0;
 		}
 		else
 		{
-			d = 1;
+			busy = 1;
 		}
-		return (byte)d != 0;
+		return (byte)busy != 0;
 	}
 
-	internal static unsafe void OnMenuOpened(CmxuExplorerFrame* d, object sender, EventArgs args)
+	internal static unsafe void OnMenuOpened(CmxuExplorerFrame* frame, object sender, EventArgs args)
 	{
 	}
 
-	internal static unsafe void OnMenuClosed(CmxuExplorerFrame* d, object sender, EventArgs args)
+	internal static unsafe void OnMenuClosed(CmxuExplorerFrame* frame, object sender, EventArgs args)
 	{
 	}
 
-	internal static unsafe void OnToolClicked(CmxuExplorerFrame* d, object sender, EventArgs args)
+	internal static unsafe void OnToolClicked(CmxuExplorerFrame* frame, object sender, EventArgs args)
 	{
 		var tool = (NationalInstruments.SignalExpress.UI.ToolInfo)sender;
-		SendToolCommand(*(int*)((nint)d + 32L), tool);
+		SendToolCommand(*(int*)((nint)frame + 32L), tool);
 	}
 
-	internal static unsafe void UpdateAndRefreshFrame(CmxuExplorerFrame* d)
+	internal static unsafe void UpdateAndRefreshFrame(CmxuExplorerFrame* frame)
 	{
-		UpdateWindow((CWnd*)d);
-		RefreshFrame(d);
+		UpdateWindow((CWnd*)frame);
+		RefreshFrame(frame);
 	}
 
-	internal static unsafe void OnViewClosed(CmxuExplorerFrame* d, object sender, NationalInstruments.SignalExpress.UI.EventArgsWithView args)
+	internal static unsafe void OnViewClosed(CmxuExplorerFrame* frame, object sender, NationalInstruments.SignalExpress.UI.EventArgsWithView args)
 	{
-		CloseView(d, args.View);
+		CloseView(frame, args.View);
 	}
 
-	internal static unsafe void OnLayoutChanged(CmxuExplorerFrame* d, object sender, EventArgs args)
+	internal static unsafe void OnLayoutChanged(CmxuExplorerFrame* frame, object sender, EventArgs args)
 	{
-		RefreshFrame(d);
+		RefreshFrame(frame);
 	}
 
-	internal static unsafe void OnViewActivated(CmxuExplorerFrame* d, object sender, NationalInstruments.SignalExpress.UI.EventArgsWithView args)
+	internal static unsafe void OnViewActivated(CmxuExplorerFrame* frame, object sender, NationalInstruments.SignalExpress.UI.EventArgsWithView args)
 	{
-		ActivateView(d, args.View);
+		ActivateView(frame, args.View);
 	}
 
-	internal static unsafe void DestroyVector(std.sj* d)
+	internal static unsafe void DestroyVector(std.sj* vector)
 	{
-		TidyVector((std.sk*)d);
+		TidyVector((std.sk*)vector);
 	}
 
 	/// <summary>
 	/// Runs only when the field at 496 is set and the byte at 739 is nonzero. The three updates are
 	/// bracketed by Begin/EndChanges of the same type, so they apply as one batch.
 	/// </summary>
-	internal static unsafe void RefreshFrame(CmxuExplorerFrame* d)
+	internal static unsafe void RefreshFrame(CmxuExplorerFrame* frame)
 	{
-		int h;
-		if (*(int*)((nint)d + 496L) == 0)
+		int hasViews;
+		if (*(int*)((nint)frame + 496L) == 0)
 		{
-			h = 0;
+			hasViews = 0;
 		}
 		else
 		{
-			h = 1;
+			hasViews = 1;
 		}
-		if ((byte)h != 0 && *(byte*)((nint)d + 739L) != 0)
+		if ((byte)hasViews != 0 && *(byte*)((nint)frame + 739L) != 0)
 		{
-			ControlOf(d).BeginChanges((NationalInstruments.SignalExpress.UI.BeginChangeType)2);
-			RefreshViews(d);
-			RefreshTools(d);
-			RefreshStatusBar(d);
-			ControlOf(d).EndChanges((NationalInstruments.SignalExpress.UI.BeginChangeType)2);
+			ControlOf(frame).BeginChanges((NationalInstruments.SignalExpress.UI.BeginChangeType)2);
+			RefreshViews(frame);
+			RefreshTools(frame);
+			RefreshStatusBar(frame);
+			ControlOf(frame).EndChanges((NationalInstruments.SignalExpress.UI.BeginChangeType)2);
 		}
 	}
 
@@ -743,24 +743,24 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe int SetCanClosePanes(int canClose)
 	{
-		CmxuExplorerFrame* d;
-		HWND__* h = GetActiveFrameWindow();
-		if (GetWindowThreadProcessId(h, 0) == GetCurrentThreadId())
+		CmxuExplorerFrame* frame;
+		HWND__* window = GetActiveFrameWindow();
+		if (GetWindowThreadProcessId(window, 0) == GetCurrentThreadId())
 		{
-			d = (CmxuExplorerFrame*)FromHandle(h);
-			if (d != null)
+			frame = (CmxuExplorerFrame*)FromHandle(window);
+			if (frame != null)
 			{
-				byte l;
+				byte flag;
 				if (canClose == 0)
 				{
-					l = 0;
+					flag = 0;
 				}
 				else
 				{
-					l = 1;
+					flag = 1;
 				}
-				byte i = l;
-				ControlOf(d).CanClosePanes = (i != 0);
+				byte canClosePanes = flag;
+				ControlOf(frame).CanClosePanes = (canClosePanes != 0);
 				return 0;
 			}
 		}
@@ -769,30 +769,30 @@ internal partial class Module1
 
 	internal static unsafe int HideView(__MIDL___MIDL_itf_niim_0000_0000_0001* itemID, _mxViewID viewID)
 	{
-		CmxuExplorerFrame* d;
-		NationalInstruments.SignalExpress.UI.ViewInfo h = null;
-		d = GetActiveFrame();
-		if (d != null && ControlOf(d).FindView(ToNETmxViewID(viewID), out h))
+		CmxuExplorerFrame* frame;
+		NationalInstruments.SignalExpress.UI.ViewInfo view = null;
+		frame = GetActiveFrame();
+		if (frame != null && ControlOf(frame).FindView(ToNETmxViewID(viewID), out view))
 		{
-			ControlOf(d).HideView(h);
+			ControlOf(frame).HideView(view);
 		}
 		return 0;
 	}
 
 	internal static unsafe int PinView(__MIDL___MIDL_itf_niim_0000_0000_0001* itemID, _mxViewID viewID, int pin)
 	{
-		CmxuExplorerFrame* d;
-		NationalInstruments.SignalExpress.UI.ViewInfo h = null;
-		d = GetActiveFrame();
-		if (d != null && ControlOf(d).FindView(ToNETmxViewID(viewID), out h))
+		CmxuExplorerFrame* frame;
+		NationalInstruments.SignalExpress.UI.ViewInfo view = null;
+		frame = GetActiveFrame();
+		if (frame != null && ControlOf(frame).FindView(ToNETmxViewID(viewID), out view))
 		{
 			if (pin != 0)
 			{
-				ControlOf(d).PinView(h);
+				ControlOf(frame).PinView(view);
 			}
 			else
 			{
-				ControlOf(d).AutoHideView(h);
+				ControlOf(frame).AutoHideView(view);
 			}
 		}
 		return 0;
@@ -803,8 +803,8 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe int ShowToolTip(int show, int x, int y, char* title, char* text, __MIDL___MIDL_itf_MxProviderInterface_0000_0000_0031 type, HICON__* icon)
 	{
-		var d = GetActiveFrame();
-		if (d != null)
+		var frame = GetActiveFrame();
+		if (frame != null)
 		{
 			if (show != 0)
 			{
@@ -812,13 +812,13 @@ internal partial class Module1
 				if (type == (__MIDL___MIDL_itf_MxProviderInterface_0000_0000_0031)4)
 				{
 					var handle = new System.IntPtr(icon);
-					index = NationalInstruments.SignalExpress.Shared.SharedImageList.AddIcon(ControlOf(d).ImageList, handle);
+					index = NationalInstruments.SignalExpress.Shared.SharedImageList.AddIcon(ControlOf(frame).ImageList, handle);
 				}
-				ControlOf(d).ShowToolTip(x, y, ToNETString(title), ToNETString(text), ImageTypeConvert(type), index);
+				ControlOf(frame).ShowToolTip(x, y, ToNETString(title), ToNETString(text), ImageTypeConvert(type), index);
 			}
 			else
 			{
-				ControlOf(d).HideToolTip();
+				ControlOf(frame).HideToolTip();
 			}
 		}
 		return 0;
@@ -829,47 +829,47 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe int UpdateViewOptions(_mxViewID viewID, int canClose, int canFloat, int canPin)
 	{
-		CmxuExplorerFrame* d;
-		byte h, i, l;
-		NationalInstruments.SignalExpress.UI.mxTypes.mxViewID o;
-		NationalInstruments.SignalExpress.UI.ViewInfo p = null;
-		d = GetActiveFrame();
-		if (d != null)
+		CmxuExplorerFrame* frame;
+		byte closable, floatable, pinnable;
+		NationalInstruments.SignalExpress.UI.mxTypes.mxViewID netViewID;
+		NationalInstruments.SignalExpress.UI.ViewInfo view = null;
+		frame = GetActiveFrame();
+		if (frame != null)
 		{
-			o = ToNETmxViewID(viewID);
-			if (ControlOf(d).FindView(o, out p))
+			netViewID = ToNETmxViewID(viewID);
+			if (ControlOf(frame).FindView(netViewID, out view))
 			{
-				byte s;
+				byte pinFlag;
 				if (canPin == 0)
 				{
-					s = 0;
+					pinFlag = 0;
 				}
 				else
 				{
-					s = 1;
+					pinFlag = 1;
 				}
-				l = s;
-				byte t;
+				pinnable = pinFlag;
+				byte floatFlag;
 				if (canFloat == 0)
 				{
-					t = 0;
+					floatFlag = 0;
 				}
 				else
 				{
-					t = 1;
+					floatFlag = 1;
 				}
-				i = t;
-				byte x;
+				floatable = floatFlag;
+				byte closeFlag;
 				if (canClose == 0)
 				{
-					x = 0;
+					closeFlag = 0;
 				}
 				else
 				{
-					x = 1;
+					closeFlag = 1;
 				}
-				h = x;
-				ControlOf(d).UpdateViewOptions(p, (h != 0), (i != 0), (l != 0));
+				closable = closeFlag;
+				ControlOf(frame).UpdateViewOptions(view, (closable != 0), (floatable != 0), (pinnable != 0));
 			}
 			else
 			{
@@ -883,63 +883,63 @@ internal partial class Module1
 		return 0;
 	}
 
-	internal static unsafe void DestroyStatusBarTextInfo(CmxuExplorerFrame.StatusBarTextInfo* d)
+	internal static unsafe void DestroyStatusBarTextInfo(CmxuExplorerFrame.StatusBarTextInfo* info)
 	{
-		NIIMCleanup((__MIDL___MIDL_itf_niim_0000_0000_0001*)d);
+		NIIMCleanup((__MIDL___MIDL_itf_niim_0000_0000_0001*)info);
 	}
 
 	/// <summary>
 	/// Counts UTF-16 units up to the terminator. For example, "ab" holds 4 bytes, and shifting by 1
 	/// gives 2. An empty string gives 0.
 	/// </summary>
-	internal static unsafe uint Find(std.wstring* d, char* _Ptr, uint _Off)
+	internal static unsafe uint Find(std.wstring* text, char* pointer, uint offset)
 	{
-		char* h = _Ptr;
-		if (*(short*)_Ptr != 0)
+		char* end = pointer;
+		if (*(short*)pointer != 0)
 		{
 			do
 			{
-				h = (char*)((nint)h + 2L);
+				end = (char*)((nint)end + 2L);
 			}
-			while (*(short*)h != 0);
+			while (*(short*)end != 0);
 		}
-		uint i = (uint)(int)((nint)h - (nint)_Ptr >> 1);
-		return Find(d, _Ptr, _Off, i);
+		uint count = (uint)(int)((nint)end - (nint)pointer >> 1);
+		return Find(text, pointer, offset, count);
 	}
 
 	/// <summary>
 	/// The proxy is created only on first use and stored in the GC handle. Later calls return the
 	/// same proxy, whatever pNativeTarget they pass.
 	/// </summary>
-	internal static unsafe CmxuExplorerFrame.delegate_proxy_type get_proxy(msclr.delegate_map.@internal.delegate_proxy_factory* d, CmxuExplorerFrame* pNativeTarget)
+	internal static unsafe CmxuExplorerFrame.delegate_proxy_type get_proxy(msclr.delegate_map.@internal.delegate_proxy_factory* factory, CmxuExplorerFrame* pNativeTarget)
 	{
-		nint h = new IntPtr(*(int*)((nint)d + 4L));
-		GCHandle handle = (GCHandle)h;
+		nint handlePointer = new IntPtr(*(int*)((nint)factory + 4L));
+		GCHandle handle = (GCHandle)handlePointer;
 		if (handle.Target == null)
 		{
 			var proxy = new CmxuExplorerFrame.delegate_proxy_type(pNativeTarget);
-			var target = new IntPtr(*(int*)((nint)d + 4L));
-			GCHandle targetHandle = (GCHandle)target;
+			var targetPointer = new IntPtr(*(int*)((nint)factory + 4L));
+			GCHandle targetHandle = (GCHandle)targetPointer;
 			targetHandle.Target = proxy;
 		}
-		var hh = new IntPtr(*(int*)((nint)d + 4L));
-		GCHandle finalHandle = (GCHandle)hh;
+		var resultPointer = new IntPtr(*(int*)((nint)factory + 4L));
+		GCHandle finalHandle = (GCHandle)resultPointer;
 		return (CmxuExplorerFrame.delegate_proxy_type)finalHandle.Target;
 	}
 
 	/// <summary>
 	/// Frees the buffer, then zeroes all three pointers, so calling it again is harmless.
 	/// </summary>
-	internal static unsafe void TidyWindowVector(std.si* d)
+	internal static unsafe void TidyWindowVector(std.si* vector)
 	{
-		if (*(int*)d != 0)
+		if (*(int*)vector != 0)
 		{
-			OrphanAll((std._Container_base0*)d);
-			delete(*(int*)d);
+			OrphanAll((std._Container_base0*)vector);
+			delete(*(int*)vector);
 		}
-		*(int*)d = 0;
-		*(int*)((nint)d + 4L) = 0;
-		*(int*)((nint)d + 8L) = 0;
+		*(int*)vector = 0;
+		*(int*)((nint)vector + 4L) = 0;
+		*(int*)((nint)vector + 8L) = 0;
 	}
 
 	/// <summary>
@@ -948,150 +948,150 @@ internal partial class Module1
 	/// appended. Otherwise the old buffer is freed before new storage is reserved. Self-assignment
 	/// is a no-op.
 	/// </summary>
-	internal static unsafe std.si* AssignWindowVector(std.si* d, std.si* _Right)
+	internal static unsafe std.si* AssignWindowVector(std.si* vector, std.si* right)
 	{
-		if ((nint)d != (nint)_Right)
+		if ((nint)vector != (nint)right)
 		{
-			OrphanAll((std._Container_base0*)d);
-			int h;
-			int i;
-			HWND__** l;
-			int o;
-			uint p;
-			HWND__** s;
-			int t;
-			int x = *(int*)((nint)_Right + 4L);
-			i = *(int*)_Right;
-			o = x - i >> 2;
-			if (o == 0)
+			OrphanAll((std._Container_base0*)vector);
+			int first;
+			int rightFirst;
+			HWND__** rightMiddle;
+			int rightSize;
+			uint byteCount;
+			HWND__** source;
+			int size;
+			int rightLast = *(int*)((nint)right + 4L);
+			rightFirst = *(int*)right;
+			rightSize = rightLast - rightFirst >> 2;
+			if (rightSize == 0)
 			{
-				Clear(d);
+				Clear(vector);
 			}
 			else
 			{
-				h = *(int*)d;
-				t = *(int*)((nint)d + 4L) - h >> 2;
-				if ((uint)o <= (uint)t)
+				first = *(int*)vector;
+				size = *(int*)((nint)vector + 4L) - first >> 2;
+				if ((uint)rightSize <= (uint)size)
 				{
-					s = (HWND__**)i;
-					memmove(h, (void*)s, (uint)(int)(x - (nint)s >> 2 << 2));
-					*(int*)((nint)d + 4L) = (*(int*)((nint)_Right + 4L) - *(int*)_Right >> 2) * 4 + *(int*)d;
+					source = (HWND__**)rightFirst;
+					memmove(first, (void*)source, (uint)(int)(rightLast - (nint)source >> 2 << 2));
+					*(int*)((nint)vector + 4L) = (*(int*)((nint)right + 4L) - *(int*)right >> 2) * 4 + *(int*)vector;
 				}
 				else
 				{
-					uint y;
-					if ((uint)o <= (uint)(*(int*)((nint)d + 8L) - h >> 2))
+					uint newSize;
+					if ((uint)rightSize <= (uint)(*(int*)((nint)vector + 8L) - first >> 2))
 					{
-						l = (HWND__**)(t * 4 + i);
-						CopyWindows(i, l, h);
-						HWND__** ar = (HWND__**)(*(int*)((nint)d + 4L));
-						p = (uint)(int)((*(int*)((nint)_Right + 4L) - (nint)l >> 2) * 4);
-						*(int*)((nint)d + 4L) = (int)((nint)memmove((void*)ar, (void*)l, p) + (int)p);
+						rightMiddle = (HWND__**)(size * 4 + rightFirst);
+						CopyWindows(rightFirst, rightMiddle, first);
+						HWND__** last = (HWND__**)(*(int*)((nint)vector + 4L));
+						byteCount = (uint)(int)((*(int*)((nint)right + 4L) - (nint)rightMiddle >> 2) * 4);
+						*(int*)((nint)vector + 4L) = (int)((nint)memmove((void*)last, (void*)rightMiddle, byteCount) + (int)byteCount);
 					}
 					else
 					{
-						if (h != 0)
+						if (first != 0)
 						{
-							delete(h);
+							delete(first);
 						}
-						y = (uint)(*(int*)((nint)_Right + 4L) - *(int*)_Right >> 2);
-						if (AllocateVector(d, y))
+						newSize = (uint)(*(int*)((nint)right + 4L) - *(int*)right >> 2);
+						if (AllocateVector(vector, newSize))
 						{
-							*(int*)((nint)d + 4L) = UninitializedCopy(d, *(int*)_Right, *(int*)((nint)_Right + 4L), *(int*)d);
+							*(int*)((nint)vector + 4L) = UninitializedCopy(vector, *(int*)right, *(int*)((nint)right + 4L), *(int*)vector);
 						}
 					}
 				}
 			}
 		}
-		return d;
+		return vector;
 	}
 
-	internal static unsafe std.rm* BeginOf(std.si* d, std.rm* h)
+	internal static unsafe std.rm* BeginOf(std.si* vector, std.rm* result)
 	{
-		*(int*)h = *(int*)d;
-		return h;
+		*(int*)result = *(int*)vector;
+		return result;
 	}
 
-	internal static unsafe std.rm* EndOf(std.si* d, std.rm* h)
+	internal static unsafe std.rm* EndOf(std.si* vector, std.rm* result)
 	{
-		*(int*)h = *(int*)((nint)d + 4L);
-		return h;
+		*(int*)result = *(int*)((nint)vector + 4L);
+		return result;
 	}
 
 	/// <summary>
 	/// Appends one handle. When the value lives inside this vector's own storage, its index is
 	/// taken before Reserve may reallocate, and the source is re-read afterwards. Without that,
-	/// growth would leave _Val dangling.
+	/// growth would leave value dangling.
 	/// </summary>
-	internal static unsafe void PushBackWindow(std.si* d, HWND__** _Val)
+	internal static unsafe void PushBackWindow(std.si* vector, HWND__** value)
 	{
-		void* h;
-		HWND__** i;
-		uint l = (uint)(*(int*)((nint)d + 4L));
-		int o;
-		if (!((nuint)(nint)_Val >= l) && !((uint)(*(int*)d) > (nuint)(nint)_Val))
+		void* emptySlot;
+		HWND__** slot;
+		uint last = (uint)(*(int*)((nint)vector + 4L));
+		int inside;
+		if (!((nuint)(nint)value >= last) && !((uint)(*(int*)vector) > (nuint)(nint)value))
 		{
-			o = 1;
+			inside = 1;
 		}
 		else
 		{
-			o = 0;
+			inside = 0;
 		}
-		HWND__** p;
-		if ((byte)o != 0)
+		HWND__** emptySlotCopy;
+		if ((byte)inside != 0)
 		{
-			nint x = (nint)_Val - *(int*)d >> 2;
-			if ((int)l == *(int*)((nint)d + 8L))
+			nint index = (nint)value - *(int*)vector >> 2;
+			if ((int)last == *(int*)((nint)vector + 8L))
 			{
-				Reserve(d, 1u);
+				Reserve(vector, 1u);
 			}
-			HWND__** s;
-			HWND__** t = (HWND__**)(x * 4 + *(int*)d);
-			i = (HWND__**)(*(int*)((nint)d + 4L));
-			s = i;
-			bool y = false;
+			HWND__** slotCopy;
+			HWND__** source = (HWND__**)(index * 4 + *(int*)vector);
+			slot = (HWND__**)(*(int*)((nint)vector + 4L));
+			slotCopy = slot;
+			bool constructed = false;
 			try
 			{
-				if (i != null)
+				if (slot != null)
 				{
-					*(int*)i = *(int*)t;
+					*(int*)slot = *(int*)source;
 				}
-				y = true;
+				constructed = true;
 			}
 			finally
 			{
-				if (!y)
+				if (!constructed)
 				{
-					delete(s, i);
+					delete(slotCopy, slot);
 				}
 			}
-			*(int*)((nint)d + 4L) = *(int*)((nint)d + 4L) + 4;
+			*(int*)((nint)vector + 4L) = *(int*)((nint)vector + 4L) + 4;
 		}
 		else
 		{
-			if ((int)l == *(int*)((nint)d + 8L))
+			if ((int)last == *(int*)((nint)vector + 8L))
 			{
-				Reserve(d, 1u);
+				Reserve(vector, 1u);
 			}
-			h = (void*)(*(int*)((nint)d + 4L));
-			p = (HWND__**)h;
-			bool ar = false;
+			emptySlot = (void*)(*(int*)((nint)vector + 4L));
+			emptySlotCopy = (HWND__**)emptySlot;
+			bool constructed = false;
 			try
 			{
-				if (h != null)
+				if (emptySlot != null)
 				{
-					*(int*)h = *(int*)_Val;
+					*(int*)emptySlot = *(int*)value;
 				}
-				ar = true;
+				constructed = true;
 			}
 			finally
 			{
-				if (!ar)
+				if (!constructed)
 				{
-					delete(p, h);
+					delete(emptySlotCopy, emptySlot);
 				}
 			}
-			*(int*)((nint)d + 4L) = *(int*)((nint)d + 4L) + 4;
+			*(int*)((nint)vector + 4L) = *(int*)((nint)vector + 4L) + 4;
 		}
 	}
 
@@ -1100,12 +1100,12 @@ internal partial class Module1
 	/// </summary>
 	[SecurityCritical]
 	[DebuggerStepThrough]
-	internal static unsafe void FreeGcHandle(gcroot* d)
+	internal static unsafe void FreeGcHandle(gcroot* root)
 	{
-		nint h = new IntPtr(*(int*)d);
-		GCHandle i = (GCHandle)h;
-		i.Free();
-		*(int*)d = 0;
+		nint pointer = new IntPtr(*(int*)root);
+		GCHandle handle = (GCHandle)pointer;
+		handle.Free();
+		*(int*)root = 0;
 	}
 
 	/// <summary>
@@ -1113,52 +1113,52 @@ internal partial class Module1
 	/// 4, so there are 4 slots per block. It resets to 0 once the queue is empty, and an empty
 	/// queue is left untouched.
 	/// </summary>
-	internal static unsafe void PopFront(std.sq* d)
+	internal static unsafe void PopFront(std.sq* deque)
 	{
-		uint h;
-		uint i = (uint)(*(int*)((nint)d + 16L));
-		if ((byte)(((i == 0) ? 1u : 0u) == 0U ? 1u : 0u) != 0U)
+		uint remaining;
+		uint count = (uint)(*(int*)((nint)deque + 16L));
+		if ((byte)(((count == 0) ? 1u : 0u) == 0U ? 1u : 0u) != 0U)
 		{
-			*(int*)((nint)d + 12L) = *(int*)((nint)d + 12L) + 1;
-			uint l = (uint)(*(int*)((nint)d + 12L));
-			if ((uint)(*(int*)((nint)d + 8L) << 2) <= l)
+			*(int*)((nint)deque + 12L) = *(int*)((nint)deque + 12L) + 1;
+			uint offset = (uint)(*(int*)((nint)deque + 12L));
+			if ((uint)(*(int*)((nint)deque + 8L) << 2) <= offset)
 			{
-				*(int*)((nint)d + 12L) = 0;
+				*(int*)((nint)deque + 12L) = 0;
 			}
-			h = i - 1u;
-			*(int*)((nint)d + 16L) = (int)h;
-			if (h == 0)
+			remaining = count - 1u;
+			*(int*)((nint)deque + 16L) = (int)remaining;
+			if (remaining == 0)
 			{
-				*(int*)((nint)d + 12L) = 0;
+				*(int*)((nint)deque + 12L) = 0;
 			}
 		}
 	}
 
-	internal static unsafe std.te* EndOf(std.td* d, std.te* h)
+	internal static unsafe std.te* EndOf(std.td* tree, std.te* result)
 	{
-		*(int*)h = *(int*)((nint)d + 4L);
-		return h;
+		*(int*)result = *(int*)((nint)tree + 4L);
+		return result;
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	internal static unsafe bool IteratorsDiffer(std.rp* d, std.rp* _Right)
+	internal static unsafe bool IteratorsDiffer(std.rp* iterator, std.rp* other)
 	{
-		return (byte)(((*(int*)d == *(int*)_Right) ? 1u : 0u) == 0U ? 1u : 0u) != 0U;
+		return (byte)(((*(int*)iterator == *(int*)other) ? 1u : 0u) == 0U ? 1u : 0u) != 0U;
 	}
 
 	[SecurityCritical]
 	[DebuggerStepThrough]
-	internal static unsafe void FreeGcHandle(auto_gcroot* d)
+	internal static unsafe void FreeGcHandle(auto_gcroot* root)
 	{
-		nint h = new IntPtr(*(int*)d);
-		GCHandle i = (GCHandle)h;
-		i.Free();
-		*(int*)d = 0;
+		nint pointer = new IntPtr(*(int*)root);
+		GCHandle handle = (GCHandle)pointer;
+		handle.Free();
+		*(int*)root = 0;
 	}
 
-	internal static unsafe void Deallocate(std.tl* d, HWND__** _Ptr, uint __unnamed001)
+	internal static unsafe void Deallocate(std.tl* allocator, HWND__** pointer, uint count)
 	{
-		delete(_Ptr);
+		delete(pointer);
 	}
 
 	/// <summary>
@@ -1166,111 +1166,111 @@ internal partial class Module1
 	/// recursion depth follows only one side. The byte at 65 marks the sentinel node, where the
 	/// walk stops.
 	/// </summary>
-	internal static unsafe void EraseSubtree(std.sm* d, std.tp._Node* _Rootnode)
+	internal static unsafe void EraseSubtree(std.sm* tree, std.tp._Node* root)
 	{
-		std.tp._Node* h = _Rootnode;
-		if (*(sbyte*)((nint)((byte*)_Rootnode + 65L)) == 0)
+		std.tp._Node* node = root;
+		if (*(sbyte*)((nint)((byte*)root + 65L)) == 0)
 		{
 			do
 			{
-				EraseSubtree(d, (std.tp._Node*)(*(int*)((nint)h + 8L)));
-				h = (std.tp._Node*)(*(int*)h);
-				NIIMCleanup((__MIDL___MIDL_itf_niim_0000_0000_0001*)((nint)((byte*)_Rootnode + 12L)));
-				delete(_Rootnode);
-				_Rootnode = h;
+				EraseSubtree(tree, (std.tp._Node*)(*(int*)((nint)node + 8L)));
+				node = (std.tp._Node*)(*(int*)node);
+				NIIMCleanup((__MIDL___MIDL_itf_niim_0000_0000_0001*)((nint)((byte*)root + 12L)));
+				delete(root);
+				root = node;
 			}
-			while (*(sbyte*)((nint)((byte*)h + 65L)) == 0);
+			while (*(sbyte*)((nint)((byte*)node + 65L)) == 0);
 		}
 	}
 
-	internal static unsafe std.tp._Node** RootOf(std.sm* d)
+	internal static unsafe std.tp._Node** RootOf(std.sm* tree)
 	{
-		return (std.tp._Node**)(*(int*)((nint)d + 4L) + 4);
+		return (std.tp._Node**)(*(int*)((nint)tree + 4L) + 4);
 	}
 
-	internal static unsafe void FreeNode(std.tq* d)
+	internal static unsafe void FreeNode(std.tq* holder)
 	{
-		delete(*(int*)((nint)d + 4L));
+		delete(*(int*)((nint)holder + 4L));
 	}
 
-	internal static unsafe CNIIM* ValueOf(std.tp._Node* _Pnode)
+	internal static unsafe CNIIM* ValueOf(std.tp._Node* node)
 	{
-		return (CNIIM*)((nint)((byte*)_Pnode + 12L));
+		return (CNIIM*)((nint)((byte*)node + 12L));
 	}
 
-	internal static unsafe std.ts._Node** RootOf(std.so* d)
+	internal static unsafe std.ts._Node** RootOf(std.so* tree)
 	{
-		return (std.ts._Node**)(*(int*)((nint)d + 4L) + 4);
+		return (std.ts._Node**)(*(int*)((nint)tree + 4L) + 4);
 	}
 
-	internal static unsafe void FreeNode(std.tt* d)
+	internal static unsafe void FreeNode(std.tt* holder)
 	{
-		delete(*(int*)((nint)d + 4L));
+		delete(*(int*)((nint)holder + 4L));
 	}
 
-	internal static unsafe sbyte* ColorOf(std.ts._Node* _Pnode)
+	internal static unsafe sbyte* ColorOf(std.ts._Node* node)
 	{
-		return (sbyte*)((nint)((byte*)_Pnode + 40L));
+		return (sbyte*)((nint)((byte*)node + 40L));
 	}
 
-	internal static unsafe sbyte* IsNilOf(std.ts._Node* _Pnode)
+	internal static unsafe sbyte* IsNilOf(std.ts._Node* node)
 	{
-		return (sbyte*)((nint)((byte*)_Pnode + 41L));
+		return (sbyte*)((nint)((byte*)node + 41L));
 	}
 
-	internal static unsafe std.ts._Node** LeftOf(std.ts._Node* _Pnode)
+	internal static unsafe std.ts._Node** LeftOf(std.ts._Node* node)
 	{
-		return (std.ts._Node**)_Pnode;
+		return (std.ts._Node**)node;
 	}
 
-	internal static unsafe std.ts._Node** ParentOf(std.ts._Node* _Pnode)
+	internal static unsafe std.ts._Node** ParentOf(std.ts._Node* node)
 	{
-		return (std.ts._Node**)((nint)((byte*)_Pnode + 4L));
+		return (std.ts._Node**)((nint)((byte*)node + 4L));
 	}
 
-	internal static unsafe std.ts._Node** RightOf(std.ts._Node* _Pnode)
+	internal static unsafe std.ts._Node** RightOf(std.ts._Node* node)
 	{
-		return (std.ts._Node**)((nint)((byte*)_Pnode + 8L));
+		return (std.ts._Node**)((nint)((byte*)node + 8L));
 	}
 
-	internal static unsafe void Deallocate(std.tu* d, std.ts._Node* _Ptr, uint __unnamed001)
+	internal static unsafe void Deallocate(std.tu* allocator, std.ts._Node* pointer, uint count)
 	{
-		delete(_Ptr);
+		delete(pointer);
 	}
 
-	internal static unsafe std.tm* DequeBegin(std.sq* d, std.tm* h)
+	internal static unsafe std.tm* DequeBegin(std.sq* deque, std.tm* result)
 	{
-		uint i = (uint)(*(int*)((nint)d + 12L));
-		*(int*)((nint)h + 4L) = 0;
-		*(int*)h = *(int*)d;
-		*(int*)((nint)h + 8L) = (int)i;
-		return h;
+		uint offset = (uint)(*(int*)((nint)deque + 12L));
+		*(int*)((nint)result + 4L) = 0;
+		*(int*)result = *(int*)deque;
+		*(int*)((nint)result + 8L) = (int)offset;
+		return result;
 	}
 
 	/// <summary>
 	/// Same erase pattern as EraseSubtree, with the sentinel byte at 25. Each node's payload at 12
 	/// is released before the node is deleted.
 	/// </summary>
-	internal static unsafe void EraseSubtree(std.sr* d, std.tx._Node* _Rootnode)
+	internal static unsafe void EraseSubtree(std.sr* tree, std.tx._Node* root)
 	{
-		std.tx._Node* h = _Rootnode;
-		if (*(sbyte*)((nint)((byte*)_Rootnode + 25L)) == 0)
+		std.tx._Node* node = root;
+		if (*(sbyte*)((nint)((byte*)root + 25L)) == 0)
 		{
 			do
 			{
-				EraseSubtree(d, (std.tx._Node*)(*(int*)((nint)h + 8L)));
-				h = (std.tx._Node*)(*(int*)h);
-				std.sj* i = (std.sj*)((nint)((byte*)_Rootnode + 12L));
-				TidyVector((std.sk*)i);
-				delete(_Rootnode);
-				_Rootnode = h;
+				EraseSubtree(tree, (std.tx._Node*)(*(int*)((nint)node + 8L)));
+				node = (std.tx._Node*)(*(int*)node);
+				std.sj* value = (std.sj*)((nint)((byte*)root + 12L));
+				TidyVector((std.sk*)value);
+				delete(root);
+				root = node;
 			}
-			while (*(sbyte*)((nint)((byte*)h + 25L)) == 0);
+			while (*(sbyte*)((nint)((byte*)node + 25L)) == 0);
 		}
 	}
 
-	internal static unsafe std.tx._Node** RootOf(std.sr* d)
+	internal static unsafe std.tx._Node** RootOf(std.sr* tree)
 	{
-		return (std.tx._Node**)(*(int*)((nint)d + 4L) + 4);
+		return (std.tx._Node**)(*(int*)((nint)tree + 4L) + 4);
 	}
 }
