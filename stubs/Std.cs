@@ -116,7 +116,7 @@ internal unsafe partial class Module1
     /// Assigns count characters of right from off (fewer where right ends first). Safe when right
     /// is this string.
     /// </summary>
-    internal static unsafe std.wstring* Assign(std.wstring* d, std.wstring* right, uint off, uint count)
+    internal static unsafe std.wstring* Assign(std.wstring* target, std.wstring* right, uint off, uint count)
     {
         uint size = *(uint*)((byte*)right + 16);
         if (off > size)
@@ -124,12 +124,12 @@ internal unsafe partial class Module1
             throw new ArgumentOutOfRangeException(nameof(off));
         }
         string text = new string(StringChars(right), (int)off, (int)Math.Min(count, size - off));
-        uint capacity = *(uint*)((byte*)d + 20);
+        uint capacity = *(uint*)((byte*)target + 20);
         if (capacity < (uint)text.Length)
         {
             if (capacity >= 8u)
             {
-                delete(*(void**)d);
+                delete(*(void**)target);
             }
             if (text.Length < 8)
             {
@@ -138,18 +138,18 @@ internal unsafe partial class Module1
             else
             {
                 capacity = (uint)text.Length;
-                *(char**)d = (char*)@new((capacity + 1u) * 2u);
+                *(char**)target = (char*)@new((capacity + 1u) * 2u);
             }
-            *(uint*)((byte*)d + 20) = capacity;
+            *(uint*)((byte*)target + 20) = capacity;
         }
-        char* chars = StringChars(d);
+        char* chars = StringChars(target);
         for (int index = 0; index < text.Length; index++)
         {
             chars[index] = text[index];
         }
         chars[text.Length] = '\0';
-        *(int*)((byte*)d + 16) = text.Length;
-        return d;
+        *(int*)((byte*)target + 16) = text.Length;
+        return target;
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -163,11 +163,11 @@ internal unsafe partial class Module1
     /// Compares count0 characters from off with count characters at ptr: 0 when equal, negative
     /// when this string sorts first.
     /// </summary>
-    internal static unsafe int Compare(std.wstring* d, uint off, uint count0, char* ptr, uint count)
+    internal static unsafe int Compare(std.wstring* text, uint off, uint count0, char* ptr, uint count)
     {
-        uint size = *(uint*)((byte*)d + 16);
+        uint size = *(uint*)((byte*)text + 16);
         uint length = Math.Min(count0, size - off);
-        char* chars = StringChars(d) + off;
+        char* chars = StringChars(text) + off;
         for (uint index = 0u; index < length && index < count; index++)
         {
             if (chars[index] != ptr[index])
@@ -181,10 +181,10 @@ internal unsafe partial class Module1
     /// <summary>
     /// The first position at or after off where the count characters at ptr stand, or npos.
     /// </summary>
-    internal static unsafe uint Find(std.wstring* d, char* ptr, uint off, uint count)
+    internal static unsafe uint Find(std.wstring* text, char* ptr, uint off, uint count)
     {
-        uint size = *(uint*)((byte*)d + 16);
-        char* chars = StringChars(d);
+        uint size = *(uint*)((byte*)text + 16);
+        char* chars = StringChars(text);
         for (uint position = off; position <= size && count <= size - position; position++)
         {
             uint matched = 0u;
@@ -223,19 +223,19 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static unsafe void Reserve(std.po* d, uint count)
+    internal static unsafe void Reserve(std.po* vector, uint count)
     {
-        GrowVector(d, count);
+        GrowVector(vector, count);
     }
 
-    internal static unsafe void Reserve(std.si* d, uint count)
+    internal static unsafe void Reserve(std.si* vector, uint count)
     {
-        GrowVector(d, count);
+        GrowVector(vector, count);
     }
 
-    internal static unsafe void Clear(std.si* d)
+    internal static unsafe void Clear(std.si* vector)
     {
-        *(int*)((byte*)d + 4) = *(int*)d;
+        *(int*)((byte*)vector + 4) = *(int*)vector;
     }
 
     internal static unsafe HWND__** CopyWindows(int first, HWND__** last, int destination)
@@ -245,68 +245,68 @@ internal unsafe partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal static unsafe bool AllocateVector(std.si* d, uint count)
+    internal static unsafe bool AllocateVector(std.si* vector, uint count)
     {
         if (count == 0u)
         {
             return false;
         }
         byte* buffer = (byte*)@new(count * 4u);
-        *(byte**)d = buffer;
-        *(byte**)((byte*)d + 4) = buffer;
-        *(byte**)((byte*)d + 8) = buffer + count * 4u;
+        *(byte**)vector = buffer;
+        *(byte**)((byte*)vector + 4) = buffer;
+        *(byte**)((byte*)vector + 8) = buffer + count * 4u;
         return true;
     }
 
-    internal static unsafe int UninitializedCopy(std.si* d, int first, int last, int destination)
+    internal static unsafe int UninitializedCopy(std.si* vector, int first, int last, int destination)
     {
         return (int)CopyWindows(first, (HWND__**)last, destination);
     }
 
-    internal static unsafe void OrphanAll(std._Container_base0* d)
+    internal static unsafe void OrphanAll(std._Container_base0* container)
     {
     }
 
-    internal static unsafe void ConstructIterator(std.qx* d)
+    internal static unsafe void ConstructIterator(std.qx* iterator)
     {
-        *(int*)d = 0;
+        *(int*)iterator = 0;
     }
 
-    internal static unsafe void ConstructIterator(std.qy* d)
+    internal static unsafe void ConstructIterator(std.qy* iterator)
     {
-        *(int*)d = 0;
+        *(int*)iterator = 0;
     }
 
-    internal static unsafe void ConstructIteratorBase(std.qx* d)
+    internal static unsafe void ConstructIteratorBase(std.qx* iterator)
     {
-        *(int*)d = 0;
+        *(int*)iterator = 0;
     }
 
-    internal static unsafe void ConstructIteratorBase(std.qy* d)
+    internal static unsafe void ConstructIteratorBase(std.qy* iterator)
     {
-        *(int*)d = 0;
+        *(int*)iterator = 0;
     }
 
-    internal static unsafe std.qc* CopyPair(std.qc* d, std.qc* right)
+    internal static unsafe std.qc* CopyPair(std.qc* target, std.qc* right)
     {
-        memmove(d, right, 56u);
-        return d;
+        memmove(target, right, 56u);
+        return target;
     }
 
-    internal static unsafe std.qg* ConstructPair(std.qg* d, HWND__** key, CmxuNotifyTarget.NotifySelectedInfo* info)
+    internal static unsafe std.qg* ConstructPair(std.qg* target, HWND__** key, CmxuNotifyTarget.NotifySelectedInfo* info)
     {
-        *(HWND__**)d = *key;
-        memmove((byte*)d + 4, info, 56u);
-        return d;
+        *(HWND__**)target = *key;
+        memmove((byte*)target + 4, info, 56u);
+        return target;
     }
 
     /// <summary>
     /// Frees every node below the head's root (nil byte at +41), then the head.
     /// </summary>
-    internal static unsafe void DestroyTree(std.so* d)
+    internal static unsafe void DestroyTree(std.so* tree)
     {
-        EraseNodes(*RootOf(d), 41);
-        delete(*(void**)((byte*)d + 4));
+        EraseNodes(*RootOf(tree), 41);
+        delete(*(void**)((byte*)tree + 4));
     }
 
     internal static unsafe void EraseNodes(void* node, int nilOffset)
@@ -320,20 +320,20 @@ internal unsafe partial class Module1
         }
     }
 
-    internal static unsafe void DestroyTree(std.sr* d)
+    internal static unsafe void DestroyTree(std.sr* tree)
     {
-        EraseSubtree(d, *RootOf(d));
-        delete(*(void**)((byte*)d + 4));
+        EraseSubtree(tree, *RootOf(tree));
+        delete(*(void**)((byte*)tree + 4));
     }
 
-    internal static unsafe void DestroyTree(std.su* d)
+    internal static unsafe void DestroyTree(std.su* tree)
     {
-        delete(*(void**)((byte*)d + 4));
+        delete(*(void**)((byte*)tree + 4));
     }
 
-    internal static unsafe void TidyVector(std.sk* d)
+    internal static unsafe void TidyVector(std.sk* vector)
     {
-        TidyWindowVector((std.si*)d);
+        TidyWindowVector((std.si*)vector);
     }
 
     /// <summary>
