@@ -19,12 +19,10 @@ internal partial class Module1
 		uint currentContextID;
 		std.wstring* currentHelp;
 		uint currentDetailedContextID;
-		int helpChanged;
 		bool changed;
-		int detailedChanged;
 		char* helpChars;
 		int isDefault;
-		if (helpType == (__MIDL___MIDL_itf_MxProviderInterface_0000_0000_0016)1)
+		if (helpType == __MIDL___MIDL_itf_MxProviderInterface_0000_0000_0016.mxHelpTypeDetailed)
 		{
 			if (*(byte*)((nint)info + 69L) == 0 && *(int*)((nint)info + 156L) == 0)
 			{
@@ -52,7 +50,7 @@ internal partial class Module1
 			{
 				helpChars = (char*)help;
 			}
-			if ((byte)((Compare(currentDetailedHelp, 0u, (uint)(*(int*)((nint)currentDetailedHelp + 16L)), helpChars, helpLength) == 0) ? 1u : 0u) != 0U)
+			if (Compare(currentDetailedHelp, 0u, (uint)(*(int*)((nint)currentDetailedHelp + 16L)), helpChars, helpLength) == 0)
 			{
 				if (*(int*)((nint)info + 156L) != 0)
 				{
@@ -66,20 +64,12 @@ internal partial class Module1
 				{
 					currentDetailedContextID = (uint)(*(int*)((nint)info + 136L));
 				}
-				if (currentDetailedContextID == helpContextID)
-				{
-					detailedChanged = 0;
-				}
-				else
-				{
-					detailedChanged = 1;
-				}
+				changed = currentDetailedContextID != helpContextID;
 			}
 			else
 			{
-				detailedChanged = 1;
+				changed = true;
 			}
-			changed = (byte)detailedChanged != 0;
 			Assign((std.wstring*)((nint)info + 172L), help, 0u, uint.MaxValue);
 			*(int*)((nint)info + 200L) = (int)helpContextID;
 		}
@@ -114,23 +104,15 @@ internal partial class Module1
 				{
 					currentContextID = (uint)(*(int*)((nint)info + 28L));
 				}
-				if (currentContextID == helpContextID)
-				{
-					helpChanged = 0;
-				}
-				else
-				{
-					helpChanged = 1;
-				}
+				changed = currentContextID != helpContextID;
 			}
 			else
 			{
-				helpChanged = 1;
+				changed = true;
 			}
-			changed = (byte)helpChanged != 0;
 			Assign((std.wstring*)((nint)info + 72L), help, 0u, uint.MaxValue);
 			*(int*)((nint)info + 100L) = (int)helpContextID;
-			isDefault = ((helpType == (__MIDL___MIDL_itf_MxProviderInterface_0000_0000_0016)0) ? 1 : 0);
+			isDefault = (helpType == __MIDL___MIDL_itf_MxProviderInterface_0000_0000_0016.mxHelpTypeDefault ? 1 : 0);
 			*(sbyte*)((nint)info + 104L) = (sbyte)isDefault;
 		}
 		return changed;
@@ -148,12 +130,10 @@ internal partial class Module1
 		uint currentContextID;
 		std.wstring* currentHelp;
 		uint currentDetailedContextID;
-		int helpChanged;
 		bool changed;
-		int detailedChanged;
 		char* helpChars;
 		int isDefault;
-		if (helpType == (__MIDL___MIDL_itf_MxProviderInterface_0000_0000_0016)1)
+		if (helpType == __MIDL___MIDL_itf_MxProviderInterface_0000_0000_0016.mxHelpTypeDetailed)
 		{
 			if (*(byte*)((nint)info + 69L) == 0 && *(int*)((nint)info + 156L) == 0)
 			{
@@ -179,7 +159,7 @@ internal partial class Module1
 			{
 				helpChars = (char*)help;
 			}
-			if ((byte)((Compare(currentDetailedHelp, 0u, (uint)(*(int*)((nint)currentDetailedHelp + 16L)), helpChars, helpLength) == 0) ? 1u : 0u) != 0U)
+			if (Compare(currentDetailedHelp, 0u, (uint)(*(int*)((nint)currentDetailedHelp + 16L)), helpChars, helpLength) == 0)
 			{
 				if (*(int*)((nint)info + 156L) != 0)
 				{
@@ -193,20 +173,12 @@ internal partial class Module1
 				{
 					currentDetailedContextID = (uint)(*(int*)((nint)info + 136L));
 				}
-				if (currentDetailedContextID == helpContextID)
-				{
-					detailedChanged = 0;
-				}
-				else
-				{
-					detailedChanged = 1;
-				}
+				changed = currentDetailedContextID != helpContextID;
 			}
 			else
 			{
-				detailedChanged = 1;
+				changed = true;
 			}
-			changed = (byte)detailedChanged != 0;
 			Assign((std.wstring*)((nint)info + 140L), help, 0u, uint.MaxValue);
 			*(int*)((nint)info + 168L) = (int)helpContextID;
 		}
@@ -241,23 +213,15 @@ internal partial class Module1
 				{
 					currentContextID = (uint)(*(int*)((nint)info + 28L));
 				}
-				if (currentContextID == helpContextID)
-				{
-					helpChanged = 0;
-				}
-				else
-				{
-					helpChanged = 1;
-				}
+				changed = currentContextID != helpContextID;
 			}
 			else
 			{
-				helpChanged = 1;
+				changed = true;
 			}
-			changed = (byte)helpChanged != 0;
 			Assign((std.wstring*)((nint)info + 36L), help, 0u, uint.MaxValue);
 			*(int*)((nint)info + 64L) = (int)helpContextID;
-			isDefault = ((helpType == (__MIDL___MIDL_itf_MxProviderInterface_0000_0000_0016)0) ? 1 : 0);
+			isDefault = (helpType == __MIDL___MIDL_itf_MxProviderInterface_0000_0000_0016.mxHelpTypeDefault ? 1 : 0);
 			*(sbyte*)((nint)info + 68L) = (sbyte)isDefault;
 		}
 		return changed;
@@ -507,16 +471,7 @@ internal partial class Module1
 		{
 			return -2147467259;
 		}
-		int result;
-		if (SendMessageW(window, 1141u, 0u, 0) == 0)
-		{
-			result = 1;
-		}
-		else
-		{
-			result = 0;
-		}
-		return result;
+		return SendMessageW(window, 1141u, 0u, 0) == 0 ? 1 : 0;
 	}
 
 	internal static unsafe int FrameOnIsMenuShown(CmxuExplorerFrame* frame, uint wParam, int lParam)
@@ -548,16 +503,11 @@ internal partial class Module1
 		if (GetWindowThreadProcessId(window, 0) == GetCurrentThreadId())
 		{
 			frame = FromHandle(window);
-			byte handled;
-			if ((object)ControlOf((CmxuExplorerFrame*)frame) != null && ControlOf((CmxuExplorerFrame*)frame).IsMenuShown())
+			if (ControlOf((CmxuExplorerFrame*)frame) != null && ControlOf((CmxuExplorerFrame*)frame).IsMenuShown())
 			{
-				handled = 0;
+				return false;
 			}
-			else
-			{
-				handled = (byte)(ControlPreTranslateMessage((CmxuExplorerFrame*)frame, msg, false) ? 1u : 0u);
-			}
-			return handled != 0;
+			return ControlPreTranslateMessage((CmxuExplorerFrame*)frame, msg, false);
 		}
 		message = (uint)(*(int*)((nint)msg + 4L));
 		// Only messages 256 and 260 are forwarded from other threads. Lead bytes of a double-byte
@@ -598,7 +548,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static unsafe bool FramePreTranslateMessage(CmxuExplorerFrame* frame, tagMSG* msg, [MarshalAs(UnmanagedType.U1)] bool onlyThisThread)
 	{
-		if ((object)ControlOf(frame) != null && ControlOf(frame).IsMenuShown())
+		if (ControlOf(frame) != null && ControlOf(frame).IsMenuShown())
 		{
 			return false;
 		}
@@ -623,7 +573,7 @@ internal partial class Module1
 	{
 		// While either counter is positive, a system cursor is forced. The second counter exempts
 		// the window whose handle equals busyExemptWindow.
-		if (busyCount > 0 || (windowBusyCount > 0 && (nint)(nuint)(uint)(*(int*)((nint)frame + 32L)) != (nint)busyExemptWindow))
+		if (busyCount > 0 || (windowBusyCount > 0 && *(HWND__**)((nint)frame + 32L) != busyExemptWindow))
 		{
 			SetCursor(LoadCursorW(0, 32514));
 			return 1;
@@ -655,16 +605,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool IsBusy()
 	{
-		int busy;
-		if (busyCount <= 0 && windowBusyCount <= 0)
-		{
-			busy = 0;
-		}
-		else
-		{
-			busy = 1;
-		}
-		return (byte)busy != 0;
+		return busyCount > 0 || windowBusyCount > 0;
 	}
 
 	internal static unsafe void OnMenuOpened(CmxuExplorerFrame* frame, object sender, EventArgs args)
@@ -713,16 +654,7 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe void RefreshFrame(CmxuExplorerFrame* frame)
 	{
-		int hasViews;
-		if (*(int*)((nint)frame + 496L) == 0)
-		{
-			hasViews = 0;
-		}
-		else
-		{
-			hasViews = 1;
-		}
-		if ((byte)hasViews != 0 && *(byte*)((nint)frame + 739L) != 0)
+		if (*(int*)((nint)frame + 496L) != 0 && *(byte*)((nint)frame + 739L) != 0)
 		{
 			ControlOf(frame).BeginChanges((NationalInstruments.SignalExpress.UI.BeginChangeType)2);
 			RefreshViews(frame);
@@ -750,17 +682,7 @@ internal partial class Module1
 			frame = (CmxuExplorerFrame*)FromHandle(window);
 			if (frame != null)
 			{
-				byte flag;
-				if (canClose == 0)
-				{
-					flag = 0;
-				}
-				else
-				{
-					flag = 1;
-				}
-				byte canClosePanes = flag;
-				ControlOf(frame).CanClosePanes = (canClosePanes != 0);
+				ControlOf(frame).CanClosePanes = canClose != 0;
 				return 0;
 			}
 		}
@@ -809,7 +731,7 @@ internal partial class Module1
 			if (show != 0)
 			{
 				var index = -1;
-				if (type == (__MIDL___MIDL_itf_MxProviderInterface_0000_0000_0031)4)
+				if (type == __MIDL___MIDL_itf_MxProviderInterface_0000_0000_0031.mxToolTipImageIcon)
 				{
 					var handle = new System.IntPtr(icon);
 					index = NationalInstruments.SignalExpress.Shared.SharedImageList.AddIcon(ControlOf(frame).ImageList, handle);
@@ -830,46 +752,13 @@ internal partial class Module1
 	internal static unsafe int UpdateViewOptions(_mxViewID viewID, int canClose, int canFloat, int canPin)
 	{
 		CmxuExplorerFrame* frame;
-		byte closable, floatable, pinnable;
-		NationalInstruments.SignalExpress.UI.mxTypes.mxViewID netViewID;
 		NationalInstruments.SignalExpress.UI.ViewInfo view = null;
 		frame = GetActiveFrame();
 		if (frame != null)
 		{
-			netViewID = ToNETmxViewID(viewID);
-			if (ControlOf(frame).FindView(netViewID, out view))
+			if (ControlOf(frame).FindView(ToNETmxViewID(viewID), out view))
 			{
-				byte pinFlag;
-				if (canPin == 0)
-				{
-					pinFlag = 0;
-				}
-				else
-				{
-					pinFlag = 1;
-				}
-				pinnable = pinFlag;
-				byte floatFlag;
-				if (canFloat == 0)
-				{
-					floatFlag = 0;
-				}
-				else
-				{
-					floatFlag = 1;
-				}
-				floatable = floatFlag;
-				byte closeFlag;
-				if (canClose == 0)
-				{
-					closeFlag = 0;
-				}
-				else
-				{
-					closeFlag = 1;
-				}
-				closable = closeFlag;
-				ControlOf(frame).UpdateViewOptions(view, (closable != 0), (floatable != 0), (pinnable != 0));
+				ControlOf(frame).UpdateViewOptions(view, canClose != 0, canFloat != 0, canPin != 0);
 			}
 			else
 			{
@@ -895,15 +784,15 @@ internal partial class Module1
 	internal static unsafe uint Find(std.wstring* text, char* pointer, uint offset)
 	{
 		char* end = pointer;
-		if (*(short*)pointer != 0)
+		if (*pointer != '\0')
 		{
 			do
 			{
-				end = (char*)((nint)end + 2L);
+				end++;
 			}
-			while (*(short*)end != 0);
+			while (*end != '\0');
 		}
-		uint count = (uint)(int)((nint)end - (nint)pointer >> 1);
+		uint count = (uint)(end - pointer);
 		return Find(text, pointer, offset, count);
 	}
 
@@ -913,18 +802,12 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe CmxuExplorerFrame.delegate_proxy_type get_proxy(msclr.delegate_map.@internal.delegate_proxy_factory* factory, CmxuExplorerFrame* pNativeTarget)
 	{
-		nint handlePointer = new IntPtr(*(int*)((nint)factory + 4L));
-		GCHandle handle = (GCHandle)handlePointer;
+		GCHandle handle = (GCHandle)new IntPtr(*(int*)((nint)factory + 4L));
 		if (handle.Target == null)
 		{
-			var proxy = new CmxuExplorerFrame.delegate_proxy_type(pNativeTarget);
-			var targetPointer = new IntPtr(*(int*)((nint)factory + 4L));
-			GCHandle targetHandle = (GCHandle)targetPointer;
-			targetHandle.Target = proxy;
+			handle.Target = new CmxuExplorerFrame.delegate_proxy_type(pNativeTarget);
 		}
-		var resultPointer = new IntPtr(*(int*)((nint)factory + 4L));
-		GCHandle finalHandle = (GCHandle)resultPointer;
-		return (CmxuExplorerFrame.delegate_proxy_type)finalHandle.Target;
+		return (CmxuExplorerFrame.delegate_proxy_type)handle.Target;
 	}
 
 	/// <summary>
@@ -950,7 +833,7 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe std.si* AssignWindowVector(std.si* vector, std.si* right)
 	{
-		if ((nint)vector != (nint)right)
+		if (vector != right)
 		{
 			OrphanAll((std._Container_base0*)vector);
 			int first;
@@ -1025,30 +908,16 @@ internal partial class Module1
 	/// </summary>
 	internal static unsafe void PushBackWindow(std.si* vector, HWND__** value)
 	{
-		void* emptySlot;
-		HWND__** slot;
 		uint last = (uint)(*(int*)((nint)vector + 4L));
-		int inside;
-		if (!((nuint)(nint)value >= last) && !((uint)(*(int*)vector) > (nuint)(nint)value))
-		{
-			inside = 1;
-		}
-		else
-		{
-			inside = 0;
-		}
-		HWND__** emptySlotCopy;
-		if ((byte)inside != 0)
+		if ((uint)value < last && (uint)(*(int*)vector) <= (uint)value)
 		{
 			nint index = (nint)value - *(int*)vector >> 2;
 			if ((int)last == *(int*)((nint)vector + 8L))
 			{
 				Reserve(vector, 1u);
 			}
-			HWND__** slotCopy;
 			HWND__** source = (HWND__**)(index * 4 + *(int*)vector);
-			slot = (HWND__**)(*(int*)((nint)vector + 4L));
-			slotCopy = slot;
+			HWND__** slot = (HWND__**)(*(int*)((nint)vector + 4L));
 			bool constructed = false;
 			try
 			{
@@ -1062,7 +931,7 @@ internal partial class Module1
 			{
 				if (!constructed)
 				{
-					delete(slotCopy, slot);
+					delete(slot, slot);
 				}
 			}
 			*(int*)((nint)vector + 4L) = *(int*)((nint)vector + 4L) + 4;
@@ -1073,14 +942,13 @@ internal partial class Module1
 			{
 				Reserve(vector, 1u);
 			}
-			emptySlot = (void*)(*(int*)((nint)vector + 4L));
-			emptySlotCopy = (HWND__**)emptySlot;
+			HWND__** slot = (HWND__**)(*(int*)((nint)vector + 4L));
 			bool constructed = false;
 			try
 			{
-				if (emptySlot != null)
+				if (slot != null)
 				{
-					*(int*)emptySlot = *(int*)value;
+					*(int*)slot = *(int*)value;
 				}
 				constructed = true;
 			}
@@ -1088,7 +956,7 @@ internal partial class Module1
 			{
 				if (!constructed)
 				{
-					delete(emptySlotCopy, emptySlot);
+					delete(slot, slot);
 				}
 			}
 			*(int*)((nint)vector + 4L) = *(int*)((nint)vector + 4L) + 4;
@@ -1117,7 +985,7 @@ internal partial class Module1
 	{
 		uint remaining;
 		uint count = (uint)(*(int*)((nint)deque + 16L));
-		if ((byte)(((count == 0) ? 1u : 0u) == 0U ? 1u : 0u) != 0U)
+		if (count != 0u)
 		{
 			*(int*)((nint)deque + 12L) = *(int*)((nint)deque + 12L) + 1;
 			uint offset = (uint)(*(int*)((nint)deque + 12L));
@@ -1143,7 +1011,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal static unsafe bool IteratorsDiffer(std.rp* iterator, std.rp* other)
 	{
-		return (byte)(((*(int*)iterator == *(int*)other) ? 1u : 0u) == 0U ? 1u : 0u) != 0U;
+		return *(int*)iterator != *(int*)other;
 	}
 
 	[SecurityCritical]
@@ -1169,17 +1037,17 @@ internal partial class Module1
 	internal static unsafe void EraseSubtree(std.sm* tree, std.tp._Node* root)
 	{
 		std.tp._Node* node = root;
-		if (*(sbyte*)((nint)((byte*)root + 65L)) == 0)
+		if (*(sbyte*)((byte*)root + 65) == 0)
 		{
 			do
 			{
 				EraseSubtree(tree, (std.tp._Node*)(*(int*)((nint)node + 8L)));
 				node = (std.tp._Node*)(*(int*)node);
-				NIIMCleanup((__MIDL___MIDL_itf_niim_0000_0000_0001*)((nint)((byte*)root + 12L)));
+				NIIMCleanup((__MIDL___MIDL_itf_niim_0000_0000_0001*)((byte*)root + 12));
 				delete(root);
 				root = node;
 			}
-			while (*(sbyte*)((nint)((byte*)node + 65L)) == 0);
+			while (*(sbyte*)((byte*)node + 65) == 0);
 		}
 	}
 
@@ -1195,7 +1063,7 @@ internal partial class Module1
 
 	internal static unsafe CNIIM* ValueOf(std.tp._Node* node)
 	{
-		return (CNIIM*)((nint)((byte*)node + 12L));
+		return (CNIIM*)((byte*)node + 12);
 	}
 
 	internal static unsafe std.ts._Node** RootOf(std.so* tree)
@@ -1210,12 +1078,12 @@ internal partial class Module1
 
 	internal static unsafe sbyte* ColorOf(std.ts._Node* node)
 	{
-		return (sbyte*)((nint)((byte*)node + 40L));
+		return (sbyte*)((byte*)node + 40);
 	}
 
 	internal static unsafe sbyte* IsNilOf(std.ts._Node* node)
 	{
-		return (sbyte*)((nint)((byte*)node + 41L));
+		return (sbyte*)((byte*)node + 41);
 	}
 
 	internal static unsafe std.ts._Node** LeftOf(std.ts._Node* node)
@@ -1225,12 +1093,12 @@ internal partial class Module1
 
 	internal static unsafe std.ts._Node** ParentOf(std.ts._Node* node)
 	{
-		return (std.ts._Node**)((nint)((byte*)node + 4L));
+		return (std.ts._Node**)((byte*)node + 4);
 	}
 
 	internal static unsafe std.ts._Node** RightOf(std.ts._Node* node)
 	{
-		return (std.ts._Node**)((nint)((byte*)node + 8L));
+		return (std.ts._Node**)((byte*)node + 8);
 	}
 
 	internal static unsafe void Deallocate(std.tu* allocator, std.ts._Node* pointer, uint count)
@@ -1254,18 +1122,18 @@ internal partial class Module1
 	internal static unsafe void EraseSubtree(std.sr* tree, std.tx._Node* root)
 	{
 		std.tx._Node* node = root;
-		if (*(sbyte*)((nint)((byte*)root + 25L)) == 0)
+		if (*(sbyte*)((byte*)root + 25) == 0)
 		{
 			do
 			{
 				EraseSubtree(tree, (std.tx._Node*)(*(int*)((nint)node + 8L)));
 				node = (std.tx._Node*)(*(int*)node);
-				std.sj* value = (std.sj*)((nint)((byte*)root + 12L));
+				std.sj* value = (std.sj*)((byte*)root + 12);
 				TidyVector((std.sk*)value);
 				delete(root);
 				root = node;
 			}
-			while (*(sbyte*)((nint)((byte*)node + 25L)) == 0);
+			while (*(sbyte*)((byte*)node + 25) == 0);
 		}
 	}
 
