@@ -988,7 +988,7 @@ internal unsafe partial class Module1
         *(bool*)view = showHelp;
         *(int*)((byte*)view + 4) = 0;
         *(int*)((byte*)view + 8) = 0;
-        *(int*)((byte*)view + 8 + 4) = 0;
+        *(int*)((byte*)view + 12) = 0;
         *(int*)((byte*)view + 16) = 180;
         return view;
     }
